@@ -1,0 +1,504 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+using System.IO;
+using System.Net;
+using Microsoft.Win32;
+using System.Security.Cryptography;
+using System.Xml;
+using Obsaza.Utility;
+using System.IO.Compression;
+
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+
+namespace RalvoRio {
+    public partial class Form1 : System.Windows.Forms.Form {
+		public static class Utils
+        {
+            public static bool IsInRange(IPAddress source, IPAddress start, IPAddress end)
+
+            {
+
+                if (IPAddress.IsLoopback(source))
+                {
+                    return true;
+                }
+                uint ip = IpInUint(source.ToString().Split('.'));
+                if (ip < IpInUint(start.ToString().Split('.')))
+                {
+                    return false;
+                }
+                if (ip > IpInUint(end.ToString().Split('.')))
+                {
+                    return false;
+                }
+                return true;
+            }
+
+
+
+            private static uint IpInUint(string[] s)
+
+            {
+
+                return ((Convert.ToUInt32(s[0]) << 0x18) | (Convert.ToUInt32(s[1]) << 0x10)) | (Convert.ToUInt32(s[2]) << 8) | Convert.ToUInt32(s[3]);
+
+            }
+        }
+		
+
+
+		public partial class Des3 
+
+        {
+
+
+            public static byte[] Des3EncodeECB(byte[] key, byte[] iv, byte[] data) 
+
+            {
+
+
+                try
+
+                {
+
+
+                    MemoryStream mStream = new MemoryStream();  
+
+                    TripleDESCryptoServiceProvider tdsp = new TripleDESCryptoServiceProvider();
+
+
+                    tdsp.Mode = CipherMode.ECB;
+
+                    tdsp.Padding = PaddingMode.PKCS7;
+
+
+                    CryptoStream cStream = new CryptoStream(mStream, tdsp.CreateEncryptor(key, iv), CryptoStreamMode.Write);
+
+
+                    cStream.Write(data, 0, data.Length);
+
+                    cStream.FlushFinalBlock();
+
+
+                    byte[] toReturn = mStream.ToArray();
+                    cStream.Close();
+                    mStream.Close();
+                    return toReturn;
+                }
+
+                catch (CryptographicException e) 
+
+                {
+
+                    Console.WriteLine("A Cryptographic error occurred: {0}", e.Message);
+
+                    return null;
+
+                }
+
+            }
+
+
+            public static byte[] Des3DecodeECB(byte[] key, byte[] iv, byte[] data)
+            {
+
+                try
+
+                {
+
+
+                    MemoryStream msDecrypt = new MemoryStream(data);
+
+                    TripleDESCryptoServiceProvider tdsp = new TripleDESCryptoServiceProvider();
+                    tdsp.Mode = CipherMode.ECB;
+
+                    tdsp.Padding = PaddingMode.PKCS7;
+
+
+                    CryptoStream csDecrypt = new CryptoStream(msDecrypt, tdsp.CreateDecryptor(key, iv), CryptoStreamMode.Read);
+                    byte[] fromEncrypt = new byte[data.Length];
+
+                    //Read from the decryption stream.
+
+                    csDecrypt.Read(fromEncrypt, 0, fromEncrypt.Length);
+
+                    return fromEncrypt;
+
+                }
+
+                catch (CryptographicException e) 
+
+                {
+
+                    Console.WriteLine("A Cryptographic error occurred: {0}", e.Message);
+
+                    return null;
+
+                }
+
+            }
+
+
+
+        }
+
+		
+		
+        public class FileInformation
+        {
+            public FileAttributes Attributes;
+            public DateTime CreationTime;
+            public DateTime LastAccessTime;
+            public DateTime LastWriteTime;
+            public long Length;
+            public String FileName;
+        }
+
+        public class DirectoryEnumerationContext
+        {
+            DateTime unix_start_time = new System.DateTime(1970, 1, 1);
+            private static DateTime default_access_time = new DateTime(2008, 5, 1);
+            public Hashtable itemList;
+
+            public ArrayList files;
+            int mIndex;
+
+            private DirectoryEnumerationContext() { }
+
+
+            public bool GetNextFileInfo(out FileInformation info)
+            {
+
+                bool ret = false;
+
+                info = null;
+
+                if (mIndex < files.Count)
+                {
+                    info = (FileInformation)files[mIndex];
+
+                    mIndex++;
+
+                    ret = true;
+                }
+                return ret;
+            }
+
+
+            public DirectoryEnumerationContext(String responseXML, String Mask, Hashtable itemListAll, String directory, String folderBrowseID, String inTeamfolderID,bool isgroupaware)
+            {
+
+                itemList = itemListAll;
+                XmlDocument doc = new XmlDocument();
+
+                files = new ArrayList();
+                doc.LoadXml(responseXML);
+                XmlNodeList otherNodes = doc.SelectNodes("browse");
+                XmlNodeList fileNodes, folderNodes;
+                int i;
+                String strid;
+                String strName = "";
+                var scripid = otherNodes.Item(0).SelectNodes("scrip").Item(0).InnerText;
+
+                fileNodes = otherNodes.Item(0).SelectNodes("file");
+                folderNodes = otherNodes.Item(0).SelectNodes("folder");
+
+                for (i = 0; i <= folderNodes.Count - 1; i++)
+                {
+                    strid = folderNodes.Item(i).SelectNodes("id").Item(0).InnerText;
+                    var itemSize = new itemStorage();
+
+                    try
+                    {
+
+
+                        strName = Obsaza.Utility.SimpleBase64.Decode(folderNodes.Item(i).SelectNodes("display").Item(0).InnerText);
+                        if (!Form1.FitsMask(strName, Mask))
+                        {
+                            continue;
+                        }
+
+                        try
+                        {
+                            itemSize.id = strid;
+                            itemSize.parentFolderid = folderBrowseID;
+
+                            if (inTeamfolderID == strid)
+                            {
+                                itemSize.isgroupaware = true;
+                            }
+                            else
+                            {
+                                itemSize.isgroupaware = isgroupaware;
+                            }
+
+                            itemSize.type = "FOLDER";
+                            itemSize.lastFolderBrowseTime = 0L;
+                            itemSize.isEncrypted = folderNodes.Item(i).SelectNodes("isencrypted").Item(0).InnerText;
+
+                            try{
+                                itemSize.isSharing = folderNodes.Item(i).SelectNodes("isharing").Item(0).InnerText;
+
+
+                            }catch(Exception se){
+                                itemSize.isSharing = "";
+                            }
+
+                            try
+                            {
+                                if (folderNodes.Item(i).SelectNodes("attribute").Item(0).InnerText != "")
+                                {
+                                    XmlNodeList attributeFolderNodes = folderNodes.Item(i).SelectNodes("attribute");
+                                    itemSize.lastAccessTime = Convert.ToUInt32(attributeFolderNodes.Item(0).SelectNodes("lastaccesstime").Item(0).InnerText);
+                                
+                                }
+                                else
+                                {
+                                    itemSize.lastAccessTime = Convert.ToUInt32((default_access_time - unix_start_time).TotalSeconds);
+                                
+                                }
+
+                            }catch(Exception ee){
+
+                                itemSize.lastAccessTime = Convert.ToUInt32((default_access_time - unix_start_time).TotalSeconds);
+                            }
+
+                    
+
+                            String key;
+                            if (directory == "\\")
+                            {
+                                key = directory + strName;
+                            }else
+                            {
+                                key = directory + "\\" + strName;
+
+                            }
+
+                            if (!itemList.Contains(key.ToLower()))
+                            {
+                                itemList.Add(key.ToLower(), itemSize);
+
+                            }else
+                            {
+
+                                var item = (itemStorage)itemList[key.ToLower()];
+                                item.lastAccessTime = itemSize.lastAccessTime;
+                                item.id = itemSize.id;
+                                item.size = itemSize.size;
+                            }
+                        }catch(Exception e)
+                        {
+
+                        }
+                    }
+                    catch (Exception e)
+                    {
+
+                    }
+
+
+
+                    if (folderNodes.Item(i).SelectNodes("id").Item(0).InnerText != "one.my.share")
+                    {
+                        FileInformation info = new FileInformation();
+
+                        info.Attributes = FileAttributes.Directory;
+
+                        Int64 ltime = 0;
+                        TimeSpan offset = DateTime.Now - System.DateTime.UtcNow;
+                        int offsetSeconds = (int)offset.TotalSeconds;
+                        ltime = (itemSize.lastAccessTime + offsetSeconds) * 10000000 + unix_start_time.Ticks;
+                        DateTime lltime = new DateTime(ltime);
+                        info.CreationTime = lltime;
+
+                        info.LastAccessTime = lltime;
+
+                        info.LastWriteTime = lltime;
+
+                        info.Length = 0;
+
+                        info.FileName = strName;
+
+                        bool isExist = false;
+                        for (int j = 0; j < files.Count; j++)
+                        {
+                            var div = (FileInformation)files[j];
+                            if (div.FileName == info.FileName)
+                            {
+                                isExist = true;
+                            }
+                        }
+
+                        if (!isExist)
+                        {
+                            files.Add(info);
+
+                        }
+                    }
+                }
+
+                for (i = 0; i <= fileNodes.Count - 1; i++)
+                {
+                    var itemSize = new itemStorage();
+                    Int64 psize;
+                    strid = fileNodes.Item(i).SelectNodes("id").Item(0).InnerText;
+                    strName = Obsaza.Utility.SimpleBase64.Decode(fileNodes.Item(i).SelectNodes("display").Item(0).InnerText);
+
+                    if (!Form1.FitsMask(strName, Mask))
+                    {
+                        continue;
+                    }
+                    try
+                    {
+                        psize = Convert.ToInt64(fileNodes.Item(i).SelectNodes("size").Item(0).InnerText);
+                    }
+                    catch (Exception e)
+                    {
+                        psize = 0;
+                    }
+                    itemSize = new itemStorage();
+                    itemSize.parentFolderid = folderBrowseID;
+                    itemSize.id = strid;
+                    if (inTeamfolderID == strid)
+                    {
+                        itemSize.isgroupaware = true;
+                    }
+                    else
+                    {
+                        itemSize.isgroupaware = isgroupaware;
+                    }
+
+                    try
+                    {
+                        int.Parse(strid);
+                    }catch(Exception pare)
+                    {
+                        itemSize.isReadOnly = true;
+                    }
+
+                    itemSize.type = "FILE";
+
+                    itemSize.size = psize;
+                    itemSize.isEncrypted = fileNodes.Item(i).SelectNodes("isencrypted").Item(0).InnerText;
+                     
+
+
+                    itemSize.lastFileOpenTime = 0L;
+                    try
+                    {
+                        if (fileNodes.Item(i).SelectNodes("attribute").Item(0).InnerText != "")
+                        {
+                            XmlNodeList attributeFolderNodes = fileNodes.Item(i).SelectNodes("attribute");
+                            itemSize.lastAccessTime = Convert.ToUInt32(attributeFolderNodes.Item(0).SelectNodes("lastaccesstime").Item(0).InnerText);
+                        
+                        }
+                        else
+                        {
+                            itemSize.lastAccessTime = Convert.ToUInt32((default_access_time - unix_start_time).TotalSeconds);
+
+                        }
+                    }
+                    catch (Exception ee)
+                    {
+                        itemSize.lastAccessTime = Convert.ToUInt32((default_access_time - unix_start_time).TotalSeconds);
+                    }
+
+
+                    String key;
+                    if (directory == "\\")
+                    {
+                        key = directory + strName;
+                    }else
+                    {
+                        key = directory + "\\" + strName;
+                    }
+
+                    try
+                    {
+                        if (!itemList.Contains(key.ToLower()))
+                        {
+                            itemList.Add(key.ToLower(), itemSize);
+
+                        }else
+                        {
+                            var item = (itemStorage)itemList[key.ToLower()];
+                            item.lastAccessTime = itemSize.lastAccessTime;
+                            item.id = itemSize.id;
+                            item.size = itemSize.size;
+                        }
+                    }catch(Exception p)
+                    {
+
+                    }
+
+                    if (strName != "")
+                    {
+
+                        FileInformation info = new FileInformation();
+
+                        info.Attributes = FileAttributes.Normal;
+                        if (strName == "Desktop.ini")
+                        {
+                            info.Attributes = FileAttributes.Hidden | FileAttributes.System | FileAttributes.Normal;
+                        }
+                        Int64 ltime = 0;
+                        TimeSpan offset = DateTime.Now - System.DateTime.UtcNow;
+                        int offsetSeconds = (int)offset.TotalSeconds;
+
+                        ltime = (itemSize.lastAccessTime + offsetSeconds)  * 10000000 + unix_start_time.Ticks;
+                        DateTime lltime = new DateTime(ltime);
+
+                        info.CreationTime = lltime;
+
+                        info.LastAccessTime = lltime;
+
+                        info.LastWriteTime = lltime;
+
+
+                        info.Length = psize;
+
+                        info.FileName = strName;
+                        files.Add(info);
+                    }
+                }
+
+                mIndex = 0;
+            }
+        }
+	}
+
+
+    public class FileStreamContext
+    {
+        public Int32 OpenCount;
+
+        public FileStream hStream;
+        public FileStreamContext()
+        {
+            OpenCount = 0;
+
+            hStream = null;
+        }
+
+        public void IncrementCounter()
+
+        {
+
+            OpenCount++;
+
+        }
+
+
+
+        public void DecrementCounter()
+
+        {
+
+            OpenCount--;
+
+        }
+    }
+}

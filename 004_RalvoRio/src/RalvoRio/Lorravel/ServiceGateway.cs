@@ -1,0 +1,9 @@
+namespace RalvoRio.Lorravel
+{
+    /// <summary>
+    /// Declares no members yet, so it holds no state or behaviour.
+    /// </summary>
+    public class ServiceGateway
+    {
+    }
+}
