@@ -1,0 +1,1 @@
+namespace Intel.RemoteWake.WakeClientLib { class RemoteWakeAgentAPI {} }
