@@ -35,6 +35,7 @@ class Request:
         self.raw_query = parsed.query
         self.headers = handler.headers
         self.port = handler.server.server_address[1]
+        self.client = handler.client_address[0]
         self.text = body.decode('utf-8', 'replace')
 
 

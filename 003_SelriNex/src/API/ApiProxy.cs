@@ -1,5 +1,6 @@
 using SelriNex.API.Request;
 using SelriNex.Data;
+using SelriNex.Service;
 using SelriNex.Utility;
 using System;
 using System.Diagnostics;
@@ -1715,7 +1716,7 @@ public class ApiProxy
         }
         catch (Exception)
         {
-            text3 = (null);
+            text3 = "";
         }
         return text3;
     }

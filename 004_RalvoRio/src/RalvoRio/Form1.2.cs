@@ -15,7 +15,7 @@ using System.Data.SqlClient;
 using System.Xml;
 using System.Security.Cryptography;
 using Microsoft.Win32.SafeHandles;
-using RalvoRio.Properties;
+using LocalDrive.Properties;
 
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
@@ -23,7 +23,7 @@ using System.Security.Cryptography.X509Certificates;
 using CallbackFS;
 using System.ComponentModel;
 
-using Obsaza.Utility;
+using RalvoRio.Obsaza.Utility;
 
 namespace RalvoRio
 {

@@ -9,7 +9,7 @@ using System.Collections.Specialized;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Obsaza.Utility;
+using RalvoRio.Obsaza.Utility;
 
 namespace RalvoRio
 {

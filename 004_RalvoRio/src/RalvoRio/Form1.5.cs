@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Drawing.Imaging;
 using System.IO;
-using Obsaza.Utility;
+using RalvoRio.Obsaza.Utility;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;

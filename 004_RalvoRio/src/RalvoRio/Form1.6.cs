@@ -6,7 +6,7 @@ using System.Net;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Xml;
-using Obsaza.Utility;
+using RalvoRio.Obsaza.Utility;
 using System.IO.Compression;
 
 using System.Net.Security;

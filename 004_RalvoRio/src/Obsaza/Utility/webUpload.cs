@@ -8,7 +8,7 @@ using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Collections.Specialized;
 
-namespace Obsaza.Utility
+namespace RalvoRio.Obsaza.Utility
 {
     /// <summary>
     /// Transfer helper for one file at a time. Callers set the public fields (token, relay URLs,
