@@ -22,3 +22,10 @@ if ! cmp -s "$tls/ca.crt" /usr/local/share/ca-certificates/homecloud-standin.crt
   command -v cert-sync >/dev/null && cert-sync /etc/ssl/certs/ca-certificates.crt >/dev/null 2>&1 || true
 fi
 for h in $hosts; do grep -q " $h\$" /etc/hosts || echo "127.0.0.1 $h" >> /etc/hosts; done
+# The Windows shell stand-in (stubs/shell/explorer.exe): Mono starts a shell-opened name only when
+# a file of that name is on PATH, so the names the programs open (the Computer folder, the web page
+# the gateway hands out) are made there as links to it. Names Windows cannot hold, so made here.
+shell=$here/shell
+ln -sf explorer.exe "$shell/::{20d04fe0-3aea-1069-a2d8-08002b30309d}"
+mkdir -p "$shell/https:"
+ln -sf ../explorer.exe "$shell/https:/sp.portal.example"

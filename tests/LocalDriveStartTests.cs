@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -111,9 +110,9 @@ namespace Tests
             Assert.True(form.Visible);
             Get<MenuItem>(form, "menuItem4").PerformClick();
             Assert.True(Until(() => File.Exists(shellLog) && File.ReadAllText(shellLog).Contains("explorer.exe " + Get<TextBox>(form, "drivePrefix").Text), 10));
-            // Mono has no opener for a web address here, so the page's Process.Start raises.
             typeof(Form1).GetField("navigateURL", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "https://sp.portal.example");
-            Assert.Throws<Win32Exception>(() => Get<MenuItem>(form, "menuItem2").PerformClick());
+            Get<MenuItem>(form, "menuItem2").PerformClick();
+            Assert.True(Until(() => File.ReadAllText(shellLog).Contains("https://sp.portal.example"), 10));
             // Logout and exit asks first; the answer Yes clears Args and closes the window.
             var yes = new System.Windows.Forms.Timer { Interval = 200 };
             yes.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) f.DialogResult = DialogResult.Yes; };
