@@ -134,7 +134,9 @@ namespace Intel.RemoteWake.WakeClientLib
         ~Wake()
         {
             commThread = null;
-            threadInterlock.executeTask(ThreadInterlock.Task.NONE);
+            // At process exit or domain unload the worker is already stopped and would never answer.
+            if (!Environment.HasShutdownStarted && !AppDomain.CurrentDomain.IsFinalizingForUnload())
+                threadInterlock.executeTask(ThreadInterlock.Task.NONE);
         }
 
         /// <summary>
