@@ -311,7 +311,7 @@ namespace RalvoRio
                     if (stringDebug > 0) log.writeLog("on create end");
 
                     string parentKey;
-                    parentKey = Path.GetDirectoryName(directory);
+                    parentKey = Path.GetDirectoryName(directory).Replace('/', '\\');
                     foldItem = (itemStorage)itemList[parentKey.ToLower()];
                     if (foldItem == null)
                     {
@@ -355,7 +355,7 @@ namespace RalvoRio
                         NameValueCollection nvc = new NameValueCollection();
 
                         string parentKey;
-                        parentKey = Path.GetDirectoryName(directory);
+                        parentKey = Path.GetDirectoryName(directory).Replace('/', '\\');
                         itemStorage parentItem = (itemStorage)itemList[parentKey.ToLower()];
                         // Without a cached parent, nothing is created and CallbackFS receives no
                         // context.

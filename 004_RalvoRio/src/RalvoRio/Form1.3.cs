@@ -109,7 +109,7 @@ namespace RalvoRio
                                     while (firstTime != secondTime);
 
                                     item.isUploading = true;
-                                    string parentFolder = Path.GetDirectoryName(filename);
+                                    string parentFolder = Path.GetDirectoryName(filename).Replace('/', '\\');
                                     itemStorage parentItem = (itemStorage)itemList[parentFolder.ToLower()];
 
                                     String parentFolderID = parentItem.id;
@@ -334,7 +334,7 @@ namespace RalvoRio
                             CookieContainer cookies = new CookieContainer();
                             NameValueCollection formParameter = new NameValueCollection();
 
-                            string parentPath = Path.GetDirectoryName(path);
+                            string parentPath = Path.GetDirectoryName(path).Replace('/', '\\');
                             itemStorage parentItem = (itemStorage)itemList[parentPath.ToLower()];
                             if (parentItem == null) return;
                             string parentFolderID = parentItem.id;

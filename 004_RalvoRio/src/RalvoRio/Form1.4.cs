@@ -736,7 +736,7 @@ namespace RalvoRio
                         if ((System.IO.File.Exists(randomWriteTempFolder + mHashString) == true) && (tempItem.isLock == false))
                         {
                             tempItem.isUploading = true;
-                            string furthurParentDirectoryName = Path.GetDirectoryName(localFile);
+                            string furthurParentDirectoryName = Path.GetDirectoryName(localFile).Replace('/', '\\');
                             // The parent folder's id comes from the local path, for example "\a"
                             // for "\a\b.txt". That folder must have an entry.
                             itemStorage tempDirItem = (itemStorage) itemList[furthurParentDirectoryName.ToLower()];

@@ -652,7 +652,7 @@ namespace RalvoRio.Obsaza.Utility
         private string getTransID(string filePath, string hashValue)
         {
             string transactionID = "";
-            filePath = filePath.Replace("\\", "_");
+            filePath = filePath.Replace("\\", "_").Replace("/", "_");
             if (filePath.Length > 100)
                 filePath = filePath.Substring(0, 100);
 
@@ -683,7 +683,7 @@ namespace RalvoRio.Obsaza.Utility
         {
             try
             {
-                filePath = filePath.Replace("\\", "_");
+                filePath = filePath.Replace("\\", "_").Replace("/", "_");
                 if (filePath.Length > 100)
                     filePath = filePath.Substring(0, 100);
                 RegistryKey rkApp = null;

@@ -1,0 +1,306 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using CallbackFS;
+using Microsoft.Win32;
+using RalvoRio;
+using Xunit;
+
+namespace Tests
+{
+    // The storage driver's part and no more: calls the handlers Form1_Load registered on the
+    // CallbackFileSystem object with the driver's own CbFs... objects (enumeration repeated with
+    // Index / Restart until nothing more is found; open or create before read and write, close after).
+    public class Drive
+    {
+        readonly CallbackFileSystem fs;
+        public Drive(Form1 form) { fs = LocalDriveDriveTests.Get<CallbackFileSystem>(form, "mCbFs"); }
+
+        public List<(string Name, long Size, bool Folder)> List(string dir, string mask = "*")
+        {
+            var list = new List<(string, long, bool)>();
+            CbFsFileInfo info = new CbFsFileInfo(dir);
+            var enumeration = new CbFsDirectoryEnumerationInfo();
+            for (int index = 0; ; index++)
+            {
+                bool found = false; string name = "", shortName = ""; long size = 0, allocation = 0; uint attributes = 0;
+                DateTime created = default(DateTime), accessed = created, written = created; var id = new CBFS_LARGE_INTEGER();
+                fs.OnEnumerateDirectory(fs, info, new CbFsHandleInfo(), enumeration, mask, index, index == 0, ref found, ref name, ref shortName,
+                    ref created, ref accessed, ref written, ref size, ref allocation, ref id, ref attributes);
+                if (!found) break;
+                list.Add((name, size, (attributes & (uint)FileAttributes.Directory) != 0));
+            }
+            fs.OnCloseDirectoryEnumeration(fs, info, enumeration);
+            return list;
+        }
+
+        public CbFsFileInfo Create(string path, bool folder)
+        {
+            var file = new CbFsFileInfo(path);
+            fs.OnCreateFile(fs, path, 0x12019F, folder ? (uint)FileAttributes.Directory : (uint)FileAttributes.Normal, 7, file, new CbFsHandleInfo());
+            return file;
+        }
+
+        public CbFsFileInfo Open(string path)
+        {
+            var file = new CbFsFileInfo(path);
+            fs.OnOpenFile(fs, path, 0x120089, (uint)FileAttributes.Normal, 7, file, new CbFsHandleInfo());
+            return file;
+        }
+
+        public int Write(CbFsFileInfo file, long position, byte[] data)
+        {
+            int written = 0;
+            fs.OnWriteFile(fs, file, position, data, data.Length, ref written);
+            return written;
+        }
+
+        public byte[] Read(CbFsFileInfo file, long position, int count)
+        {
+            var buffer = new byte[count];
+            int read = 0;
+            fs.OnReadFile(fs, file, position, buffer, count, ref read);
+            return buffer.Take(read).ToArray();
+        }
+
+        public void Close(CbFsFileInfo file) { fs.OnCloseFile(fs, file, new CbFsHandleInfo()); }
+
+        public byte[] ReadAll(string path, long position, int count)
+        {
+            CbFsFileInfo file = Open(path);
+            byte[] data = Read(file, position, count);
+            Close(file);
+            return data;
+        }
+
+        public void WriteNew(string path, byte[] data)
+        {
+            CbFsFileInfo file = Create(path, false);
+            Write(file, 0, data);
+            Close(file);
+        }
+
+        // The size GetFileInfo reports, or -1 when the file is reported as not found.
+        public long Size(string path)
+        {
+            bool exists = false; long size = 0, allocation = 0; uint attributes = 0; string shortName = "", realName = "";
+            DateTime created = default(DateTime), accessed = created, written = created; var id = new CBFS_LARGE_INTEGER();
+            fs.OnGetFileInfo(fs, path, ref exists, ref created, ref accessed, ref written, ref size, ref allocation, ref id, ref attributes, ref shortName, ref realName);
+            return exists ? size : -1;
+        }
+
+        public bool IsEmpty(string dir)
+        {
+            bool empty = false;
+            fs.OnIsDirectoryEmpty(fs, new CbFsFileInfo(dir), dir, ref empty);
+            return empty;
+        }
+
+        public bool Delete(string path)
+        {
+            var file = new CbFsFileInfo(path);
+            bool can = false;
+            fs.OnCanFileBeDeleted(fs, file, new CbFsHandleInfo(), ref can);
+            if (can) fs.OnDeleteFile(fs, file);
+            return can;
+        }
+
+        public void Rename(string path, string newPath) { fs.OnRenameOrMoveFile(fs, new CbFsFileInfo(path), newPath); }
+
+        public (long Total, long Free, string Label, uint Id) Volume()
+        {
+            long total = 0, free = 0; string label = ""; uint id = 0;
+            fs.OnGetVolumeSize(fs, ref total, ref free);
+            fs.OnGetVolumeLabel(fs, ref label);
+            fs.OnGetVolumeId(fs, ref id);
+            return (total, free, label, id);
+        }
+    }
+
+    // One Form1 signed in through its login window to the cloud stand-in (demo / demo1234); the
+    // mount stops at the licence check, the registered handlers stay.
+    public class SignedInForm : IDisposable
+    {
+        public readonly Form1 Form;
+        public readonly Drive Drive;
+
+        public SignedInForm()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(bin, "..", "stubs", "shell")) + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\LocalDrive").SetValue("Args", "");
+            Form = new Form1();
+            Form.Show();
+            LocalDriveDriveTests.Get<TextBox>(Form, "userIDTextBox").Text = "demo";
+            LocalDriveDriveTests.Get<TextBox>(Form, "userPasswordTextBox").Text = "demo1234";
+            LocalDriveDriveTests.Get<TextBox>(Form, "serviceURLTB").Text = "sp.portal.example";
+            LocalDriveDriveTests.Get<Button>(Form, "button1").PerformClick();
+            // menuItem1 shows once the token is in, just before the mount the licence refuses.
+            for (int i = 0; i < 600 && !LocalDriveDriveTests.Get<MenuItem>(Form, "menuItem1").Visible; i++) Thread.Sleep(100);
+            Drive = new Drive(Form);
+        }
+
+        public void Dispose() { Form.Dispose(); }
+    }
+
+    // L2-L7: LocalDrive's drive jobs behind the licence check, on the cloud stand-in. Form1 keeps
+    // its token and relay addresses in static fields: classes that start a Form1 share a collection.
+    [Collection("LocalDrive")]
+    public class LocalDriveDriveTests : IClassFixture<SignedInForm>, IDisposable
+    {
+        readonly Drive drive;
+        readonly string dir;
+
+        public LocalDriveDriveTests(SignedInForm signedIn)
+        {
+            drive = signedIn.Drive;
+            dir = "\\MySyncFolder\\" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            drive.List("\\");
+            drive.Create(dir, true);
+        }
+
+        public void Dispose() { drive.Delete(dir); }
+
+        internal static T Get<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        static byte[] Bytes(int count) { return Enumerable.Range(0, count).Select(i => (byte)(i * 7)).ToArray(); }
+
+        [Fact]
+        public void L2_BrowseListsFoldersFilesInfoAndEmptiness()
+        {
+            Assert.Equal(new[] { ("MySyncFolder", 0L, true), ("Family Folder", 0L, true) }, drive.List("\\"));
+            drive.Create(dir + "\\Sub", true);
+            drive.WriteNew(dir + "\\Läuft.txt", Bytes(5));
+            Assert.Equal(new[] { ("Sub", 0L, true), ("Läuft.txt", 5L, false) }, drive.List(dir));
+            Assert.Equal(new[] { ("Läuft.txt", 5L, false) }, drive.List(dir, "*.TXT"));
+            Assert.Equal(5, drive.Size(dir + "\\läuft.txt"));
+            Assert.Equal(-1, drive.Size(dir + "\\missing.txt"));
+            Assert.False(drive.IsEmpty(dir));
+            Assert.True(drive.IsEmpty(dir + "\\Sub"));
+        }
+
+        [Fact]
+        public void L3_ReadReturnsTheBytesAndFromAnOffset()
+        {
+            byte[] data = Bytes(3000);
+            drive.WriteNew(dir + "\\r.bin", data);
+            drive.List(dir);
+            Assert.Equal(data, drive.ReadAll(dir + "\\r.bin", 0, 3000));
+            Assert.Equal(data.Skip(1000).Take(500), drive.ReadAll(dir + "\\r.bin", 1000, 500));
+        }
+
+        [Fact]
+        public void L4_CreatedFolderAndWrittenFilesAreOnTheService()
+        {
+            drive.Create(dir + "\\New", true);
+            drive.WriteNew(dir + "\\New\\w.bin", Bytes(70000));
+            drive.Close(drive.Create(dir + "\\New\\empty.txt", false));
+            Assert.Contains(("New", 0L, true), drive.List(dir));
+            Assert.Equal(new[] { ("empty.txt", 0L, false), ("w.bin", 70000L, false) }, drive.List(dir + "\\New"));
+        }
+
+        [Fact]
+        public void L5_DeleteRemovesAFileAndAFolder()
+        {
+            drive.Create(dir + "\\Gone", true);
+            drive.WriteNew(dir + "\\gone.txt", Bytes(3));
+            drive.List(dir);
+            Assert.True(drive.Delete(dir + "\\gone.txt"));
+            Assert.True(drive.Delete(dir + "\\Gone"));
+            Assert.Empty(drive.List(dir));
+            Assert.Equal(-1, drive.Size(dir + "\\gone.txt"));
+        }
+
+        [Fact]
+        public void L6_RenameAndMoveAFileAndAFolder()
+        {
+            drive.Create(dir + "\\A", true);
+            drive.Create(dir + "\\B", true);
+            drive.WriteNew(dir + "\\f.txt", Bytes(4));
+            drive.List(dir);
+            drive.Rename(dir + "\\f.txt", dir + "\\g.txt");
+            drive.Rename(dir + "\\g.txt", dir + "\\A\\g.txt");
+            drive.Rename(dir + "\\B", dir + "\\C");
+            drive.Rename(dir + "\\C", dir + "\\A\\C");
+            Assert.Equal(new[] { ("A", 0L, true) }, drive.List(dir));
+            Assert.Equal(new[] { ("C", 0L, true), ("g.txt", 4L, false) }, drive.List(dir + "\\A"));
+            Assert.Equal(Bytes(4), drive.ReadAll(dir + "\\A\\g.txt", 0, 4));
+        }
+
+        [Fact]
+        public void L7_VolumeSizeFromGetInfoAndFixedLabelAndId()
+        {
+            drive.WriteNew(dir + "\\v.bin", Bytes(1));
+            var volume = drive.Volume();
+            // 5120 MB package: used (whole MB) + free = capacity, in 512-byte sectors.
+            Assert.Equal(5120L * 1024 * 1024 / 512, volume.Total);
+            Assert.True(volume.Free > 0 && volume.Free < volume.Total);
+            Assert.Equal("HomeCloud Drive", volume.Label);
+            Assert.Equal(0x12345678u, volume.Id);
+        }
+
+        [Fact]
+        public void FitsMaskMatchesWildcardsCaseInsensitively()
+        {
+            Func<string, string, bool> fits = (name, mask) => (bool)typeof(Form1).GetMethod("FitsMask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { name, mask });
+            Assert.True(fits("Report.TXT", "*.txt"));
+            Assert.False(fits("report.txt.bak", "*.txt"));
+            Assert.True(fits("a1.c", "a?.c"));
+            Assert.False(fits("a12.c", "a?.c"));
+            Assert.False(fits("aXtxt", "a.txt"));
+            Assert.True(fits("any name", "*"));
+        }
+
+        [Fact]
+        public void EnumerationContextReadsFoldersFilesAndMask()
+        {
+            Func<string, string> b64 = s => Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
+            string xml = "<browse><status>0</status><scrip>9</scrip>"
+                + "<folder><id>11</id><display>" + b64("Docs") + "</display><attribute><lastaccesstime>1700000000</lastaccesstime></attribute><isencrypted>0</isencrypted></folder>"
+                + "<folder><id>12</id><display>" + b64("Team") + "</display><attribute></attribute><isencrypted>0</isencrypted></folder>"
+                + "<file><id>21</id><display>" + b64("a.txt") + "</display><attribute><lastaccesstime>1700000000</lastaccesstime></attribute><size>42</size><isencrypted>0</isencrypted></file>"
+                + "<file><id>x22</id><display>" + b64("b.doc") + "</display><size>7</size><isencrypted>1</isencrypted></file></browse>";
+            var items = new Hashtable();
+            var all = new Form1.DirectoryEnumerationContext(xml, "*", items, "\\Sync", "10", "12", false);
+            Assert.Equal(new[] { "Docs", "Team", "a.txt", "b.doc" }, all.files.Cast<Form1.FileInformation>().Select(f => f.FileName));
+            Assert.Equal(new[] { 0L, 0L, 42L, 7L }, all.files.Cast<Form1.FileInformation>().Select(f => f.Length));
+            Assert.Equal(FileAttributes.Directory, ((Form1.FileInformation)all.files[0]).Attributes);
+            Assert.Equal(FileAttributes.Normal, ((Form1.FileInformation)all.files[2]).Attributes);
+            // Seconds since 1970 shown in local time; a missing time reads as 2008-05-01.
+            Assert.Equal(new DateTime(1970, 1, 1).AddSeconds(1700000000) + TimeSpan.FromSeconds((int)(DateTime.Now - DateTime.UtcNow).TotalSeconds), ((Form1.FileInformation)all.files[2]).LastWriteTime);
+            Assert.Equal(new DateTime(2008, 5, 1).Date, ((Form1.FileInformation)all.files[1]).LastWriteTime.Date);
+            var team = (Form1.itemStorage)items["\\sync\\team"];
+            var doc = (Form1.itemStorage)items["\\sync\\b.doc"];
+            Assert.True(team.isgroupaware && team.type == "FOLDER" && team.parentFolderid == "10");
+            Assert.True(doc.isReadOnly && doc.size == 7 && doc.isEncrypted == "1");
+            Assert.False(((Form1.itemStorage)items["\\sync\\a.txt"]).isReadOnly);
+
+            items = new Hashtable();
+            var masked = new Form1.DirectoryEnumerationContext(xml, "*.TXT", items, "\\", "10", "", true);
+            Assert.Equal("a.txt", ((Form1.FileInformation)masked.files.Cast<object>().Single()).FileName);
+            Assert.Equal(new[] { "\\a.txt" }, items.Keys.Cast<string>());
+            Assert.True(((Form1.itemStorage)items["\\a.txt"]).isgroupaware);
+        }
+
+        [Fact]
+        public void Status2ClearsTheTokenAndTheNextBrowseGetsANewOne()
+        {
+            FieldInfo token = typeof(Form1).GetField("tokenString", BindingFlags.NonPublic | BindingFlags.Static);
+            drive.WriteNew(dir + "\\kept.txt", Bytes(2));
+            token.SetValue(null, "stale");
+            Assert.True(drive.Delete(dir + "\\kept.txt"));
+            Assert.Equal("", token.GetValue(null));
+            Assert.Equal(new[] { ("kept.txt", 2L, false) }, drive.List(dir));
+            Assert.NotEqual("", token.GetValue(null));
+        }
+    }
+}
