@@ -585,7 +585,7 @@ namespace SelriNex.Utility
                 if (tnl_event.ToString() != null)
                 {              
                     string returnstr = "";
-                    returnstr = returnstr + "call_id " + tnl_event.call_id.ToString() + Environment.NewLine;
+                    returnstr = returnstr + tnl_event.event_code + Environment.NewLine + "call id : " + tnl_event.call_id.ToString() + Environment.NewLine;
                     if (tnl_event.status_code.ToString() == "320001" || tnl_event.status_code.ToString() == "PJLIB_UTIL_ESTUNRESOLVE" || tnl_event.status_code.ToString() == "370004" || tnl_event.status_code.ToString() == "PJNATH_ESTUNTIMEDOUT")//nat over limit
                       {  returnstr = returnstr + "nat__limit" + Environment.NewLine; }
                      if (tnl_event.status_code.ToString() != "60002")//如果不是KA timeout 那就顯示結果送回第一層
