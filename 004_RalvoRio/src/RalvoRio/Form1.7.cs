@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Data.SqlClient;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
 using CallbackFS;
@@ -86,22 +85,12 @@ namespace RalvoRio
         }
 
         // Win32 CreateFile as the callers use it, served by Mono's own file layer (a handle made
-        // outside it is refused by FileStream): the stream stays referenced while its handle
-        // lives; the handle is invalid when the path cannot be opened.
-        private static ConditionalWeakTable<SafeFileHandle, FileStream> openStreams = new ConditionalWeakTable<SafeFileHandle, FileStream>();
-
+        // outside it is refused by FileStream), which opens a directory as well, as Win32 does with
+        // FILE_FLAG_BACKUP_SEMANTICS; the handle is invalid when the path cannot be opened.
         private static SafeFileHandle CreateFile(string fileName, uint desiredAccess, FileShare shareMode, IntPtr securityAttributes, FileMode creationDisposition, uint flagsAndAttributes, IntPtr templateFile)
         {
-            try
-            {
-                FileStream stream = new FileStream(fileName, creationDisposition, (desiredAccess & 0x2) != 0 ? FileAccess.ReadWrite : FileAccess.Read, shareMode);
-                openStreams.Add(stream.SafeFileHandle, stream);
-                return stream.SafeFileHandle;
-            }
-            catch (Exception)
-            {
-                return new SafeFileHandle(new IntPtr(-1), true);
-            }
+            object[] args = { fileName, creationDisposition, (desiredAccess & 0x2) != 0 ? FileAccess.ReadWrite : FileAccess.Read, shareMode, FileOptions.None, null };
+            return new SafeFileHandle((IntPtr)Type.GetType("System.IO.MonoIO").GetMethod("Open", new[] { typeof(string), typeof(FileMode), typeof(FileAccess), typeof(FileShare), typeof(FileOptions), Type.GetType("System.IO.MonoIOError").MakeByRefType() }).Invoke(null, args), true);
         }
     }
 }
