@@ -109,12 +109,14 @@ namespace Tests
             string url = new ApiProxy().autoUpdateURL(new ClientProfile(), ref version);
             byte[] served = new System.Net.WebClient().DownloadData(url);
 
-            Assert.Equal("Failed to update to service.", Download(file, url).First()); // msg_download_success, msg_update
+            Assert.Equal(new[] { "Failed to update to service." }, Download(file, url)); // msg_download_success, msg_update
             Assert.Equal(served, File.ReadAllBytes(file));
+            Assert.True(Until(() => File.Exists(file + ".log"), 20)); // the downloaded setup ran
 
             Assert.Equal(new[] { "" }, Download(file, url + ".missing")); // msg_download_fail
             Assert.Equal(0, new FileInfo(file).Length);
             File.Delete(file);
+            File.Delete(file + ".log");
         }
 
         [Fact]

@@ -15,7 +15,8 @@ a wake) within CLOUD_DEVICE_TIMEOUT seconds (default 20); after that it is aslee
 description names a wake-on-LAN adapter (realtek / intel), else offline (1); a wake brings an
 asleep device up. Auth failures answer 1 on /aae/ and 2 on /member/. Relay and gateway hosts are
 127.0.0.1 for requests on port 50443 (LocalDrive's server mode adds the port), else
-sp.portal.example. The update feed offers CLOUD_UPDATE_VERSION (default 1.0.1.0) to older clients.
+sp.portal.example. The update feed offers CLOUD_UPDATE_VERSION (default 1.0.1.0) to older clients;
+its download is the installer stand-in out/HomeCloudServerSetup.exe (stubs/update).
 """
 import base64, hashlib, json, os, re, secrets, subprocess, time
 import xml.etree.ElementTree as ET
@@ -24,6 +25,7 @@ from xml.sax.saxutils import escape
 S = None
 TIMEOUT = float(os.environ.get('CLOUD_DEVICE_TIMEOUT', '20'))
 UPDATE_VERSION = os.environ.get('CLOUD_UPDATE_VERSION', '1.0.1.0')
+SETUP = os.path.join(os.path.dirname(os.path.abspath(__file__)), '..', '..', 'out', 'HomeCloudServerSetup.exe')
 AES_KEY, DES3_KEY = b'AES_KEY_16_BYTES', b'91DB7AC7EEE34D60828A923D'
 RELAYS = {'relayinfo': '127.0.0.1:5061', 'stuninfo': '127.0.0.1:3478', 'turninfo': '127.0.0.1:3478'}
 
@@ -386,7 +388,8 @@ def register(routes, state):
     def download(req):
         if not req.path.endswith('_%s.exe' % UPDATE_VERSION):
             return 404, b'not found'
-        data = ('HomeCloud server setup %s\n' % UPDATE_VERSION).encode() * 2048
+        with open(SETUP, 'rb') as f:  # the installer stand-in the build makes (stubs/update)
+            data = f.read()
         start = int((re.match(r'bytes=(\d+)-', req.headers.get('Range') or '') or [0, 0])[1])
         if start:
             return 206, data[start:], 'application/octet-stream', {'Content-Range': 'bytes %d-%d/%d' % (start, len(data) - 1, len(data))}
