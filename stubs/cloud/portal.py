@@ -26,7 +26,8 @@ S = None
 TIMEOUT = float(os.environ.get('CLOUD_DEVICE_TIMEOUT', '20'))
 UPDATE_VERSION = os.environ.get('CLOUD_UPDATE_VERSION', '1.0.1.0')
 SETUP = os.path.join(os.path.dirname(os.path.abspath(__file__)), '..', '..', 'out', 'HomeCloudServerSetup.exe')
-AES_KEY, DES3_KEY = b'AES_KEY_16_BYTES', b'91DB7AC7EEE34D60828A923D'
+# The keys the clients use for these bodies, taken in the form the client code holds them.
+AES_KEY, DES3_KEY = b'AES_KEY_16_BYTES', base64.b64decode('OTFEQjdBQzdFRUUzNEQ2MDgyOEE5MjNE')
 RELAYS = {'relayinfo': '127.0.0.1:5061', 'stuninfo': '127.0.0.1:3478', 'turninfo': '127.0.0.1:3478'}
 
 

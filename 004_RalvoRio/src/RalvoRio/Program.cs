@@ -21,7 +21,15 @@ namespace RalvoRio
                 Form1.drivePrefixString = args[3];
                 Form1.commandVolumnLable = args[4];
             }
-            Application.Run(new Form1());
+            Form1 form = new Form1();
+            if (Form1.commandMode)
+            {
+                // Load hides the window this way; set before its handle exists, Mono does not
+                // rebuild the handle inside Load and raise Load a second time.
+                form.ShowInTaskbar = false;
+                form.FormBorderStyle = FormBorderStyle.SizableToolWindow;
+            }
+            Application.Run(form);
         }
     }
 }
