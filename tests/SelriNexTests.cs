@@ -191,10 +191,12 @@ namespace Tests
             Assert.Equal("1.0.1.0", version);
             var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "asushomecloud");
             Directory.CreateDirectory(folder);
-            File.Delete(Path.Combine(folder, "tempfilepath.exe"));
+            string setup = Path.Combine(folder, "tempfilepath.exe");
+            File.Delete(setup + ".log");
             Answer("Yes");
-            api.autoUpdate(cp);   // downloads, then starts the file (Mono refuses a file without the execute bit)
-            Assert.StartsWith("HomeCloud server setup 1.0.1.0", File.ReadAllText(Path.Combine(folder, "tempfilepath.exe")));
+            Assert.DoesNotContain("Fail", api.autoUpdate(cp));   // downloads the installer stand-in, then starts it
+            for (int i = 0; i < 100 && !File.Exists(setup + ".log"); i++) Thread.Sleep(200);
+            Assert.Contains("setup ran", File.ReadAllText(setup + ".log"));
         }
 
         [Fact]
