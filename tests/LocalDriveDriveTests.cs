@@ -155,11 +155,13 @@ namespace Tests
     public class LocalDriveDriveTests : IClassFixture<SignedInForm>, IDisposable
     {
         readonly Drive drive;
+        readonly Form1 form;
         readonly string dir;
 
         public LocalDriveDriveTests(SignedInForm signedIn)
         {
             drive = signedIn.Drive;
+            form = signedIn.Form;
             dir = "\\MySyncFolder\\" + Guid.NewGuid().ToString("N").Substring(0, 8);
             drive.List("\\");
             drive.Create(dir, true);
@@ -218,6 +220,16 @@ namespace Tests
             Assert.True(drive.Delete(dir + "\\Gone"));
             Assert.Empty(drive.List(dir));
             Assert.Equal(-1, drive.Size(dir + "\\gone.txt"));
+            // A sibling whose name begins with the deleted folder's stays, and so does the free space.
+            drive.Create(dir + "\\Trip", true);
+            drive.WriteNew(dir + "\\Trip2.txt", Bytes(3));
+            drive.List(dir);
+            long free = Get<long>(form, "freeSpace");
+            Assert.True(drive.Delete(dir + "\\Trip"));
+            Assert.Equal(3, drive.Size(dir + "\\Trip2.txt"));
+            Assert.Equal(free, Get<long>(form, "freeSpace"));
+            // A path the drive has no entry for is answered as not found.
+            Assert.True(drive.Delete(dir + "\\never.txt"));
         }
 
         [Fact]
@@ -226,11 +238,16 @@ namespace Tests
             drive.Create(dir + "\\A", true);
             drive.Create(dir + "\\B", true);
             drive.WriteNew(dir + "\\f.txt", Bytes(4));
+            drive.WriteNew(dir + "\\B\\x.txt", Bytes(2));
             drive.List(dir);
             drive.Rename(dir + "\\f.txt", dir + "\\g.txt");
             drive.Rename(dir + "\\g.txt", dir + "\\A\\g.txt");
             drive.Rename(dir + "\\B", dir + "\\C");
+            drive.List(dir + "\\C");
             drive.Rename(dir + "\\C", dir + "\\A\\C");
+            // The moved folder's contents keep their own entries under the new path.
+            Assert.Equal(2, drive.Size(dir + "\\A\\C\\x.txt"));
+            Assert.Equal(new[] { ("x.txt", 2L, false) }, drive.List(dir + "\\A\\C"));
             Assert.Equal(new[] { ("A", 0L, true) }, drive.List(dir));
             Assert.Equal(new[] { ("C", 0L, true), ("g.txt", 4L, false) }, drive.List(dir + "\\A"));
             Assert.Equal(Bytes(4), drive.ReadAll(dir + "\\A\\g.txt", 0, 4));

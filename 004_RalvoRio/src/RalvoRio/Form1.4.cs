@@ -238,7 +238,7 @@ namespace RalvoRio
             itemStorage tempItem = (itemStorage)itemList[fileName.ToLower()];
 
             RalvoRio.Obsaza.Utility.log.writeLog(System.DateTime.Now + " CbFsDeleteFile :" + fileName);
-            if (tempItem.type == "FOLDER")
+            if (tempItem != null && tempItem.type == "FOLDER")
             {
                 string mFolderPath = fileName;
                 // For "\a\b" the parent is "\a", and for "\a" it is "\".
@@ -349,9 +349,9 @@ namespace RalvoRio
                             mkey = (string)obj;
                             try
                             {
-                                // Every key that starts with the folder's lowercased path is
-                                // removed, and each removed size is added back to freeSpace.
-                                if (mkey.StartsWith(fileName.ToLower()))
+                                // The folder's key and every key under it are removed, and each
+                                // removed size is added back to freeSpace.
+                                if (mkey == fileName.ToLower() || mkey.StartsWith(fileName.ToLower() + "\\"))
                                 {
                                     tempItem = (itemStorage)itemList[mkey.ToLower()];
                                     freeSpace = freeSpace + tempItem.size;
@@ -944,14 +944,15 @@ namespace RalvoRio
                     }
                     
                     // itemList is changed inside the loop, so its keys are copied to an array
-                    // first. Every key that starts with the source path is re-added under the
-                    // destination path. A key that already exists at the destination is replaced.
+                    // first. The source key and every key under it are re-added, each with its own
+                    // entry, under the destination path. A key that already exists at the
+                    // destination is replaced.
                     object[] keys = new object[itemList.Keys.Count];
                     itemList.Keys.CopyTo(keys, 0);
                     foreach (object obj in keys)
                     {
                         string mKey = (string)obj;
-                        if (mKey.StartsWith(srcFileName.ToLower()))
+                        if (mKey == srcFileName.ToLower() || mKey.StartsWith(srcFileName.ToLower() + "\\"))
                         {
                             string newKey = mKey;
                             newKey = newKey.Replace(srcFileName.ToLower(), dstFileName.ToLower());
@@ -959,7 +960,7 @@ namespace RalvoRio
                             {
                                 itemList.Remove(newKey.ToLower());
                             }
-                            itemList.Add(newKey.ToLower(), tempItem);
+                            itemList.Add(newKey.ToLower(), itemList[mKey]);
                             itemList.Remove(mKey.ToLower());
                         }
 
