@@ -47,6 +47,8 @@ namespace Tests
             Process server = Process.Start(start);
             Func<string, string> read = dir => Directory.Exists(home + dir) ? string.Concat(Directory.GetFiles(home + dir, "*.log").Select(File.ReadAllText)) : "";
             Func<string> log = () => read("/.local/share/asushomecloud");
+            var api = new ApiProxy();
+            SelriNex.HomeCloudAPI member = null;
             try
             {
                 Assert.True(Until(() => log().Contains("run localdrive 1 id = ") && log().Contains("NATNL_TNL_EVENT_REG_OK")), log());
@@ -56,6 +58,16 @@ namespace Tests
                 Assert.True(Until(() => read("/.config/localdrive").Contains("Connect to MySyncFolder (demo)")));
                 Assert.True(Process.GetProcessesByName("LocalDrive").Length > 0, read("/.config/localdrive"));
                 Assert.False(server.HasExited);
+                // it keeps its device up, and a member of demo's area reaches it through its tunnel
+                Assert.True(Until(() => log().Contains("[ KeepAlive ]" + Environment.NewLine + "Success")), log());
+                var demo = new ClientProfile { asusid = "demo", password = "demo1234", registUserID = "m" + Guid.NewGuid().ToString("N").Substring(0, 10), registUserPW = "Other1" };
+                api.newregister(demo);
+                api.listattachablearea(demo);
+                demo.inviteeuserid = demo.registUserID;
+                Assert.Contains("Success", api.invitetoattachablearea(demo));
+                member = new SelriNex.HomeCloudAPI(demo.registUserID, "Other1", "", "");
+                Assert.True(Until(() => member.reConnect() == 1), member.natState);
+                Assert.True(Until(() => api.listprofile(member.clientProfile).Contains(":" + member.clientProfile.NewGetdeviceidClient + "</iceinfo>")));
             }
             finally
             {
@@ -63,6 +75,10 @@ namespace Tests
                 KillLocalDrive();
                 Directory.Delete(home, true);
             }
+            // once the server has stopped, the member's calls no longer reach it
+            member.reset();
+            Assert.True(Until(() => member.natState == "makecall fail" || member.reConnect() == 1));
+            Assert.Equal("makecall fail", member.natState);
         }
 
         [Fact]
@@ -74,7 +90,7 @@ namespace Tests
             File.Delete(ini);
             try
             {
-                Program.WakeOn();
+                Assert.Equal("intel", Program.WakeOn());
                 string[] lines = File.ReadAllLines(ini);
                 Assert.Equal("[IntelWakeInfo]", lines[0]);
                 Assert.Contains("wakeUri=https://wake.example/hb", lines);

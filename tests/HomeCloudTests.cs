@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using HomeBox_Server;
 using SelriNex;
 using SelriNex.API;
 using SelriNex.Data;
@@ -9,10 +10,12 @@ using Xunit;
 namespace Tests
 {
     /// <summary>HomeCloudAPI (H1, H2): the client's sign-in against the cloud stand-in, and reConnect
-    /// over the tunnel stand-in (libasusnatnlnc.so), whose setting file asks it for the events of H2.</summary>
-    public class HomeCloudTests
+    /// over the tunnel stand-in (libasusnatnlnc.so), whose setting file asks it for the events of H2,
+    /// to a host whose server tunnel HomeBox_Server's own StartTunnel registered.</summary>
+    public class HomeCloudTests : IDisposable
     {
         readonly ApiProxy api = new ApiProxy();
+        natform tunnel;
         static readonly string events = Path.Combine(Environment.GetEnvironmentVariable("NATNL_STUB_DIR") ?? "/tmp", "asusnatnlnc.events");
 
         ClientProfile Account(string password)
@@ -24,7 +27,8 @@ namespace Tests
             return cp;
         }
 
-        // a member (password Other1) of an area whose realtek host signed in just now, or never did
+        // a member (password Other1) of an area whose realtek host signed in just now and started its
+        // server tunnel, or never did
         string Member(bool hostSignedIn)
         {
             var host = Account("Secret1");
@@ -34,9 +38,15 @@ namespace Tests
             else host.NewGetdeviceid = "gone" + Guid.NewGuid().ToString("N");
             api.initattachablearea(host);
             api.updateprofile(host);
+            if (hostSignedIn) tunnel = Program.StartTunnel(host);
             host.inviteeuserid = Account("Other1").asusid;
             Assert.Contains("Success", api.invitetoattachablearea(host));
             return host.inviteeuserid;
+        }
+
+        public void Dispose()
+        {
+            if (tunnel != null) tunnel.Call_natnl_lib_deinit();
         }
 
         static int Poll(HomeCloudAPI hc, int want)

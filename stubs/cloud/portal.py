@@ -297,7 +297,7 @@ def register(routes, state):
         aid = 'AA' + secrets.token_hex(6)
         S.areas[aid] = {'id': aid, 'owner': uid, 'members': [uid], 'accesscode': secrets.token_hex(8),
                         'areaguid': f['deviceid'], 'name': f.get('attachableareaname', ''),
-                        'dmhost': f.get('devicemanagerhost') or host(req, ':50443')}
+                        'dmhost': f.get('devicemanagerhost', '')}
         return '0', el('attachableareaid', aid)
 
     @route(routes, '/member/listattachablearea/', 'listattachablearea', '999')

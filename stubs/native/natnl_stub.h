@@ -8,21 +8,25 @@
  *   natnl_lib_init    INIT_OK when the config names a device and a SIP server, else INIT_FAILED
  *                     (also when already initialised); then (use_stun) NAT_TYPE_DETECTED with
  *                     this machine's address (as public address) and MAC
- *   natnl_make_call   MAKECALL_OK for a callee with a port pair (remote device id in para_info.ri),
- *                     else MAKECALL_FAILED; a registered callee is told through <dir>/natnl-<id>.calls
- *   natnl_reg_device  REG_OK; the device (registered until deinit) then gets MAKECALL_OK (remote
- *                     device id = the caller's) for each call any process makes to it
+ *   natnl_make_call   MAKECALL_OK for a callee with a port pair that a running process has
+ *                     registered (remote device id in para_info.ri), told through <dir>/natnl-<id>.calls;
+ *                     MAKECALL_FAILED 480 for any other callee, 400 without callee or port
+ *   natnl_reg_device  REG_OK; the device (registered until deinit or its process ends: it holds a
+ *                     lock on its .calls file) then gets MAKECALL_OK (remote device id = the
+ *                     caller's) for each call any process makes to it
  *   natnl_hangup_call HANGUP_OK / HANGUP_FAILED; natnl_lib_deinit DEINIT_OK
  *   IP_CHANGED when this machine's address changes while initialised.
  * Setting: <dir>/<NATNL_LIB>.events (dir = $NATNL_STUB_DIR, default /tmp), re-read when relevant;
- * words: natlimit (NAT_TYPE_DETECTED with status PJNATH_ESTUNTIMEDOUT), offline (make call fails
- * with 480 Temporarily Unavailable), katimeout (an open call gets KA_TIMEOUT, status 60002),
+ * words: natlimit (NAT_TYPE_DETECTED with status PJNATH_ESTUNTIMEDOUT), katimeout (an open call
+ * gets KA_TIMEOUT, status 60002),
  * ipchanged (IP_CHANGED); katimeout and ipchanged are taken out of the file when raised. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <unistd.h>
 #include <pthread.h>
+#include <fcntl.h>
+#include <sys/file.h>
 #include <ifaddrs.h>
 #include <net/if.h>
 #include <netinet/in.h>
@@ -70,7 +74,7 @@ enum { SC_BAD_REQUEST = 400, SC_TEMPORARILY_UNAVAILABLE = 480, SC_CALL_TSX_DOES_
 struct qev { natnl_tnl_event ev; natnl_e_cb cb; struct qev *next; };
 static pthread_mutex_t mu = PTHREAD_MUTEX_INITIALIZER;
 static struct qev *head, *tail;
-static int started, delivering, inited, registered, use_stun, use_turn, max_calls, ncalls, next_call = 1;
+static int started, delivering, inited, registered, regfd = -1, use_stun, use_turn, max_calls, ncalls, next_call = 1;
 static int calls[MAXC], ports[4];
 static long seen; /* how much of this device's .calls file has been taken */
 static char device[128], local_ip[64], mac[32];
@@ -139,6 +143,16 @@ static void push(int code, int status, const char *text, int call_id, const char
 }
 
 static void calls_file(char *path, const char *id) { snprintf(path, 512, "%s/natnl-%s.calls", dir(), id); }
+
+/* Whether a running process holds the registration lock on this .calls file. */
+static int is_registered(const char *path)
+{
+    int fd = open(path, O_RDONLY | O_CLOEXEC), held;
+    if (fd < 0) return 0;
+    held = flock(fd, LOCK_SH | LOCK_NB) != 0;
+    close(fd);
+    return held;
+}
 
 static int find_call(int id) { int i; for (i = 0; i < ncalls; i++) if (calls[i] == id) return i; return -1; }
 
@@ -235,7 +249,7 @@ API int natnl_lib_deinit(void)
     char path[512];
     pthread_mutex_lock(&mu);
     if (!inited) { pthread_mutex_unlock(&mu); return SC_NOT_INITED; }
-    if (registered) { calls_file(path, device); unlink(path); }
+    if (registered) { calls_file(path, device); unlink(path); close(regfd); regfd = -1; }
     inited = 0; registered = 0; ncalls = 0;
     push(DEINIT_OK, 0, "deinit ok", -1, 0, 0);
     pthread_mutex_unlock(&mu);
@@ -246,11 +260,12 @@ API int natnl_reg_device(void)
 {
     char path[512];
     int r = 0;
-    FILE *f;
     pthread_mutex_lock(&mu);
     calls_file(path, device);
     if (!inited) r = SC_NOT_INITED;
-    else if (!registered && (strchr(device, '/') || !(f = fopen(path, "w")) || fclose(f))) {
+    else if (!registered && (strchr(device, '/') || (regfd = open(path, O_WRONLY | O_CREAT | O_CLOEXEC, 0666)) < 0
+                             || flock(regfd, LOCK_EX | LOCK_NB) || ftruncate(regfd, 0))) {
+        if (regfd >= 0) { close(regfd); regfd = -1; }
         r = SC_BAD_REQUEST; push(REG_FAILED, r, "cannot register", -1, 0, 0);
     }
     else { if (!registered) seen = 0; registered = 1; push(REG_OK, 0, "registered", -1, 0, 0); }
@@ -268,12 +283,11 @@ API int natnl_make_call(const char *device_id, int srv_port_count, lrport_cfg *l
     *call_id = next_call++;
     if (!device_id || !device_id[0] || strchr(device_id, '/') || srv_port_count < 1 || !lr_port[0].Lport[0])
         push(MAKECALL_FAILED, SC_BAD_REQUEST, "no callee or port", *call_id, device_id, user_id);
-    else if (requested("offline", 0))
-        push(MAKECALL_FAILED, SC_TEMPORARILY_UNAVAILABLE, "callee offline", *call_id, device_id, user_id);
+    else if (calls_file(path, device_id), !is_registered(path) || !(f = fopen(path, "a")))
+        push(MAKECALL_FAILED, SC_TEMPORARILY_UNAVAILABLE, "callee not registered", *call_id, device_id, user_id);
     else {
         calls[ncalls++] = *call_id;
-        calls_file(path, device_id);
-        if (!access(path, F_OK) && (f = fopen(path, "a"))) { fprintf(f, "%s %s\n", device, user_id && user_id[0] ? user_id : "-"); fclose(f); }
+        fprintf(f, "%s %s\n", device, user_id && user_id[0] ? user_id : "-"); fclose(f);
         push(MAKECALL_OK, 0, "call made", *call_id, device_id, user_id);
     }
     pthread_mutex_unlock(&mu);
