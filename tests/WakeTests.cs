@@ -89,6 +89,11 @@ namespace Tests
             Assert.Equal(new[] { "init", "destroy" }, Told("driver.txt"));
             Assert.Equal(new[] { "Enable 1.0", "Busy=No", "Disable" }, Told("agentlog.txt"));
             Assert.Equal(BriveriaWoWReturnCode.WoW_FAIL, wol.EnableWoW(WoWSupportedNICType.INTEL, out info));
+            // The same instance starts again and lists its adapters anew.
+            wol.InitWoW();
+            wol.EnableWoW(WoWSupportedNICType.REALTEK, out info);
+            Assert.Equal(BriveriaWoWReturnCode.WoW_OK, wol.SetWoWInfoToNiC());
+            Assert.Equal("allow " + Ids, Told("driver.txt")[4]);
         }
 
         [Fact]

@@ -76,10 +76,11 @@ namespace LanvaBex
                     
                     // FileMode.Append creates the file if it does not exist and positions writes
                     // at its end.
-                    FileStream Fs = new FileStream(filePath, FileMode.Append); //No need to consider with more than 2 processes, just append data.
-                    byte[] Info_Buffer = System.Text.Encoding.Default.GetBytes(write_stream);
-                    Fs.Write(Info_Buffer, 0, Info_Buffer.Length);
-                    Fs.Close();
+                    using (FileStream Fs = new FileStream(filePath, FileMode.Append)) //No need to consider with more than 2 processes, just append data.
+                    {
+                        byte[] Info_Buffer = System.Text.Encoding.Default.GetBytes(write_stream);
+                        Fs.Write(Info_Buffer, 0, Info_Buffer.Length);
+                    }
                 }
                 catch (Exception e)
                 {

@@ -132,12 +132,10 @@ namespace LanvaBex
         {
             try
             {
-                // After this the list is null, so Realtek paths that use m_NiCList will throw
-                // until a new instance is made.
+                // The list is emptied; GetSupportWoWNiCList fills it again on the next Realtek call.
                 if (m_NiCList != null)
                 {
                     m_NiCList.Clear();
-                    m_NiCList = null;
                 }
 
                 CRtkWoWFunc.GetInstance().RtkWoWDestroy();
@@ -255,9 +253,7 @@ namespace LanvaBex
             catch (Exception)
             {
                 CAssistFunc.GetInstance().WriteLog("[CheckSupportWoW] Realtek Exception");
-                // An exception from either vendor probe ends the check with NONE, even if the
-                // other vendor would report support.
-                return WoWSupportedNICType.NONE;
+                // A failed probe counts as no support from that vendor; the other is still asked.
             }
 
             try
@@ -268,7 +264,6 @@ namespace LanvaBex
             catch (Exception)
             {
                 CAssistFunc.GetInstance().WriteLog("[CheckSupportWoW] Intel Exception");
-                return WoWSupportedNICType.NONE;
             }
 
             // Intel takes priority when both vendors are present; ALL_SUPPORT is never returned
