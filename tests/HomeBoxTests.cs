@@ -82,6 +82,30 @@ namespace Tests
         }
 
         [Fact]
+        public void StartKeepsRunningWhenLocalDriveCannotStart()
+        {
+            InstallLocalDrive();
+            string exe = "/Program Files (x86)/BRIVERIA/LocalDrive/LocalDrive.exe", home = Path.Combine(Path.GetTempPath(), "hb-" + Guid.NewGuid().ToString("N"));
+            Process.Start("chmod", "-x '" + exe + "'").WaitForExit(); // there, but not to be run
+            var start = new ProcessStartInfo("mono", "HomeBox_Server.exe demo demo1234") { UseShellExecute = false };
+            start.EnvironmentVariables["HOME"] = home;
+            Process server = Process.Start(start);
+            Func<string> log = () => Directory.Exists(home + "/.local/share/asushomecloud") ? string.Concat(Directory.GetFiles(home + "/.local/share/asushomecloud", "*.log").Select(File.ReadAllText)) : "";
+            try
+            {
+                Assert.True(Until(() => log().Contains("Can run localdrive 1")), log());
+                Thread.Sleep(2000);
+                Assert.False(server.HasExited);
+            }
+            finally
+            {
+                if (!server.HasExited) server.Kill();
+                InstallLocalDrive();
+                Directory.Delete(home, true);
+            }
+        }
+
+        [Fact]
         public void WakeOnWritesIntelWakeInfo()
         {
             string agent = Path.GetTempFileName(), ini = Path.Combine(Directory.GetCurrentDirectory(), "IntelWakeInfo.ini");

@@ -42,29 +42,37 @@ namespace HomeBox_Server
                         {
 
 
-                            while (isrun)
+                            try
                             {
-                                Process Process1 = new Process();
-
-
-                                System.Threading.Thread.Sleep(1000);
-                                log.WriteLog("Can not run localdrive");
-                                log.WriteLog("C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\LocalDrive.exe" + " " + uid + " " + "********" + " 1 z " + " " + "BRIVERIAHomeCloud");
-                                if (cp.CanRunLocalDrive == true)
+                                while (isrun)
                                 {
-                                    log.WriteLog("Can run localdrive 1");
+                                    Process Process1 = new Process();
 
-                                    Process1.StartInfo.UseShellExecute = true;
 
-                                    Process1.StartInfo.FileName = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
-                                    Process1.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
-                                    Process1.StartInfo.CreateNoWindow = false;
-                                    Process1.StartInfo.WorkingDirectory = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\";
-                                    Process1.Start();
-                                    log.WriteLog("run localdrive 1 id = " + Process1.Id);
-                                    System.Threading.Thread.Sleep(7000);
-                                    isrun = false;
+                                    System.Threading.Thread.Sleep(1000);
+                                    log.WriteLog("Can not run localdrive");
+                                    log.WriteLog("C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\LocalDrive.exe" + " " + uid + " " + "********" + " 1 z " + " " + "BRIVERIAHomeCloud");
+                                    if (cp.CanRunLocalDrive == true)
+                                    {
+                                        log.WriteLog("Can run localdrive 1");
+
+                                        Process1.StartInfo.UseShellExecute = true;
+
+                                        Process1.StartInfo.FileName = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
+                                        Process1.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
+                                        Process1.StartInfo.CreateNoWindow = false;
+                                        Process1.StartInfo.WorkingDirectory = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\";
+                                        Process1.Start();
+                                        log.WriteLog("run localdrive 1 id = " + Process1.Id);
+                                        System.Threading.Thread.Sleep(7000);
+                                        isrun = false;
+                                    }
+                                    Process1.Dispose();
                                 }
+                            }
+                            catch (Exception ex)
+                            {
+                                log.WriteLog(ex.ToString());
                             }
 
 
@@ -76,28 +84,36 @@ namespace HomeBox_Server
                         bool isrun = true;
                         System.Threading.ThreadPool.QueueUserWorkItem(delegate
                         {
-                            while (isrun)
+                            try
                             {
-                                Process Process1 = new Process();
-
-                                System.Threading.Thread.Sleep(1000);
-
-                                log.WriteLog("Can not run localdrive");
-                                log.WriteLog("C:\\Program Files\\BRIVERIA\\LocalDrive\\LocalDrive.exe" + " " + uid + " " + "********" + " 1 z " + " " + "BRIVERIAHomeCloud");
-                                if (cp.CanRunLocalDrive == true)
+                                while (isrun)
                                 {
-                                    log.WriteLog("Can run localdrive 1");
-                                    Process1.StartInfo.UseShellExecute = true;
-                                    Process1.StartInfo.FileName = "C:\\Program Files\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
-                                    Process1.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
-                                    Process1.StartInfo.CreateNoWindow = false;
-                                    Process1.StartInfo.WorkingDirectory = "C:\\Program Files\\BRIVERIA\\LocalDrive\\";
-                                    Process1.Start();
-                                    Process1.StartInfo.UserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
-                                    log.WriteLog("run localdrive 1 id = " + Process1.Id);
-                                    System.Threading.Thread.Sleep(7000);
-                                    isrun = false;
+                                    Process Process1 = new Process();
+
+                                    System.Threading.Thread.Sleep(1000);
+
+                                    log.WriteLog("Can not run localdrive");
+                                    log.WriteLog("C:\\Program Files\\BRIVERIA\\LocalDrive\\LocalDrive.exe" + " " + uid + " " + "********" + " 1 z " + " " + "BRIVERIAHomeCloud");
+                                    if (cp.CanRunLocalDrive == true)
+                                    {
+                                        log.WriteLog("Can run localdrive 1");
+                                        Process1.StartInfo.UseShellExecute = true;
+                                        Process1.StartInfo.FileName = "C:\\Program Files\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
+                                        Process1.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
+                                        Process1.StartInfo.CreateNoWindow = false;
+                                        Process1.StartInfo.WorkingDirectory = "C:\\Program Files\\BRIVERIA\\LocalDrive\\";
+                                        Process1.Start();
+                                        Process1.StartInfo.UserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
+                                        log.WriteLog("run localdrive 1 id = " + Process1.Id);
+                                        System.Threading.Thread.Sleep(7000);
+                                        isrun = false;
+                                    }
+                                    Process1.Dispose();
                                 }
+                            }
+                            catch (Exception ex)
+                            {
+                                log.WriteLog(ex.ToString());
                             }
                         });
                     }
@@ -127,29 +143,37 @@ namespace HomeBox_Server
                         {
 
 
-                            while (isrun)
+                            try
                             {
-                                Process Process1 = new Process();
-
-
-                                System.Threading.Thread.Sleep(1000);
-                                log.WriteLog("Can not run localdrive");
-                                log.WriteLog("C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\LocalDrive.exe" + " " + uid + " " + "********" + " 1 z " + " " + "BRIVERIAHomeCloud");
-                                if (cp.CanRunLocalDrive == true)
+                                while (isrun)
                                 {
-                                    log.WriteLog("Can run localdrive 1");
+                                    Process Process1 = new Process();
 
-                                    Process1.StartInfo.UseShellExecute = true;
 
-                                    Process1.StartInfo.FileName = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
-                                    Process1.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
-                                    Process1.StartInfo.CreateNoWindow = false;
-                                    Process1.StartInfo.WorkingDirectory = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\";
-                                    Process1.Start();
-                                    log.WriteLog("run localdrive 1 id = " + Process1.Id);
-                                    System.Threading.Thread.Sleep(7000);
-                                    isrun = false;
+                                    System.Threading.Thread.Sleep(1000);
+                                    log.WriteLog("Can not run localdrive");
+                                    log.WriteLog("C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\LocalDrive.exe" + " " + uid + " " + "********" + " 1 z " + " " + "BRIVERIAHomeCloud");
+                                    if (cp.CanRunLocalDrive == true)
+                                    {
+                                        log.WriteLog("Can run localdrive 1");
+
+                                        Process1.StartInfo.UseShellExecute = true;
+
+                                        Process1.StartInfo.FileName = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
+                                        Process1.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
+                                        Process1.StartInfo.CreateNoWindow = false;
+                                        Process1.StartInfo.WorkingDirectory = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\";
+                                        Process1.Start();
+                                        log.WriteLog("run localdrive 1 id = " + Process1.Id);
+                                        System.Threading.Thread.Sleep(7000);
+                                        isrun = false;
+                                    }
+                                    Process1.Dispose();
                                 }
+                            }
+                            catch (Exception ex)
+                            {
+                                log.WriteLog(ex.ToString());
                             }
 
 
@@ -161,28 +185,36 @@ namespace HomeBox_Server
                         bool isrun = true;
                         System.Threading.ThreadPool.QueueUserWorkItem(delegate
                         {
-                            while (isrun)
+                            try
                             {
-                                Process Process1 = new Process();
-
-                                System.Threading.Thread.Sleep(1000);
-
-                                log.WriteLog("Can not run localdrive");
-                                log.WriteLog("C:\\Program Files\\BRIVERIA\\LocalDrive\\LocalDrive.exe" + " " + uid + " " + "********" + " 1 z " + " " + "BRIVERIAHomeCloud");
-                                if (cp.CanRunLocalDrive == true)
+                                while (isrun)
                                 {
-                                    log.WriteLog("Can run localdrive 1");
-                                    Process1.StartInfo.UseShellExecute = true;
-                                    Process1.StartInfo.FileName = "C:\\Program Files\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
-                                    Process1.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
-                                    Process1.StartInfo.CreateNoWindow = false;
-                                    Process1.StartInfo.WorkingDirectory = "C:\\Program Files\\BRIVERIA\\LocalDrive\\";
-                                    Process1.Start();
-                                    Process1.StartInfo.UserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
-                                    log.WriteLog("run localdrive 1 id = " + Process1.Id);
-                                    System.Threading.Thread.Sleep(7000);
-                                    isrun = false;
+                                    Process Process1 = new Process();
+
+                                    System.Threading.Thread.Sleep(1000);
+
+                                    log.WriteLog("Can not run localdrive");
+                                    log.WriteLog("C:\\Program Files\\BRIVERIA\\LocalDrive\\LocalDrive.exe" + " " + uid + " " + "********" + " 1 z " + " " + "BRIVERIAHomeCloud");
+                                    if (cp.CanRunLocalDrive == true)
+                                    {
+                                        log.WriteLog("Can run localdrive 1");
+                                        Process1.StartInfo.UseShellExecute = true;
+                                        Process1.StartInfo.FileName = "C:\\Program Files\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
+                                        Process1.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
+                                        Process1.StartInfo.CreateNoWindow = false;
+                                        Process1.StartInfo.WorkingDirectory = "C:\\Program Files\\BRIVERIA\\LocalDrive\\";
+                                        Process1.Start();
+                                        Process1.StartInfo.UserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
+                                        log.WriteLog("run localdrive 1 id = " + Process1.Id);
+                                        System.Threading.Thread.Sleep(7000);
+                                        isrun = false;
+                                    }
+                                    Process1.Dispose();
                                 }
+                            }
+                            catch (Exception ex)
+                            {
+                                log.WriteLog(ex.ToString());
                             }
                         });
                     }
