@@ -186,6 +186,17 @@ namespace Tests
         }
 
         [Fact]
+        public void NatformInitsWithTheConfigAlone()
+        {
+            var nat = new natform { cp = new ClientProfile() };
+            nat.natnalStateEvent += state => { };
+            nat.setConfig(new List<string> { "--device-id;S4" + Guid.NewGuid().ToString("N"), "--device-pwd;ticket" });
+            nat.natinit(); // two user ports, none given
+            Assert.Equal("Success", nat.Call_natnl_reg_device());
+            Assert.Equal("Success" + Environment.NewLine, nat.Call_natnl_lib_deinit());
+        }
+
+        [Fact]
         public void ListBoxesPaintTheSelectedRowOnBlue()
         {
             foreach (ListBox box in new ListBox[] { new TransParentListBox(), new TransParentListBox2() })

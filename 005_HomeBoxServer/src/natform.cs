@@ -33,10 +33,10 @@ namespace HomeBox_Server
             public System.String[] STUN_SRV;
             public int UPNP_FLAG;
             public int USER_PORT_CNT;
-            public System.String[] LOCAL_DATA ;
-            public System.String[] EXTERNAL_DATA;
-            public System.String[] LOCAL_CTL;
-            public System.String[] EXTERNAL_CTL;
+            public System.String[] LOCAL_DATA = new System.String[MAX_USER_PORT_COUNT];
+            public System.String[] EXTERNAL_DATA = new System.String[MAX_USER_PORT_COUNT];
+            public System.String[] LOCAL_CTL = new System.String[MAX_USER_PORT_COUNT];
+            public System.String[] EXTERNAL_CTL = new System.String[MAX_USER_PORT_COUNT];
 
         }
         public CfgDataInits CfgDataInit = new CfgDataInits();
@@ -472,6 +472,7 @@ namespace HomeBox_Server
             FileVersionInfo dllVersion = FileVersionInfo.GetVersionInfo(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\asusnatnln.dll");
             strMsg += "asusnatnln.dll version = " + dllVersion.FileVersion.ToString() + System.Environment.NewLine;
             int i = doinit(natcfg);
+            strMsg += "natnl_lib_init " + (i == 0 ? "Success" : "Fail " + (natnl_status_code)i) + System.Environment.NewLine;
             return strMsg;
         }
             public int doinit(natnl_config natcfg)
