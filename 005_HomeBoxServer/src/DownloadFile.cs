@@ -74,18 +74,20 @@ namespace HomeBox_Server
                 flag = true;
             }
 
-            FileStream fs = new FileStream(strFileName, FileMode.Create);
+            FileStream fs = null;
+            HttpWebResponse httpWebResponse = null;
 
             startPos = 0;
             if (!flag)
             {
                 try
                 {
+                    fs = new FileStream(strFileName, FileMode.Create);
                     HttpWebRequest httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(strUrl);
                     if (downByte > 0) httpWebRequest.AddRange(downByte);
-                    HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                    httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                     FileLength = httpWebResponse.ContentLength;
-                    progressBar1.Maximum = (int)FileLength;
+                    progressBar1.Maximum = (int)Math.Min(Math.Max(FileLength, 0), int.MaxValue);
                     Stream httpFileStream = httpWebResponse.GetResponseStream();
                     byte[] by = new byte[1024];
                     if (fileLength <= 0) fileLength += startPos;
@@ -95,7 +97,7 @@ namespace HomeBox_Server
                     {
                         fs.Write(by, 0, downByte);
                         fileLength += downByte;
-                        progressBar1.Value = (int)fileLength;
+                        progressBar1.Value = (int)Math.Min(fileLength, progressBar1.Maximum);
 
 
                         label1.Text = SelriNex.Utility.Drives.CountSize(fileLength) + " / " + fsl;
@@ -120,7 +122,8 @@ namespace HomeBox_Server
                         MessageBox.Show(Strings.Strings.msg_download_fail);
                     }
 
-                    fs.Close();
+                    if (fs != null) fs.Close();
+                    if (httpWebResponse != null) httpWebResponse.Close();
                     Thread.Sleep(500);
 
                 }
