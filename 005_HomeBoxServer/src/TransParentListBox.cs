@@ -48,7 +48,9 @@ namespace HomeBox_Server
                 format.Alignment = StringAlignment.Center;
                 format.LineAlignment = StringAlignment.Center;
                 e.Graphics.DrawString(this.GetItemText(Items[this.SelectedIndex]),
-                    this.Font, new SolidBrush(Color.White), GetItemRectangle(SelectedIndex), format);
+                    this.Font, Brushes.White, GetItemRectangle(SelectedIndex), format);
+                b.Dispose();
+                format.Dispose();
             }
 
             //draw unselected text
@@ -59,8 +61,11 @@ namespace HomeBox_Server
                 StringFormat format = new StringFormat();
                 format.Alignment = StringAlignment.Center;
                 format.LineAlignment = StringAlignment.Center;
+                    SolidBrush fore = new SolidBrush(ForeColor);
                     e.Graphics.DrawString(this.GetItemText(Items[j]),
-                        Font, new SolidBrush(ForeColor), GetItemRectangle(j), format);
+                        Font, fore, GetItemRectangle(j), format);
+                    fore.Dispose();
+                    format.Dispose();
                 }
             }
 
@@ -99,7 +104,9 @@ namespace HomeBox_Server
                 StringFormat format = new StringFormat();
                 format.LineAlignment = StringAlignment.Center;
                 e.Graphics.DrawString(this.GetItemText(Items[this.SelectedIndex]),
-                    this.Font, new SolidBrush(Color.White), GetItemRectangle(SelectedIndex), format);
+                    this.Font, Brushes.White, GetItemRectangle(SelectedIndex), format);
+                b.Dispose();
+                format.Dispose();
             }
 
             //draw unselected text
@@ -109,8 +116,11 @@ namespace HomeBox_Server
                 {
                     StringFormat format = new StringFormat();
                     format.LineAlignment = StringAlignment.Center;
+                    SolidBrush fore = new SolidBrush(ForeColor);
                     e.Graphics.DrawString(this.GetItemText(Items[j]),
-                        Font, new SolidBrush(ForeColor), GetItemRectangle(j), format);
+                        Font, fore, GetItemRectangle(j), format);
+                    fore.Dispose();
+                    format.Dispose();
                 }
             }
 
