@@ -563,7 +563,7 @@ namespace RalvoRio
                     serviceGatewayURL = "";
                 }
                 rk = null;
-                isPrivate = true;
+                isPrivate = serviceGatewayURL != "";
 
             }
             catch (Exception err)

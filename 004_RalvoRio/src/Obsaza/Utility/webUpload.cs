@@ -66,8 +66,8 @@ namespace RalvoRio.Obsaza.Utility
 
         /// <summary>
         /// Resumable upload in four steps: hash the file, init the transaction, send the remaining
-        /// bytes, then finish. Every exit sets returnResponseXML, except the outer catch, which
-        /// leaves it unchanged. An empty string means the byte transfer was aborted, and
+        /// bytes, then finish. Every exit sets returnResponseXML. An empty string means the byte
+        /// transfer was aborted or an exception ended the upload, and
         /// "&lt;status&gt;999&lt;/status&gt;" means the server rejected the resume step.
         /// </summary>
         public void uploadAFile()
@@ -361,6 +361,7 @@ namespace RalvoRio.Obsaza.Utility
                 debugLog("ERROR", "UploadAFile Error!" + ex.Message + "\n" + ex.StackTrace);
                 setPercentage("");
                 wc = null;
+                returnResponseXML = "";
             }
         }
         /// <summary>
@@ -715,12 +716,13 @@ namespace RalvoRio.Obsaza.Utility
         }
         /// <summary>
         /// Streams the file from offset to the end as the body of one POST. Returns the server
-        /// reply, "" on a write error, size mismatch or exception, or null if originalFilePath
+        /// reply, or "" on a write error, size mismatch, exception, or if originalFilePath
         /// disappears during a progress check.
         /// </summary>
         public string UploadBinaryFile(string uploadfile, string url, Int64 offset, Int64 fileSize)
         {
             FileStream fs = null;
+            RegistryKey rkApp = null;
             try
             {
                 DateTime start_time;
@@ -743,7 +745,7 @@ namespace RalvoRio.Obsaza.Utility
                 string proxyDomain = "";
                 string proxyValueName = "";
 
-                RegistryKey rkApp = Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\LocalDrive");
+                rkApp = Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\LocalDrive");
                 try
                 {
                     uploadSpeed = Convert.ToInt32((string)rkApp.GetValue("UploadSpeedInKbps"));
@@ -845,7 +847,8 @@ namespace RalvoRio.Obsaza.Utility
                         updatedBytes = bytesUpload;
                         if (!System.IO.File.Exists(originalFilePath))
                         {
-                            return null;
+                            fs.Close();
+                            return "";
                         }
                         try
                         {
@@ -925,6 +928,8 @@ namespace RalvoRio.Obsaza.Utility
                 rkApp.Close();
                 rkApp = null;
                 string reply = streamReader.ReadToEnd();
+                streamReader.Close();
+                webResponse.Close();
                 return reply;
             }
             catch (WebException webEx)
@@ -941,6 +946,11 @@ namespace RalvoRio.Obsaza.Utility
                     fs.Close();
                 progressValue = 100;
                 return "";
+            }
+            finally
+            {
+                if (rkApp != null)
+                    rkApp.Close();
             }
         }
         /// <summary>
@@ -1166,7 +1176,8 @@ namespace RalvoRio.Obsaza.Utility
         }
         /// <summary>
         /// Full download of downloadFileID into downloadPath. The offset is always 0 and the etag
-        /// suffix is empty, so an existing file at that path is replaced.
+        /// suffix is empty, so an existing file at that path is replaced. A failed download
+        /// leaves no file at that path.
         /// </summary>
         public void downloadFile()
         {
@@ -1187,8 +1198,10 @@ namespace RalvoRio.Obsaza.Utility
             try
             {
                 remoteFilename = webRelayURL + "/webrelay/directdownload/" + tokenString + "/?fi=" + downloadFileID + tmpEtag;
-                downloadFileFromWeb(remoteFilename, downloadPath, downloadPath, offset);
-                debugLog("INFO", "download file ok!:" + downloadPath);
+                if (downloadFileFromWeb(remoteFilename, downloadPath, downloadPath, offset) < 0)
+                    File.Delete(downloadPath);
+                else
+                    debugLog("INFO", "download file ok!:" + downloadPath);
                 setPercentage("");
             }
             catch (Exception)
