@@ -683,6 +683,8 @@ namespace RalvoRio
                 contenttype = "application/octet-stream";
             }
 
+            FileStream fileStream = null;
+            Microsoft.Win32.RegistryKey rk = null;
             try
             {
                 string postdata = "?";
@@ -703,7 +705,7 @@ namespace RalvoRio
                 webrequest.Timeout = -1;
 
                 string useProxy = "", proxyUID = "", proxyPassword = "", proxyUrl = "", proxyPort = "", proxyDomain = "";
-                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\BigPacker");
+                rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\BigPacker");
                 try
                 {
                     int uploadSpeedLimit = Convert.ToInt32((string)rk.GetValue("UploadSpeedInKbps"));
@@ -766,6 +768,7 @@ namespace RalvoRio
                         status = 0;
                         address = "";
                     }
+                    regkey.Close();
                     if (status == 1)
                     {
                         System.Net.ServicePointManager.Expect100Continue = false;
@@ -819,7 +822,6 @@ namespace RalvoRio
                 byte[] formdataBytes = System.Text.Encoding.UTF8.GetBytes(formdataString);
 
                 byte[] boundaryBytes = System.Text.Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
-                FileStream fileStream = null;
                 long contentLength;
                 if (!zeroByte)
                 {
@@ -864,7 +866,10 @@ namespace RalvoRio
                 }
                 rk.Close();
                 rk = null;
-                return sr.ReadToEnd();
+                string result = sr.ReadToEnd();
+                sr.Close();
+                responset.Close();
+                return result;
             }
             catch (Exception err)
             {
@@ -872,6 +877,10 @@ namespace RalvoRio
                 {
                     log.writeLog("uploadfileex web error:" + err.Message + "\n" + err.StackTrace);
                 }
+                if (fileStream != null)
+                    fileStream.Close();
+                if (rk != null)
+                    rk.Close();
                 return null;
             }
 
@@ -890,7 +899,10 @@ namespace RalvoRio
                         
                         IPInterfaceProperties properties = nic.GetIPProperties();
                         str = nic.GetPhysicalAddress().ToString();
-                        str = str.Substring(0, 2) + ":" + str.Substring(2, 2) + ":" + str.Substring(4, 2) + ":" + str.Substring(6, 2) + ":" + str.Substring(8, 2) + ":" + str.Substring(10, 2);
+                        if (str.Length < 12)
+                            str = string.Empty;
+                        else
+                            str = str.Substring(0, 2) + ":" + str.Substring(2, 2) + ":" + str.Substring(4, 2) + ":" + str.Substring(6, 2) + ":" + str.Substring(8, 2) + ":" + str.Substring(10, 2);
 
                     }
                 }

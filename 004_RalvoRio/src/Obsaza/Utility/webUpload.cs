@@ -83,24 +83,26 @@ namespace RalvoRio.Obsaza.Utility
                 string transID = "";
                 XmlDocument xmlDoc = new XmlDocument();
                 // Marks the file as being indexed while the SHA-512 runs. The flag is cleared
-                // right after ComputeHash succeeds.
+                // right after ComputeHash, or when the file cannot be hashed.
                 updateIndexingStatus("1");
                 XmlNodeList xmlList;
                 string checkSum = "";
                 try
                 {
                     SHA512 mySHA512 = new SHA512Managed();
-                    FileStream tmp = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     byte[] hashValue = null;
-                    hashValue = mySHA512.ComputeHash(tmp);
+                    using (FileStream tmp = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                        hashValue = mySHA512.ComputeHash(tmp);
                     updateIndexingStatus("0");
                     // Lowercase hex without dashes. A 64-byte digest becomes a 128-character
                     // string. If the file cannot be opened or read, checkSum stays empty and the
                     // upload goes on with an empty sg parameter.
                     checkSum = System.BitConverter.ToString(hashValue).Replace("-", "").ToLower();
-                    tmp.Close();
                 }
-                catch { }
+                catch
+                {
+                    updateIndexingStatus("0");
+                }
 
                 // The saved transaction is keyed by path plus checksum. If the content changed
                 // since the last attempt, the key differs, no ID is found, and a new transaction
@@ -140,6 +142,7 @@ namespace RalvoRio.Obsaza.Utility
                     proxyUrl = "";
                     proxyPort = "";
                 }
+                rkApp.Close();
 
                 // "Y" means a manual proxy, "A" means the Windows Internet Settings proxy, and
                 // anything else, including a missing UseProxy value (null), means a direct
@@ -185,6 +188,7 @@ namespace RalvoRio.Obsaza.Utility
                         setting = 0;
                         value = "";
                     }
+                    rkIntSetting.Close();
 
                     if (setting == 1)
                     {
@@ -235,6 +239,8 @@ namespace RalvoRio.Obsaza.Utility
                 if (strResponse.IndexOf("<status>214</status>") != -1)
                 {
                     fileID = getCurrentFileID(parentFolderID, fileName);
+                    if (fileID == "NETWORK_ERROR")
+                        fileID = "";
                     if (fileID != "" && fileID != "system.new")
                         tmpFileID = "&fi=" + fileID;
                     strResponse = wc.DownloadString(webRelayURL + "/webrelay/initbinaryupload/?tk=" + tokenString + "&na=" + HttpUtility.UrlEncode(base64FileName) + "&at=" + HttpUtility.UrlEncode(attributeString) + "&fs=" + Convert.ToString(getFileSize(filePath)) + "&pa=" + parentFolderID + "&sg=" + checkSum + tmpFileID + tmpIsBackup + tmpTransID + tmpIsLostFile);
@@ -535,6 +541,7 @@ namespace RalvoRio.Obsaza.Utility
                         setting = 0;
                         value = "";
                     }
+                    rkIntSetting.Close();
 
                     if (setting == 1)
                     {
@@ -665,10 +672,13 @@ namespace RalvoRio.Obsaza.Utility
                 return "";
             rkTrans = rkApp.OpenSubKey(filePath + hashValue);
             if (rkTrans == null)
+            {
+                rkApp.Close();
                 return "";
+            }
             transactionID = (string)rkTrans.GetValue("TransID");
             if (transactionID == null)
-                return "";
+                transactionID = "";
 
             rkApp.Close();
             rkTrans.Close();
@@ -799,6 +809,7 @@ namespace RalvoRio.Obsaza.Utility
                         setting = 0;
                         value = "";
                     }
+                    rkIntSetting.Close();
 
                     if (setting == 1)
                     {
@@ -1066,6 +1077,7 @@ namespace RalvoRio.Obsaza.Utility
                         setting = 0;
                         value = "";
                     }
+                    rkIntSetting.Close();
 
                     if (setting == 1)
                     {
@@ -1144,6 +1156,8 @@ namespace RalvoRio.Obsaza.Utility
                         updatedBytes = bytesUpload;
                         if (!System.IO.File.Exists(originalFilePath))
                         {
+                            fileStream.Close();
+                            rkApp.Close();
                             return null;
                         }
                     }
@@ -1161,7 +1175,10 @@ namespace RalvoRio.Obsaza.Utility
                 fileStream.Close();
                 rkApp.Close();
                 rkApp = null;
-                return streamReader.ReadToEnd();
+                string reply = streamReader.ReadToEnd();
+                streamReader.Close();
+                webResponse.Close();
+                return reply;
             }
             catch
             {
@@ -1302,6 +1319,7 @@ namespace RalvoRio.Obsaza.Utility
                         setting = 0;
                         value = "";
                     }
+                    rkIntSetting.Close();
 
                     if (setting == 1)
                     {

@@ -17,6 +17,7 @@ namespace RalvoRio.WinApi
                 UseShellExecute = false,
                 WindowStyle = ProcessWindowStyle.Normal
             });
+            process.Dispose();
 
             exit_code = 0;
             return "";
