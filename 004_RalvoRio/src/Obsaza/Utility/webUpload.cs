@@ -66,8 +66,8 @@ namespace RalvoRio.Obsaza.Utility
 
         /// <summary>
         /// Resumable upload in four steps: hash the file, init the transaction, send the remaining
-        /// bytes, then finish. Every exit sets returnResponseXML, except the outer catch, which
-        /// leaves it unchanged. An empty string means the byte transfer was aborted, and
+        /// bytes, then finish. Every exit sets returnResponseXML. An empty string means the byte
+        /// transfer was aborted or an exception ended the upload, and
         /// "&lt;status&gt;999&lt;/status&gt;" means the server rejected the resume step.
         /// </summary>
         public void uploadAFile()
@@ -83,24 +83,26 @@ namespace RalvoRio.Obsaza.Utility
                 string transID = "";
                 XmlDocument xmlDoc = new XmlDocument();
                 // Marks the file as being indexed while the SHA-512 runs. The flag is cleared
-                // right after ComputeHash succeeds.
+                // right after ComputeHash, or when the file cannot be hashed.
                 updateIndexingStatus("1");
                 XmlNodeList xmlList;
                 string checkSum = "";
                 try
                 {
                     SHA512 mySHA512 = new SHA512Managed();
-                    FileStream tmp = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     byte[] hashValue = null;
-                    hashValue = mySHA512.ComputeHash(tmp);
+                    using (FileStream tmp = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                        hashValue = mySHA512.ComputeHash(tmp);
                     updateIndexingStatus("0");
                     // Lowercase hex without dashes. A 64-byte digest becomes a 128-character
                     // string. If the file cannot be opened or read, checkSum stays empty and the
                     // upload goes on with an empty sg parameter.
                     checkSum = System.BitConverter.ToString(hashValue).Replace("-", "").ToLower();
-                    tmp.Close();
                 }
-                catch { }
+                catch
+                {
+                    updateIndexingStatus("0");
+                }
 
                 // The saved transaction is keyed by path plus checksum. If the content changed
                 // since the last attempt, the key differs, no ID is found, and a new transaction
@@ -140,6 +142,7 @@ namespace RalvoRio.Obsaza.Utility
                     proxyUrl = "";
                     proxyPort = "";
                 }
+                rkApp.Close();
 
                 // "Y" means a manual proxy, "A" means the Windows Internet Settings proxy, and
                 // anything else, including a missing UseProxy value (null), means a direct
@@ -185,6 +188,7 @@ namespace RalvoRio.Obsaza.Utility
                         setting = 0;
                         value = "";
                     }
+                    rkIntSetting.Close();
 
                     if (setting == 1)
                     {
@@ -235,6 +239,8 @@ namespace RalvoRio.Obsaza.Utility
                 if (strResponse.IndexOf("<status>214</status>") != -1)
                 {
                     fileID = getCurrentFileID(parentFolderID, fileName);
+                    if (fileID == "NETWORK_ERROR")
+                        fileID = "";
                     if (fileID != "" && fileID != "system.new")
                         tmpFileID = "&fi=" + fileID;
                     strResponse = wc.DownloadString(webRelayURL + "/webrelay/initbinaryupload/?tk=" + tokenString + "&na=" + HttpUtility.UrlEncode(base64FileName) + "&at=" + HttpUtility.UrlEncode(attributeString) + "&fs=" + Convert.ToString(getFileSize(filePath)) + "&pa=" + parentFolderID + "&sg=" + checkSum + tmpFileID + tmpIsBackup + tmpTransID + tmpIsLostFile);
@@ -361,6 +367,7 @@ namespace RalvoRio.Obsaza.Utility
                 debugLog("ERROR", "UploadAFile Error!" + ex.Message + "\n" + ex.StackTrace);
                 setPercentage("");
                 wc = null;
+                returnResponseXML = "";
             }
         }
         /// <summary>
@@ -534,6 +541,7 @@ namespace RalvoRio.Obsaza.Utility
                         setting = 0;
                         value = "";
                     }
+                    rkIntSetting.Close();
 
                     if (setting == 1)
                     {
@@ -664,10 +672,13 @@ namespace RalvoRio.Obsaza.Utility
                 return "";
             rkTrans = rkApp.OpenSubKey(filePath + hashValue);
             if (rkTrans == null)
+            {
+                rkApp.Close();
                 return "";
+            }
             transactionID = (string)rkTrans.GetValue("TransID");
             if (transactionID == null)
-                return "";
+                transactionID = "";
 
             rkApp.Close();
             rkTrans.Close();
@@ -715,12 +726,13 @@ namespace RalvoRio.Obsaza.Utility
         }
         /// <summary>
         /// Streams the file from offset to the end as the body of one POST. Returns the server
-        /// reply, "" on a write error, size mismatch or exception, or null if originalFilePath
+        /// reply, or "" on a write error, size mismatch, exception, or if originalFilePath
         /// disappears during a progress check.
         /// </summary>
         public string UploadBinaryFile(string uploadfile, string url, Int64 offset, Int64 fileSize)
         {
             FileStream fs = null;
+            RegistryKey rkApp = null;
             try
             {
                 DateTime start_time;
@@ -743,7 +755,7 @@ namespace RalvoRio.Obsaza.Utility
                 string proxyDomain = "";
                 string proxyValueName = "";
 
-                RegistryKey rkApp = Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\LocalDrive");
+                rkApp = Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\LocalDrive");
                 try
                 {
                     uploadSpeed = Convert.ToInt32((string)rkApp.GetValue("UploadSpeedInKbps"));
@@ -797,6 +809,7 @@ namespace RalvoRio.Obsaza.Utility
                         setting = 0;
                         value = "";
                     }
+                    rkIntSetting.Close();
 
                     if (setting == 1)
                     {
@@ -845,7 +858,8 @@ namespace RalvoRio.Obsaza.Utility
                         updatedBytes = bytesUpload;
                         if (!System.IO.File.Exists(originalFilePath))
                         {
-                            return null;
+                            fs.Close();
+                            return "";
                         }
                         try
                         {
@@ -925,6 +939,8 @@ namespace RalvoRio.Obsaza.Utility
                 rkApp.Close();
                 rkApp = null;
                 string reply = streamReader.ReadToEnd();
+                streamReader.Close();
+                webResponse.Close();
                 return reply;
             }
             catch (WebException webEx)
@@ -941,6 +957,11 @@ namespace RalvoRio.Obsaza.Utility
                     fs.Close();
                 progressValue = 100;
                 return "";
+            }
+            finally
+            {
+                if (rkApp != null)
+                    rkApp.Close();
             }
         }
         /// <summary>
@@ -1056,6 +1077,7 @@ namespace RalvoRio.Obsaza.Utility
                         setting = 0;
                         value = "";
                     }
+                    rkIntSetting.Close();
 
                     if (setting == 1)
                     {
@@ -1134,6 +1156,8 @@ namespace RalvoRio.Obsaza.Utility
                         updatedBytes = bytesUpload;
                         if (!System.IO.File.Exists(originalFilePath))
                         {
+                            fileStream.Close();
+                            rkApp.Close();
                             return null;
                         }
                     }
@@ -1151,7 +1175,10 @@ namespace RalvoRio.Obsaza.Utility
                 fileStream.Close();
                 rkApp.Close();
                 rkApp = null;
-                return streamReader.ReadToEnd();
+                string reply = streamReader.ReadToEnd();
+                streamReader.Close();
+                webResponse.Close();
+                return reply;
             }
             catch
             {
@@ -1166,7 +1193,8 @@ namespace RalvoRio.Obsaza.Utility
         }
         /// <summary>
         /// Full download of downloadFileID into downloadPath. The offset is always 0 and the etag
-        /// suffix is empty, so an existing file at that path is replaced.
+        /// suffix is empty, so an existing file at that path is replaced. A failed download
+        /// leaves no file at that path.
         /// </summary>
         public void downloadFile()
         {
@@ -1187,8 +1215,10 @@ namespace RalvoRio.Obsaza.Utility
             try
             {
                 remoteFilename = webRelayURL + "/webrelay/directdownload/" + tokenString + "/?fi=" + downloadFileID + tmpEtag;
-                downloadFileFromWeb(remoteFilename, downloadPath, downloadPath, offset);
-                debugLog("INFO", "download file ok!:" + downloadPath);
+                if (downloadFileFromWeb(remoteFilename, downloadPath, downloadPath, offset) < 0)
+                    File.Delete(downloadPath);
+                else
+                    debugLog("INFO", "download file ok!:" + downloadPath);
                 setPercentage("");
             }
             catch (Exception)
@@ -1289,6 +1319,7 @@ namespace RalvoRio.Obsaza.Utility
                         setting = 0;
                         value = "";
                     }
+                    rkIntSetting.Close();
 
                     if (setting == 1)
                     {
