@@ -76,6 +76,20 @@ namespace Tests
         }
 
         [Fact]
+        public void H1_WakeOffLeavesAnAsleepHostOffline()
+        {
+            var member = Member(true);
+            var cp = new HomeCloudAPI(member, "Other1", "", "").clientProfile;
+            for (var i = 0; i < 30 && cp.devicestatus != "4"; i++, Thread.Sleep(1000))
+                api.listprofile(cp);   // the host stops calling, so it falls asleep
+            var hc = new HomeCloudAPI(member, "Other1", true, false, "", "");
+            Assert.Equal("offline", hc.natState);
+            Assert.Equal(2, hc.reConnect());
+            hc.redowakeupdevice(false, 1);
+            Assert.Equal("4", hc.clientProfile.devicestatus);
+        }
+
+        [Fact]
         public void H2_ReConnectInitsTheTunnelAndMakesTheCall()
         {
             var hc = new HomeCloudAPI(Member(true), "Other1", "", "");

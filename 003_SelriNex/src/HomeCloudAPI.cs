@@ -206,9 +206,9 @@ namespace SelriNex
             // before the checks below set the final state.
             do_listprofile();
 
-            // && binds tighter than ||, so a devicestatus equal to oo fails here even when isWoW
-            // is false; only the iwd match depends on isWoW.
-            if (isWoW && clientProfile.devicestatus == iwd || clientProfile.devicestatus == oo)
+            // A host still asleep is a wake failure only when a wake was asked for; without
+            // isWoW it falls through to "offline".
+            if (isWoW && (clientProfile.devicestatus == iwd || clientProfile.devicestatus == oo))
             {
                 log.WriteLogCSV("wow", clientProfile.errStateCode);
                 log.WriteLogCSV("devicestatus", clientProfile.devicestatus);
@@ -490,8 +490,9 @@ namespace SelriNex
         }
 
        /// <summary>
-       /// This repeats wake and profile refresh at least once, and at most redoTimes times,
-       /// stopping early when devicestatus is "2". It waits 1 s between the wake and the refresh.
+       /// This repeats wake (only when isWoW) and profile refresh at least once, and at most
+       /// redoTimes times, stopping early when devicestatus is "2". It waits 1 s between the wake
+       /// and the refresh.
        /// On failure it returns the collected responses; on success it returns "OK".
        /// </summary>
        public string redowakeupdevice(Boolean isWoW, int redoTimes)
@@ -502,7 +503,7 @@ namespace SelriNex
             {
 
 
-                responseMessage += apiproxy.wakeupdevice(clientProfile);
+                if (isWoW) responseMessage += apiproxy.wakeupdevice(clientProfile);
                 i += 1;
                 log.WriteLogCSV("wow", clientProfile.errStateCode);
                 Thread.Sleep(1000);
