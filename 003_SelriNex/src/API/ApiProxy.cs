@@ -1671,7 +1671,7 @@ public class ApiProxy
         UTF8Encoding utf8Encoding;
         Stream      stream;
         byte[]      bytes;
-        WebResponse webResponse;
+        WebResponse webResponse = null;
         StreamReader sr;
         char[] read;
         int num;
@@ -1694,9 +1694,8 @@ public class ApiProxy
             {
                 bytes = utf8Encoding.GetBytes(dataStr);
                 webRequest.ContentLength = bytes.Length;
-                stream = webRequest.GetRequestStream();
-                stream.Write(bytes, 0, bytes.Length);
-                stream.Close();
+                using (stream = webRequest.GetRequestStream())
+                    stream.Write(bytes, 0, bytes.Length);
             }
             webResponse = webRequest.GetResponse();
             sr = new StreamReader(webResponse.GetResponseStream(), utf8Encoding);
@@ -1717,6 +1716,11 @@ public class ApiProxy
         catch (Exception)
         {
             text3 = "";
+        }
+        finally
+        {
+            // also when reading the answer throws
+            if (webResponse != null) webResponse.Close();
         }
         return text3;
     }

@@ -560,7 +560,7 @@ namespace SelriNex.Utility
             returnStr = returnStr + " natcfg.sip_srv[2] " + CfgDataInit.SIP_SRV[2] + Environment.NewLine;
             returnStr = returnStr + " natcfg.stun_srv_cnt 1" + Environment.NewLine;
             returnStr = returnStr + "natcfg.stun_srv[0] " + CfgDataInit.STUN_SRV[0] + Environment.NewLine;
-            returnStr = returnStr + "natcfg.turn_srv_cnt 2" + CfgDataInit.STUN_SRV[0] + Environment.NewLine;
+            returnStr = returnStr + "natcfg.turn_srv_cnt 2" + Environment.NewLine;
             returnStr = returnStr + "natcfg.turn_srv[0] " + CfgDataInit.TURN_SRV[0] + Environment.NewLine;
             returnStr = returnStr + "natcfg.turn_srv[1] " + CfgDataInit.TURN_SRV[1] + Environment.NewLine;
             returnStr = returnStr + " natcfg.use_stun " + CfgDataInit.USE_STUN.ToString() + Environment.NewLine;
@@ -573,6 +573,7 @@ namespace SelriNex.Utility
             returnStr = returnStr + "natcfg.bandwidth_KBs_limit 0" + Environment.NewLine;
             returnStr = returnStr + "natcfg.lrcfg.lrport_cfg_count 1" + Environment.NewLine;
             int a = Call_natnl_lib_init(ref natcfg, ref natcb);//init natnl的sdk內natnl的config設定
+            returnStr = returnStr + "natnl_lib_init " + (a == 0 ? "Success" : "Fail , status =" + a) + Environment.NewLine;
             return returnStr;
         }
         #endregion
@@ -588,7 +589,7 @@ namespace SelriNex.Utility
                     returnstr = returnstr + tnl_event.event_code + Environment.NewLine + "call id : " + tnl_event.call_id.ToString() + Environment.NewLine;
                     if (tnl_event.status_code.ToString() == "320001" || tnl_event.status_code.ToString() == "PJLIB_UTIL_ESTUNRESOLVE" || tnl_event.status_code.ToString() == "370004" || tnl_event.status_code.ToString() == "PJNATH_ESTUNTIMEDOUT")//nat over limit
                       {  returnstr = returnstr + "nat__limit" + Environment.NewLine; }
-                     if (tnl_event.status_code.ToString() != "60002")//如果不是KA timeout 那就顯示結果送回第一層
+                     if (tnl_event.event_code != natnl_event.NATNL_TNL_EVENT_KA_TIMEOUT)//如果不是KA timeout 那就顯示結果送回第一層
                         {
                         returnstr = returnstr + "session_id " + tnl_event.session_id + Environment.NewLine;
                         returnstr = returnstr + "event_code " + tnl_event.event_code.ToString() + Environment.NewLine;
