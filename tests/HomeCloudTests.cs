@@ -85,7 +85,7 @@ namespace Tests
             var hc = new HomeCloudAPI(member, "Other1", true, false, "", "");
             Assert.Equal("offline", hc.natState);
             Assert.Equal(2, hc.reConnect());
-            hc.redowakeupdevice(false, 1);
+            hc.redowakeupdevice(false, 1);   // wake off: polls the profile, sends no wake
             Assert.Equal("4", hc.clientProfile.devicestatus);
         }
 
