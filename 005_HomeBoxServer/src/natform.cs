@@ -552,7 +552,7 @@ namespace HomeBox_Server
                     {
                         strMsg = strMsg + "call id : " + tnl_event.call_id.ToString() + System.Environment.NewLine;
                     }
-                    if (tnl_event.status_code.ToString() != "60002")
+                    if (tnl_event.event_code != natnl_event.NATNL_TNL_EVENT_KA_TIMEOUT)
                     {
                         strMsg = strMsg + "session_id " + tnl_event.session_id + System.Environment.NewLine;
                         strMsg = strMsg + "event_code " + tnl_event.event_code.ToString() + System.Environment.NewLine;
