@@ -471,7 +471,7 @@ namespace RalvoRio
                                 // Any failure of the first query opens a new connection and runs
                                 // the query once more. A second failure propagates to the outer
                                 // catch.
-                                conn = new System.Data.SqlClient.SqlConnection("server=localhost;database=OmniStore;uid=clouddb;pwd=YOUR_DB_PASSWORD");
+                                conn = new System.Data.SqlClient.SqlConnection(System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(Form1).Assembly.Location).ConnectionStrings.ConnectionStrings["OmniStoreReopen"].ConnectionString);
                                 conn.Open();
                                 log.writeLog("reopen db");
                                 sqlquery = new System.Data.SqlClient.SqlCommand(sqlStr, conn);
@@ -809,7 +809,7 @@ namespace RalvoRio
                 }
                 catch
                 {
-                    conn = new System.Data.SqlClient.SqlConnection("server=localhost;database=OmniStore;uid=clouddb;pwd=YOUR_DB_PASSWORD");
+                    conn = new System.Data.SqlClient.SqlConnection(System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(Form1).Assembly.Location).ConnectionStrings.ConnectionStrings["OmniStoreReopen"].ConnectionString);
                     conn.Open();
                     log.writeLog("reopen db");
                     sqlquery = new System.Data.SqlClient.SqlCommand(sqlStr, conn);

@@ -122,7 +122,7 @@ namespace RalvoRio
                 FormBorderStyle = FormBorderStyle.SizableToolWindow;
             }
 
-            string connectionString = "server=localhost,51433;database=OmniStore;uid=clouddb;pwd=<db-password>";
+            string connectionString = System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(Form1).Assembly.Location).ConnectionStrings.ConnectionStrings["OmniStore"].ConnectionString;
             conn = new SqlConnection(connectionString);
             conn.Open();
         }
