@@ -211,6 +211,14 @@ namespace Tests
         }
 
         [Fact]
+        public void L4_AFolderTheServiceRefusesIsNotReportedAsCreated()
+        {
+            typeof(Form1).GetField("tokenString", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "stale");
+            Assert.ThrowsAny<Exception>(() => drive.Create(dir + "\\Refused", true));
+            Assert.Empty(drive.List(dir));
+        }
+
+        [Fact]
         public void L5_DeleteRemovesAFileAndAFolder()
         {
             drive.Create(dir + "\\Gone", true);

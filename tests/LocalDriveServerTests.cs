@@ -109,6 +109,22 @@ namespace Tests
         }
 
         [Fact]
+        public void L9_CreateFailsWhenTheUploadIsRefused()
+        {
+            FieldInfo token = typeof(Form1).GetField("tokenString", BindingFlags.Static | BindingFlags.NonPublic);
+            object kept = token.GetValue(null);
+            token.SetValue(null, "stale");
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => server.Drive.Create(path, false));
+            }
+            finally
+            {
+                token.SetValue(null, kept);
+            }
+        }
+
+        [Fact]
         public void L9_OpenAfterAFailedFirstQueryReopensTheDatabaseAtLocalhost()
         {
             server.Drive.WriteNew(path, data);

@@ -11,6 +11,8 @@ using System.Xml.Linq;
 using Microsoft.Win32;
 using RalvoRio;
 using RalvoRio.Obsaza.Utility;
+using SelriNex.API;
+using SelriNex.Data;
 using Xunit;
 
 namespace Tests
@@ -34,9 +36,9 @@ namespace Tests
         }
 
         // Command mode as the server launches it, in its own home (registry and log).
-        static Process Launch(string home, string password)
+        static Process Launch(string home, string password, string user = "demo")
         {
-            var start = new ProcessStartInfo("mono", "LocalDrive.exe demo " + password + " 1 z Label") { UseShellExecute = false, WorkingDirectory = Out };
+            var start = new ProcessStartInfo("mono", "LocalDrive.exe " + user + " " + password + " 1 z Label") { UseShellExecute = false, WorkingDirectory = Out };
             start.EnvironmentVariables["HOME"] = home;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(start);
@@ -72,6 +74,25 @@ namespace Tests
             Assert.Contains("ID/PWD error", File.ReadAllText(log.Replace(home, home + "-bad")));
             Directory.Delete(home, true);
             Directory.Delete(home + "-bad", true);
+        }
+
+        [Fact]
+        public void CommandModeSignsInAUserWhoseTrayTextIs59Long()
+        {
+            // "Connect to MySyncFolder (" + user + ")" is 59 characters for a 33-character user.
+            string user = "u" + Guid.NewGuid().ToString("N"), home = Path.Combine(Path.GetTempPath(), "ld-" + user);
+            new ApiProxy().newregister(new ClientProfile { registUserID = user, registUserPW = "Secret1", registUserEmail = "u@example.com" });
+            string log = Path.Combine(home, ".config", "localdrive", "LocalDrive.log");
+            Process p = Launch(home, "Secret1", user);
+            try
+            {
+                Assert.True(Until(() => File.Exists(log) && File.ReadAllText(log).Contains("Drive 1 error:")), File.Exists(log) ? File.ReadAllText(log) : "");
+            }
+            finally
+            {
+                if (!p.HasExited) p.Kill();
+            }
+            Directory.Delete(home, true);
         }
 
         [Fact]
@@ -129,14 +150,15 @@ namespace Tests
             // The signature and service parameters are URL-encoded with upper-case escapes.
             Assert.Equal("a+b%2Fc%3D%2B", Form1.UpperCaseUrlEncode("a b/c=+"));
 
-            // symmetrypwd: Triple DES in ECB mode, PKCS7 padded; decoding gives the bytes back
-            // padded with zeros to the block length; equal blocks encrypt alike.
+            // symmetrypwd: Triple DES in ECB mode, PKCS7 padded; decoding gives the bytes back;
+            // equal blocks encrypt alike. The CBC pair gives its bytes back too.
             byte[] key = Encoding.ASCII.GetBytes("0123456789abcdefghijklmn"), iv = { 1, 2, 3, 4, 5, 6, 7, 8 };
             byte[] plain = Encoding.UTF8.GetBytes("pw-12345pw-12345x");
             byte[] enc = Form1.Des3.Des3EncodeECB(key, iv, plain);
             Assert.Equal(24, enc.Length);
             Assert.Equal(enc.Take(8), enc.Skip(8).Take(8));
-            Assert.Equal(plain.Concat(new byte[7]), Form1.Des3.Des3DecodeECB(key, iv, enc));
+            Assert.Equal(plain, Form1.Des3.Des3DecodeECB(key, iv, enc));
+            Assert.Equal(plain, Form1.Des3.Des3DecodeCBC(key, iv, Form1.Des3.Des3EncodeCBC(key, iv, plain)));
 
             // The route for the service network is added when a local address is in its range.
             IPAddress start = IPAddress.Parse("203.0.113.0"), end = IPAddress.Parse("203.0.113.255");

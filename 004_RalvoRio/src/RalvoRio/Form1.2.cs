@@ -284,11 +284,11 @@ namespace RalvoRio
                         tokenString = "";
                         etagString = "";
                     }
-                    // Status 999 aborts without caching anything.
+                    // Status 999 fails the create without caching anything.
                     if (-1 != responseXML.IndexOf("<status>999</status>"))
                     {
                         if (stringDebug > 0) log.writeLog("OnCreateDirectory http return error :" + responseXML);
-                        return;
+                        throw new IOException("Could not create folder.");
                     }
                     xDoc.LoadXml(responseXML);
                     XmlNodeList nodeList = xDoc.SelectNodes("create");
@@ -326,8 +326,9 @@ namespace RalvoRio
                 }
                 catch (Exception ex)
                 {
-                    // Errors are only logged, so CallbackFS sees the create as completed.
+                    // Errors are logged and passed on, so CallbackFS sees the create fail.
                     if (stringDebug > 0) log.writeLog("CreateFolder error: " + ex.Message + "\n" + ex.StackTrace);
+                    throw;
                 }
 
             }
@@ -417,8 +418,8 @@ namespace RalvoRio
                                                                     "", Path.GetFileName(directory), "", nvc, cookies, true);
                             // A null result counts as a failed upload. It is retried once after a
                             // one-second pause and a token refresh. If it is null again, LoadXml
-                            // throws, the catch below logs it, and the entry keeps the id
-                            // system.new.
+                            // throws, the catch below logs it and passes it on, and the entry
+                            // keeps the id system.new.
                             if (resultString == null)
                             {
                                 System.Threading.Thread.Sleep(1000);
@@ -544,7 +545,7 @@ namespace RalvoRio
                             }
 
                             // The IOException carries the last Win32 error. The outer catch logs
-                            // it and swallows it.
+                            // it and passes it on.
                             if (shFileHande.IsInvalid)
                                 throw new IOException("Could not open file stream.", new Win32Exception());
 
@@ -570,8 +571,9 @@ namespace RalvoRio
                 }
                 catch (Exception ex)
                 {
-                    // Errors are only logged, so CallbackFS sees the create as completed.
+                    // Errors are logged and passed on, so CallbackFS sees the create fail.
                     if (stringDebug > 0) log.writeLog("CreateFile error: " + ex.Message + "\n" + ex.StackTrace);
+                    throw;
                 }
             }
         }

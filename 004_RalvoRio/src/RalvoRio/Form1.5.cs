@@ -167,7 +167,9 @@ namespace RalvoRio
                     CryptoStream encStream = new CryptoStream(ms, des.CreateDecryptor(key, iv), CryptoStreamMode.Read);
 
                     byte[] restoredData = new byte[data.Length];
-                    encStream.Read(restoredData, 0, restoredData.Length);
+                    int count = 0, read;
+                    while ((read = encStream.Read(restoredData, count, restoredData.Length - count)) > 0) count += read;
+                    Array.Resize(ref restoredData, count);
                     return restoredData;
                 }
                 catch (CryptographicException e)

@@ -117,12 +117,18 @@ namespace RalvoRio {
                     tdsp.Padding = PaddingMode.PKCS7;
 
 
-                    CryptoStream csDecrypt = new CryptoStream(msDecrypt, tdsp.CreateDecryptor(key, iv), CryptoStreamMode.Read);
+                    ICryptoTransform decryptor = tdsp.CreateDecryptor(key, iv);
+                    CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read);
                     byte[] fromEncrypt = new byte[data.Length];
 
-                    //Read from the decryption stream.
+                    //Read from the decryption stream, until it ends, and keep only the bytes read.
 
-                    csDecrypt.Read(fromEncrypt, 0, fromEncrypt.Length);
+                    int count = 0, read;
+                    while ((read = csDecrypt.Read(fromEncrypt, count, fromEncrypt.Length - count)) > 0) count += read;
+                    Array.Resize(ref fromEncrypt, count);
+                    csDecrypt.Close();
+                    decryptor.Dispose();
+                    tdsp.Clear();
 
                     return fromEncrypt;
 

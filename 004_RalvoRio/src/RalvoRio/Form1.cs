@@ -594,7 +594,7 @@ namespace RalvoRio
                                 commandInitFolderStr = "1";
                                 string s = "Connect to MySyncFolder (" + userID + ")";
 
-                                if (s.Length >= 59) {
+                                if (s.Length >= 60) {
                                     notifyIcon1.Text = s.Substring(0, 60);
                                 }
                                 else {
@@ -608,7 +608,7 @@ namespace RalvoRio
                         commandInitFolderStr = "2";
                         string s = "Connect to MyCollection (" + userID + ")";
 
-                        if (s.Length >= 59) {
+                        if (s.Length >= 60) {
                             notifyIcon1.Text = s.Substring(0, 60);
                         }
                         else {
@@ -653,7 +653,7 @@ namespace RalvoRio
                     if (initFolder == 1)
                     {
                         string s = "Connect to MySyncFolder (" + userID + ")";
-                        if (s.Length >= 59)
+                        if (s.Length >= 60)
                         {
                             notifyIcon1.Text = s.Substring(0, 60);
                         }
@@ -665,7 +665,7 @@ namespace RalvoRio
                     else
                     {
                         string s = "Connect to MyCollection (" + userID + ")";
-                        if (s.Length >= 59)
+                        if (s.Length >= 60)
                         {
                             notifyIcon1.Text = s.Substring(0, 60);
                         }
