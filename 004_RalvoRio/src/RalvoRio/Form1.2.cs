@@ -115,7 +115,7 @@ namespace RalvoRio
 
             // Seconds since unix_start_time as text. For example, 1700000000.5 seconds gives
             // "1700000000". ToUInt32 throws if the value is negative or above uint range.
-            string tmpStr = System.Convert.ToString(System.Convert.ToUInt32((DateTime.Now - unix_start_time).TotalSeconds));
+            string tmpStr = System.Convert.ToString(System.Convert.ToUInt32((DateTime.Now.ToUniversalTime() - unix_start_time).TotalSeconds));
 
             // A type of system.folder means the folder exists, so its id is used as is.
             if (currentFolderType == "system.folder")
@@ -472,6 +472,7 @@ namespace RalvoRio
                                 // Any failure of the first query opens a new connection and runs
                                 // the query once more. A second failure propagates to the outer
                                 // catch.
+                                conn.Close();
                                 conn = new System.Data.SqlClient.SqlConnection(System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(Form1).Assembly.Location).ConnectionStrings.ConnectionStrings["OmniStoreReopen"].ConnectionString);
                                 conn.Open();
                                 log.writeLog("reopen db");
@@ -811,6 +812,7 @@ namespace RalvoRio
                 }
                 catch
                 {
+                    conn.Close();
                     conn = new System.Data.SqlClient.SqlConnection(System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(Form1).Assembly.Location).ConnectionStrings.ConnectionStrings["OmniStoreReopen"].ConnectionString);
                     conn.Open();
                     log.writeLog("reopen db");

@@ -302,7 +302,7 @@ namespace RalvoRio {
                     }
                     catch (Exception e)
                     {
-
+                        continue;
                     }
 
 

@@ -89,8 +89,9 @@ namespace RalvoRio
                             ref major, ref minor, ref status);
                     Obsaza.Utility.log.writeLog("installed ok, =" + installed);
                 }
-                catch (Exception)
+                catch (Exception eInstall)
                 {
+                    Obsaza.Utility.log.writeLog("install cbfs.cab error:" + eInstall.Message);
                 }
 
             }
@@ -123,6 +124,7 @@ namespace RalvoRio
             }
 
             string connectionString = System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(Form1).Assembly.Location).ConnectionStrings.ConnectionStrings["OmniStore"].ConnectionString;
+            if (conn != null) conn.Close();
             conn = new SqlConnection(connectionString);
             conn.Open();
         }
@@ -210,6 +212,8 @@ namespace RalvoRio
 
                     // Read all data from the resource
                     char[] bytes = new char[257];
+                try
+                {
                     int count = sr.Read(bytes, 0, 256);
                     while (count > 0)
                     {
@@ -217,8 +221,11 @@ namespace RalvoRio
                         strData += str;
                         count = sr.Read(bytes, 0, 256);
                     }
-
-                response.Close();
+                }
+                finally
+                {
+                    response.Close();
+                }
 
                 DateTime after = DateTime.Now;
                 lastActionDelta = (long)(after - before).TotalMilliseconds;
@@ -622,6 +629,7 @@ namespace RalvoRio
                             {
                                 MessageBox.Show("ID/PWD error or Internet error, please restart this program!");
                                 Application.Exit();
+                                return;
                             }
                             Obsaza.Utility.log.writeLog2("Acquiretoken ok 3");
 
@@ -683,6 +691,7 @@ namespace RalvoRio
                             {
                                 Obsaza.Utility.log.writeLog("ID/PWD error or Internet error, please restart this program!");
                                 Application.Exit();
+                                return;
                             }
                 Obsaza.Utility.log.writeLog("Acquiretoken ok 1");
 
