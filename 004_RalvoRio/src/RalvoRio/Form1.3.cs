@@ -265,6 +265,7 @@ namespace RalvoRio
                                         // transaction and rebuilds the cache from the server.
                                         File.Delete(uploadRemoteFilePath);
                                         File.Delete(randomWriteTempFolder + getHash);
+                                        item.isUploading = false;
 
                                         // Look up the parent folder. If the path ends in a
                                         // backslash, try again without it, because itemList keys
@@ -280,22 +281,20 @@ namespace RalvoRio
                                         }
 
                                         item.lastFolderBrowseTime = 0;
-                                        item.isUploading = false;
 
                                         return;
 
                                     }
 
-                                    // The upload failed or was refused. The item leaves its write
-                                    // transaction, and both the snapshot and the write cache are
-                                    // deleted, so the edited content is not kept locally.
+                                    // The upload failed or was refused. Only the snapshot is
+                                    // deleted: the write cache and its transaction stay, so reads
+                                    // still see the edits and the next close uploads them again.
                                     item.isOpen = false;
                                     item.isWrite = false;
+                                    item.isUploading = false;
 
-                                    item.transactionID = "";
                                     item.lastAccessTime = System.Convert.ToUInt32((DateTime.Now.ToUniversalTime() - Form1.unix_start_time).TotalSeconds);
                                     File.Delete(uploadRemoteFilePath);
-                                    File.Delete(randomWriteTempFolder + getHash);
                                     return;
                                 }
                             }
@@ -436,7 +435,6 @@ namespace RalvoRio
             try
             {
                 long sum = 0;
-                Int32 tmpMaxLength = buffer.Length;
 
                 log.writeLog("ReadFile :" + filename + " offset=" + offset + " length=" + buffer.Length);
                 try
@@ -445,7 +443,7 @@ namespace RalvoRio
                     if (item == null)
                     {
                         log.writeLog("ReadFile : get Key null, return");
-                        readBytes = buffer.Length;
+                        readBytes = 0;
                         return;
                     }
 
@@ -497,7 +495,7 @@ namespace RalvoRio
                     }
                     catch
                     {
-                        readBytes = buffer.Length;
+                        readBytes = 0;
                         return;
                     }
 
@@ -505,7 +503,7 @@ namespace RalvoRio
                     if (item == null || item.type == "FOLDER")
                     {
                         log.writeLog("ReadFile : type = folder");
-                        readBytes = buffer.Length;
+                        readBytes = 0;
                         return;
                     }
 
@@ -527,7 +525,7 @@ namespace RalvoRio
                                 Directory.CreateDirectory(randomReadTempFolder);
                                 // When adding this file would push the running total past
                                 // readCacheTotalSize, every file in the read cache folder is
-                                // deleted, not just enough to fit.
+                                // deleted, not just enough to fit, and the total starts again.
                                 if ((accumulatedBufferSize + item.size) > readCacheTotalSize)
                                 {
                                     // buffer reaches limit, clear the cache
@@ -543,6 +541,7 @@ namespace RalvoRio
                                         }
 
                                     }
+                                    accumulatedBufferSize = 0;
                                 }
                                 downloadFile(randomReadTempFolder + item.hashedFileName, item.id);
                                 accumulatedBufferSize = accumulatedBufferSize + item.size;
@@ -686,7 +685,7 @@ namespace RalvoRio
                 catch (Exception e)
                 {
                     log.writeLog("ReadFile : error :" + e.Message + "\n" + e.StackTrace);
-                    readBytes = tmpMaxLength;
+                    readBytes = 0;
                     return;
                 }
                 log.writeLog("ReadFile complete");
@@ -697,9 +696,10 @@ namespace RalvoRio
             }
         }
 
+        // Returns "" once the file is downloaded, and null when it could not be.
         public string downloadFile(String downloadPath, String stringID)
         {
-            if (Form1.tokenString == "") return "";
+            if (Form1.tokenString == "") return null;
             if (Form1.etagString == "")
             {
                 Form1.etagString = "system.new";
@@ -720,8 +720,9 @@ namespace RalvoRio
                 {
                     long sizeRead = 0;
                     sizeRead = downloadFileFromWeb(Form1.webRelayURL + "/webrelay/directdownload/" + Form1.tokenString + "/?fi=" + stringID, downloadPath, downloadPath, length);
-                    // Only -999, from a non-web exception, is retried. Any other return value,
-                    // including -888 from a WebException, ends the loop.
+                    // Only -999, from a non-web exception, is retried. -888 from a WebException
+                    // fails the download, and any other return value ends the loop.
+                    if (sizeRead == -888) return null;
                     if (sizeRead != -999)
                     {
                         success = true;
@@ -729,15 +730,15 @@ namespace RalvoRio
                     else
                     {
                         retries = retries + 1;
-                        // The first 20 retries wait 3 s each, and later ones wait 300 s (100 × 3
-                        // s). The loop has no upper limit on attempts.
+                        // The first 20 retries wait 3 s each. After them the download fails, so
+                        // a lasting error, such as a locked cache file, does not hold the call.
                         if (retries <= 20)
                         {
                             Thread.Sleep(3000);
                         }
                         else
                         {
-                            for (int i = 0; i < 100; i++) Thread.Sleep(3000);
+                            return null;
                         }
                     }
                 }
@@ -748,7 +749,7 @@ namespace RalvoRio
             }
             catch (Exception)
             {
-                return croppedResponseXML = "";
+                return null;
             }
         }
 
@@ -810,6 +811,8 @@ namespace RalvoRio
                     proxyUrl = "";
                     proxyPort = "";
                 }
+                hklm.Close();
+                hklm = null;
 
                 // "Y" uses the proxy stored for this program, and "A" follows the system proxy
                 // settings. Anything else connects directly.
@@ -863,6 +866,7 @@ namespace RalvoRio
                         enableProxy = 0;
                         serverProxy = "";
                     }
+                    hklmProxy.Close();
                     if (enableProxy == 1)
                     {
                         ServicePointManager.Expect100Continue = false;
@@ -923,8 +927,6 @@ namespace RalvoRio
                 if (response != null) response.Close();
                 if (strmRemote != null) strmRemote.Close();
                 if (strmLocal != null) strmLocal.Close();
-                hklm.Close();
-                hklm = null;
             }
             catch (System.Net.WebException)
             {
@@ -990,14 +992,19 @@ namespace RalvoRio
                 sha1 = null;
                 // The first write of a transaction loads the whole existing file into the write
                 // cache. Writes at any offset then land on the current content, and CloseFile
-                // uploads a complete file. A newly created file skips the download.
+                // uploads a complete file. A newly created file skips the download. If the
+                // download fails, its partial copy is deleted and nothing is written.
                 if (item.transactionID != "1")
                 {
                     if (!item.isCreate)
                     {
                         // we have to download the entire file
                         File.Delete(randomWriteTempFolder + getHash);
-                        downloadFile(randomWriteTempFolder + getHash, item.id);
+                        if (downloadFile(randomWriteTempFolder + getHash, item.id) == null)
+                        {
+                            File.Delete(randomWriteTempFolder + getHash);
+                            return;
+                        }
                     }
                     item.isOpen = true;
                     // transactionID "1" marks the item as having pending writes. CloseFile uploads
@@ -1074,10 +1081,11 @@ namespace RalvoRio
                 {
                     FileExists = true;
                     long ltime = 0;
-                    // lastAccessTime is in seconds, and a tick is 100 ns, so the seconds are
-                    // scaled by 10,000,000. For example, lastAccessTime 100 gives unix_start_time
-                    // plus 28,900 seconds.
-                    ltime = ((long)item.lastAccessTime + 28800) * 10000000 + unix_start_time.Ticks;
+                    // lastAccessTime is in UTC seconds, and a tick is 100 ns, so the seconds are
+                    // scaled by 10,000,000. The machine's UTC offset gives local time, as in the
+                    // directory listing. For example, lastAccessTime 100 at UTC+8 gives
+                    // unix_start_time plus 28,900 seconds.
+                    ltime = ((long)item.lastAccessTime + (int)(DateTime.Now - DateTime.UtcNow).TotalSeconds) * 10000000 + unix_start_time.Ticks;
                     DateTime clientAccessTime = new DateTime(ltime);
                     if (item.type == "FILE")
                     {

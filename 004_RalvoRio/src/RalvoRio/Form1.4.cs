@@ -661,7 +661,7 @@ namespace RalvoRio
                 {
                     if (mSlashIndex == 0)
                     {
-                        srcParentFolder = "/";
+                        srcParentFolder = "\\";
                         oldFolderDisplay = mFolderPath.Substring(1, mFolderPath.Length - 1);
                     }
                     else
@@ -824,20 +824,26 @@ namespace RalvoRio
                                 }
                             }
 
-                            // lastAccessTime is stored in seconds since unix_start_time, in UTC.
-                            tempItem.lastAccessTime = System.Convert.ToUInt32((System.DateTime.Now.ToUniversalTime() - Form1.unix_start_time).TotalSeconds);
-                            tempItem.transactionID = "";
-
                             try
                             {
-                                // The snapshot and the cached copy are both deleted whether or not
-                                // the upload returned status 0.
                                 File.Delete(sendFilePath);
                             }
                             catch
                             {
 
                             }
+
+                            // A failed upload keeps the cached copy and its transaction, and the
+                            // rename is not sent, so the next close still uploads the edits.
+                            if (jsonResponse.IndexOf("<status>0</status>") == -1)
+                            {
+                                tempItem.isUploading = false;
+                                return;
+                            }
+
+                            // lastAccessTime is stored in seconds since unix_start_time, in UTC.
+                            tempItem.lastAccessTime = System.Convert.ToUInt32((System.DateTime.Now.ToUniversalTime() - Form1.unix_start_time).TotalSeconds);
+                            tempItem.transactionID = "";
 
 
                             try
@@ -942,6 +948,12 @@ namespace RalvoRio
                         etagString = "";
 
                     }
+
+                    // A move the server did not take leaves every entry under its old key.
+                    if (jsonResponse.IndexOf("<status>0</status>") == -1)
+                    {
+                        return;
+                    }
                     
                     // itemList is changed inside the loop, so its keys are copied to an array
                     // first. The source key and every key under it are re-added, each with its own
@@ -1018,11 +1030,15 @@ namespace RalvoRio
 
 
                 // The rename response is parsed before itemList is touched. If the response is not
-                // the expected XML, this throws to the outer catch and leaves every entry under
-                // its old key.
+                // the expected XML, this throws to the outer catch, and a status other than 0
+                // returns; either way every entry stays under its old key.
                 docRequest.LoadXml(responseXML);
                 list = docRequest.SelectNodes("rename");
                 etagString = list.Item(0).SelectNodes("scrip").Item(0).InnerText;
+                if (responseXML.IndexOf("<status>0</status>") == -1)
+                {
+                    return;
+                }
                 newItem = new itemStorage();
 
 
@@ -1032,12 +1048,27 @@ namespace RalvoRio
                     dstParentFolderItem = (itemStorage)itemList[dstParentFolder.ToLower().Substring(0, dstParentFolder.Length - 1)];
                 }
 
-                // The new entry gets only these fields from the old one. The read-only, encryption
-                // and group flags are not copied.
+                // The rename request carries no parent, so a new name in another folder is
+                // followed by the move request into that folder.
+                if (srcParentFolder.ToLower() != dstParentFolder.ToLower())
+                {
+                    mXML = "<move><token>" + tokenString + "</token><scrip>" + Form1.etagString + "</scrip><userid>" + userID + "</userid><id>" + tempItem.id + "</id><parent>" + dstParentFolderItem.id + "</parent><isencrypted>" + tempItem.isEncrypted + "</isencrypted><issharing>" + tempItem.isSharing + "</issharing>" + (tempItem.isgroupaware ? "<isgroupaware>1</isgroupaware>" : "") + "</move>";
+                    responseXML = postData(Form1.infoRelayURL + (tempItem.type == "FOLDER" ? "/folder/move/" : "/file/move/"), mXML);
+                    if (responseXML.IndexOf("<status>0</status>") == -1)
+                    {
+                        return;
+                    }
+                }
+
+                // The new entry gets these fields from the old one, flags included.
                 newItem.parentFolderid = dstParentFolderItem.id;
                 newItem.id = tempItem.id;
                 newItem.type = tempItem.type;
                 newItem.size = tempItem.size;
+                newItem.isReadOnly = tempItem.isReadOnly;
+                newItem.isEncrypted = tempItem.isEncrypted;
+                newItem.isSharing = tempItem.isSharing;
+                newItem.isgroupaware = tempItem.isgroupaware;
                 newItem.isOpen = true;
 
                 newItem.lastAccessTime = tempItem.lastAccessTime;
@@ -1070,6 +1101,15 @@ namespace RalvoRio
                 tempItem = null;
                 // The source key is removed only after the destination entry has been added.
                 this.itemList.Remove(srcFileName.ToLower());
+                // Entries under a renamed folder move to its new path with it.
+                foreach (string mKey in new ArrayList(itemList.Keys))
+                {
+                    if (mKey.StartsWith(srcFileName.ToLower() + "\\"))
+                    {
+                        itemList[dstFileName.ToLower() + mKey.Substring(srcFileName.Length)] = itemList[mKey];
+                        itemList.Remove(mKey);
+                    }
+                }
                 dstParentFolderItem = (itemStorage)itemList[dstParentFolder.ToLower()];
                 if ((dstParentFolderItem == null) && (dstParentFolder.EndsWith("\\") == true))
                 {
@@ -1116,12 +1156,17 @@ namespace RalvoRio
 
 
 	    /// <summary>
-	    /// The enumeration context is freed in CbFsEnumerateDirectory when no entry is left, not
-	    /// here.
+	    /// Frees the enumeration context that an enumeration closed before its last entry still
+	    /// holds. CbFsEnumerateDirectory frees it when no entry is left.
 	    /// </summary>
 	    private void CbFsCloseDirectoryEnumeration(object sender, CallbackFS.CbFsFileInfo DirectoryInfo,
 	        CallbackFS.CbFsDirectoryEnumerationInfo EnumerationInfo)
         {
+            if (EnumerationInfo.UserContext != IntPtr.Zero)
+            {
+                GCHandle.FromIntPtr(EnumerationInfo.UserContext).Free();
+                EnumerationInfo.UserContext = IntPtr.Zero;
+            }
         }
 
 	    private void CbFsMount(object sender)
