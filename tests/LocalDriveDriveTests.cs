@@ -22,12 +22,16 @@ namespace Tests
         readonly CallbackFileSystem fs;
         public Drive(Form1 form) { fs = LocalDriveDriveTests.Get<CallbackFileSystem>(form, "mCbFs"); }
 
-        public List<(string Name, long Size, bool Folder)> List(string dir, string mask = "*")
+        // The last listing's enumeration, after its close.
+        public CbFsDirectoryEnumerationInfo Enumeration;
+
+        // most: how many entries are asked for before the close, as a single-name lookup stops at one.
+        public List<(string Name, long Size, bool Folder)> List(string dir, string mask = "*", int most = int.MaxValue)
         {
             var list = new List<(string, long, bool)>();
             CbFsFileInfo info = new CbFsFileInfo(dir);
-            var enumeration = new CbFsDirectoryEnumerationInfo();
-            for (int index = 0; ; index++)
+            var enumeration = Enumeration = new CbFsDirectoryEnumerationInfo();
+            for (int index = 0; index < most; index++)
             {
                 bool found = false; string name = "", shortName = ""; long size = 0, allocation = 0; uint attributes = 0;
                 DateTime created = default(DateTime), accessed = created, written = created; var id = new CBFS_LARGE_INTEGER();
@@ -188,6 +192,9 @@ namespace Tests
             Assert.Equal(-1, drive.Size(dir + "\\missing.txt"));
             Assert.False(drive.IsEmpty(dir));
             Assert.True(drive.IsEmpty(dir + "\\Sub"));
+            // A lookup closed after its one entry frees the enumeration context.
+            Assert.Single(drive.List(dir, "Sub", 1));
+            Assert.Equal(IntPtr.Zero, drive.Enumeration.UserContext);
         }
 
         [Fact]
@@ -201,6 +208,23 @@ namespace Tests
         }
 
         [Fact]
+        public void L3_ReadCacheIsClearedOnlyWhenTheNextFileWouldOverflowIt()
+        {
+            FieldInfo limit = typeof(Form1).GetField("readCacheTotalSize", BindingFlags.NonPublic | BindingFlags.Instance);
+            object saved = limit.GetValue(form);
+            foreach (string name in new[] { "a", "b", "c" }) drive.WriteNew(dir + "\\" + name + ".bin", Bytes(name == "c" ? 3 : 10));
+            drive.List(dir);
+            limit.SetValue(form, Get<long>(form, "accumulatedBufferSize") + 15);
+            try
+            {
+                // b overflows the limit and clears the cache; c still fits beside b.
+                foreach (string name in new[] { "a", "b", "c" }) drive.ReadAll(dir + "\\" + name + ".bin", 0, 1);
+                Assert.Equal(2, Directory.GetFiles(Get<string>(form, "randomReadTempFolder")).Length);
+            }
+            finally { limit.SetValue(form, saved); }
+        }
+
+        [Fact]
         public void L4_CreatedFolderAndWrittenFilesAreOnTheService()
         {
             drive.Create(dir + "\\New", true);
@@ -208,6 +232,47 @@ namespace Tests
             drive.Close(drive.Create(dir + "\\New\\empty.txt", false));
             Assert.Contains(("New", 0L, true), drive.List(dir));
             Assert.Equal(new[] { ("empty.txt", 0L, false), ("w.bin", 70000L, false) }, drive.List(dir + "\\New"));
+        }
+
+        static readonly FieldInfo Token = typeof(Form1).GetField("tokenString", BindingFlags.NonPublic | BindingFlags.Static);
+        static readonly byte[] Edited = new byte[] { 9, 9, 9 }.Concat(Bytes(10).Skip(3)).ToArray();
+
+        // Opens dir\e.bin (10 bytes on the service), writes 9, 9, 9 at its start and hands the open
+        // file to then with a stale token, so the upload then makes fails.
+        CbFsFileInfo EditWithStaleToken(Action<CbFsFileInfo> then)
+        {
+            drive.WriteNew(dir + "\\e.bin", Bytes(10));
+            drive.List(dir);
+            CbFsFileInfo file = drive.Open(dir + "\\e.bin");
+            drive.Write(file, 0, new byte[] { 9, 9, 9 });
+            object good = Token.GetValue(null);
+            Token.SetValue(null, "stale");
+            try { then(file); } finally { Token.SetValue(null, good); }
+            return file;
+        }
+
+        [Fact]
+        public void L4_AFailedUploadKeepsTheEditsForTheNextClose()
+        {
+            EditWithStaleToken(drive.Close);
+            // The first read comes from the kept write cache and its close uploads it; the second
+            // comes from the service.
+            Assert.Equal(Edited, drive.ReadAll(dir + "\\e.bin", 0, 10));
+            Assert.Equal(Edited, drive.ReadAll(dir + "\\e.bin", 0, 10));
+        }
+
+        [Fact]
+        public void L4_AWriteWhoseDownloadFailsLeavesTheFile()
+        {
+            drive.WriteNew(dir + "\\p.bin", Bytes(10));
+            drive.List(dir);
+            FieldInfo relay = typeof(Form1).GetField("webRelayURL", BindingFlags.NonPublic | BindingFlags.Static);
+            object good = relay.GetValue(null);
+            CbFsFileInfo file = drive.Open(dir + "\\p.bin");
+            relay.SetValue(null, "https://127.0.0.1:9");
+            try { Assert.Equal(0, drive.Write(file, 2, new byte[] { 9, 9, 9 })); } finally { relay.SetValue(null, good); }
+            drive.Close(file);
+            Assert.Equal(Bytes(10), drive.ReadAll(dir + "\\p.bin", 0, 10));
         }
 
         [Fact]
@@ -251,6 +316,22 @@ namespace Tests
             Assert.Equal(new[] { ("A", 0L, true) }, drive.List(dir));
             Assert.Equal(new[] { ("C", 0L, true), ("g.txt", 4L, false) }, drive.List(dir + "\\A"));
             Assert.Equal(Bytes(4), drive.ReadAll(dir + "\\A\\g.txt", 0, 4));
+            // A move the service refuses stays where it was; a new name in another folder is also moved.
+            Token.SetValue(null, "stale");
+            drive.Rename(dir + "\\A\\g.txt", dir + "\\g.txt");
+            Assert.Equal(-1, drive.Size(dir + "\\g.txt"));
+            drive.List(dir);
+            drive.Rename(dir + "\\A\\g.txt", dir + "\\h.txt");
+            Assert.Contains(("h.txt", 4L, false), drive.List(dir));
+            Assert.Equal(Bytes(4), drive.ReadAll(dir + "\\h.txt", 0, 4));
+        }
+
+        [Fact]
+        public void L6_AFailedUploadBeforeARenameKeepsTheEdits()
+        {
+            CbFsFileInfo file = EditWithStaleToken(f => drive.Rename(dir + "\\e.bin", dir + "\\f.bin"));
+            drive.Close(file);
+            Assert.Equal(Edited, drive.ReadAll(dir + "\\e.bin", 0, 10));
         }
 
         [Fact]
