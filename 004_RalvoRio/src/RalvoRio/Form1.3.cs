@@ -992,11 +992,12 @@ namespace RalvoRio
                 sha1 = null;
                 // The first write of a transaction loads the whole existing file into the write
                 // cache. Writes at any offset then land on the current content, and CloseFile
-                // uploads a complete file. A newly created file skips the download. If the
-                // download fails, its partial copy is deleted and nothing is written.
+                // uploads a complete file. A newly created file, still under the placeholder id
+                // system.new, skips the download. If the download fails, its partial copy is
+                // deleted and nothing is written.
                 if (item.transactionID != "1")
                 {
-                    if (!item.isCreate)
+                    if (!item.isCreate && item.id != "system.new")
                     {
                         // we have to download the entire file
                         File.Delete(randomWriteTempFolder + getHash);
