@@ -897,7 +897,7 @@ namespace RalvoRio
                 {
                     // The same leaf name on both sides means a move. The item is re-parented under
                     // the destination folder. A different name takes the rename request further
-                    // down, which carries no parent.
+                    // down, which carries no parent and is followed by a move into another folder.
                     srcParentFolderItem = (itemStorage)itemList[dstParentFolder.ToLower()];
                     if ((srcParentFolderItem == null) && (dstParentFolder.EndsWith("\\") == true))
                     {
