@@ -634,10 +634,15 @@ namespace RalvoRio
             Directory.CreateDirectory(randomWriteTempFolder);
             // Only the first resize downloads the remote copy before setting its length. Later
             // resizes reuse the local copy and only change its length. SetLength truncates or pads
-            // with zero bytes.
+            // with zero bytes. As in the write path, a new file (system.new) downloads nothing, and a
+            // failed download leaves no copy and sets nothing.
             if (!System.IO.File.Exists(randomWriteTempFolder + randomWriteTempFile))
             {
-                downloadFile(randomWriteTempFolder + randomWriteTempFile, fileItem.id);
+                if (fileItem.id != "system.new" && downloadFile(randomWriteTempFolder + randomWriteTempFile, fileItem.id) == null)
+                {
+                    File.Delete(randomWriteTempFolder + randomWriteTempFile);
+                    return;
+                }
                 FileStream writeFS;
                 writeFS = new FileStream(randomWriteTempFolder + randomWriteTempFile, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);
                 writeFS.SetLength(AllocationSize);
