@@ -12,9 +12,9 @@ namespace nic
             {
                 CWoWFuncInterface wol = CWoWFuncInterface.getInstance();
                 
-                LanvaBex.WoWSupportedNICType suportType =    wol.CheckSupportWoW();
+                WoWSupportedNICType supportType = wol.CheckSupportWoW();
 
-                Console.Write(suportType.ToString());
+                Console.Write(supportType.ToString());
             }
             catch (System.Exception ex)
             {
