@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net.NetworkInformation;
 using System.Text;
-using System.Windows.Forms;
 
 namespace LanvaBex
 {
@@ -78,7 +75,7 @@ namespace LanvaBex
                     // at its end.
                     using (FileStream Fs = new FileStream(filePath, FileMode.Append)) //No need to consider with more than 2 processes, just append data.
                     {
-                        byte[] Info_Buffer = System.Text.Encoding.Default.GetBytes(write_stream);
+                        byte[] Info_Buffer = Encoding.Default.GetBytes(write_stream);
                         Fs.Write(Info_Buffer, 0, Info_Buffer.Length);
                     }
                 }

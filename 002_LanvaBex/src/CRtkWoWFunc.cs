@@ -40,7 +40,7 @@ namespace LanvaBex
         /// array length.
         /// </summary>
         [DllImport("AsWoWDLL.dll", EntryPoint = "BriveriaWoWIsAllowWowbyNIC", CharSet = CharSet.Unicode)]
-        private static extern bool AsWoWIsAllowWowbyNIC(string[] arrayDeviceID, int deviceNumbers, bool bIsEnable);
+        private static extern bool BriveriaWoWIsAllowWowbyNIC(string[] arrayDeviceID, int deviceNumbers, bool bIsEnable);
 
         [DllImport("AsWoWDLL.dll", EntryPoint = "BriveriaWoWRegistWoWServer", CharSet = CharSet.Unicode)]
         private static extern WoWServerReturnCode BriveriaWoWRegistWoWServer(string strURL);
@@ -96,7 +96,7 @@ namespace LanvaBex
 
         public bool SetAllowWoWByNiC(string[] arrDevID, int devNums, bool bIsEnable)
         {
-            return AsWoWIsAllowWowbyNIC(arrDevID, devNums, bIsEnable);
+            return BriveriaWoWIsAllowWowbyNIC(arrDevID, devNums, bIsEnable);
         }
 
         public WoWServerReturnCode RtkWoWRegisterServer(string ServURL)

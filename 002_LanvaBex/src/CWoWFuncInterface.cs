@@ -340,8 +340,8 @@ namespace LanvaBex
         {
             // Returns null when the native call fails or reports zero adapters; callers treat null
             // as "nothing to set".
-            int arraySize = 0;
-            IntPtr arrayPtr = new IntPtr();
+            int arraySize;
+            IntPtr arrayPtr;
             string[] returnArr = null;
 
             if (CRtkWoWFunc.GetInstance().GetWoWNiCList(out arrayPtr, out arraySize))
@@ -355,7 +355,7 @@ namespace LanvaBex
                 {
                     returnArr = new string[arraySize];
 
-                    int sizeTt = Marshal.SizeOf(typeof(NiCInfo));
+                    int elementSize = Marshal.SizeOf(typeof(NiCInfo));
 
                     for (int iCnt = 0; iCnt < arraySize; iCnt++)
                     {
@@ -368,7 +368,7 @@ namespace LanvaBex
                         // Advances by one marshalled element; on a 64-bit process each step is
                         // 3×260 wide chars plus the int, e.g. 1564 bytes for one entry after
                         // padding to 4.
-                        arrayPtr = new IntPtr(arrayPtr.ToInt64() + sizeTt);
+                        arrayPtr = new IntPtr(arrayPtr.ToInt64() + elementSize);
                     }
                 }
             }
