@@ -250,10 +250,10 @@ namespace Intel.RemoteWake.WakeClientLib
 
             enabled = true;
 
-            string hs;
-            agent.GetRemoteWakeParam(appInstanceId, "HibernateSupported", out hs);
+            string hibernateSupported;
+            agent.GetRemoteWakeParam(appInstanceId, "HibernateSupported", out hibernateSupported);
             // Any value other than exactly "Yes", including null, counts as not supported.
-            HibernateSupported = (hs == "Yes");
+            HibernateSupported = (hibernateSupported == "Yes");
 
             string platformType;
             agent.GetRemoteWakeParam(appInstanceId, "PlatformType", out platformType);
@@ -267,7 +267,7 @@ namespace Intel.RemoteWake.WakeClientLib
                 agent = new RemoteWakeAgentAPI() as IRemoteWakeAgentAPI;
                 statusCallback = new SetStatusDelegate(StatusCallback);
             }
-            catch (System.Runtime.InteropServices.COMException)
+            catch (COMException)
             {
             }
         }
