@@ -77,7 +77,7 @@ namespace RalvoRio.Obsaza.Utility
             {
                 debugLog("INFO", "upload a file start:" + originalFilePath);
                 string strResponse;
-                string etag = "";
+                string dedupFileID = "";
                 string latestEtag = "";
                 Int64 offset = 0;
                 string transID = "";
@@ -91,8 +91,8 @@ namespace RalvoRio.Obsaza.Utility
                 {
                     SHA512 mySHA512 = new SHA512Managed();
                     byte[] hashValue = null;
-                    using (FileStream tmp = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                        hashValue = mySHA512.ComputeHash(tmp);
+                    using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                        hashValue = mySHA512.ComputeHash(stream);
                     updateIndexingStatus("0");
                     // Lowercase hex without dashes. A 64-byte digest becomes a 128-character
                     // string. If the file cannot be opened or read, checkSum stays empty and the
@@ -262,17 +262,17 @@ namespace RalvoRio.Obsaza.Utility
                 xmlList = xmlDoc.SelectNodes("initbinaryupload");
                 try
                 {
-                    etag = xmlList.Item(0).SelectNodes("fileid").Item(0).InnerText;
+                    dedupFileID = xmlList.Item(0).SelectNodes("fileid").Item(0).InnerText;
                 }
-                catch { etag = ""; }
+                catch { dedupFileID = ""; }
 
                 // A fileid in the init reply means the server already holds this content. A
                 // finishbinaryupload-shaped reply is built here so callers can parse it like a
                 // real finish response, and no bytes are sent.
-                if (etag != "")
+                if (dedupFileID != "")
                 {
                     debugLog("INFO", "file dedup");
-                    strResponse = "<finishbinaryupload><status>0</status><fileid>" + etag + "</fileid></finishbinaryupload>";
+                    strResponse = "<finishbinaryupload><status>0</status><fileid>" + dedupFileID + "</fileid></finishbinaryupload>";
                     wc = null;
                     setPercentage("");
                     returnResponseXML = strResponse;
@@ -311,7 +311,6 @@ namespace RalvoRio.Obsaza.Utility
                 // size is also skipped.
                 if (offset == 0 || (size > offset))
                 {
-                    strResponse = "";
                     debugLog("INFO", "resume upload:" + webRelayURL + "/webrelay/resumebinaryupload/?tx=" + transID);
                     debugLog("INFO", "offset :" + offset);
                     strResponse = UploadBinaryFile(filePath, webRelayURL + "/webrelay/resumebinaryupload/?tk=" + tokenString + "&tx=" + transID, offset, size);
@@ -389,7 +388,6 @@ namespace RalvoRio.Obsaza.Utility
             if (strScrip == "")
                 strScrip = "system.new";
 
-            string currentFileID;
             XmlDocument xmlDoc = new XmlDocument();
 
             // The file name is sent Base64-encoded inside the find element. The other values are
@@ -423,8 +421,7 @@ namespace RalvoRio.Obsaza.Utility
                 XmlNodeList xmlList = xmlDoc.SelectNodes("propfind");
                 strScrip = xmlList.Item(0).SelectNodes("scrip").Item(0).InnerText;
                 string currentFileType = xmlList.Item(0).SelectNodes("type").Item(0).InnerText;
-                currentFileID = xmlList.Item(0).SelectNodes("id").Item(0).InnerText;
-                return currentFileID;
+                return xmlList.Item(0).SelectNodes("id").Item(0).InnerText;
             }
             catch
             {
@@ -557,11 +554,11 @@ namespace RalvoRio.Obsaza.Utility
                     request.Proxy = null;
                 request.Headers.Add("Cookie", "Cookie=OMNISTORE_VER=1_0;a=" + lastActionCommand + ";t=" + lastActionTime + ";d=" + lastActionDelta + ";l=" + lastActionLength + ";c=0;v=" + versionString + ";BRIVETIX_MANU=" + stringManufacturer + ";BRIVETIX_PROD=" + stringProductName + ";OS_VER=" + Convert.ToString(Environment.OSVersion.Version.Major) + " " + Convert.ToString(Environment.OSVersion.Version.Minor) + ";sid=" + sid);
 
-                UTF8Encoding encoding = new UTF8Encoding();;
-                byte[] byte1 = encoding.GetBytes(dataStr);
+                UTF8Encoding encoding = new UTF8Encoding();
+                byte[] bodyBytes = encoding.GetBytes(dataStr);
                 // ContentLength is the UTF-8 byte count, not dataStr.Length. The two differ for
                 // non-ASCII text.
-                request.ContentLength = byte1.Length;
+                request.ContentLength = bodyBytes.Length;
 
                 start_time = DateTime.Now;
 
@@ -572,18 +569,18 @@ namespace RalvoRio.Obsaza.Utility
                 if (uploadSpeed > 0)
                 {
                     int speed = uploadSpeed;
-                    for (int i = 0; i < byte1.Length; i = i + 1024)
+                    for (int i = 0; i < bodyBytes.Length; i = i + 1024)
                     {
-                        if ((byte1.Length - i) < 1024)
-                            requestStream.Write(byte1, i, (byte1.Length - i));
+                        if ((bodyBytes.Length - i) < 1024)
+                            requestStream.Write(bodyBytes, i, (bodyBytes.Length - i));
                         else
-                            requestStream.Write(byte1, i, 1024);
+                            requestStream.Write(bodyBytes, i, 1024);
 
                         System.Threading.Thread.Sleep(1000 / speed);
                     }
                 }
                 else
-                    requestStream.Write(byte1, 0, byte1.Length);
+                    requestStream.Write(bodyBytes, 0, bodyBytes.Length);
 
                 requestStream.Close();
 
@@ -631,11 +628,7 @@ namespace RalvoRio.Obsaza.Utility
         }
         Int64 getFileSize(string path)
         {
-            Int64 fileSize;
-            FileInfo objFile = new FileInfo(path);
-            fileSize = objFile.Length;
-            objFile = null;
-            return fileSize;
+            return new FileInfo(path).Length;
         }
         /// <summary>
         /// Per-user status values live under LocalDrive\&lt;userID&gt;\File\&lt;key&gt;. The subkey
@@ -829,7 +822,7 @@ namespace RalvoRio.Obsaza.Utility
                 // With buffering off, the bytes written must match this length exactly. For
                 // example, a 10,000,000-byte file resumed at 4,000,000 must send exactly 6,000,000
                 // more bytes.
-                webRequest.ContentLength = streamLength - offset; ;
+                webRequest.ContentLength = streamLength - offset;
                 webRequest.AllowWriteStreamBuffering = false;
 
                 Stream requestStream = webRequest.GetRequestStream();
@@ -891,8 +884,8 @@ namespace RalvoRio.Obsaza.Utility
                     // bytes.
                     if (ckBytes >= bytesRead * 20)
                     {
-                        DateTime tmp = DateTime.Now;
-                        float curBandwidth = bytesRead * 20 * 8 / 1024 / ((float)(tmp - lastDT).TotalMilliseconds / 1000);
+                        DateTime now = DateTime.Now;
+                        float curBandwidth = bytesRead * 20 * 8 / 1024 / ((float)(now - lastDT).TotalMilliseconds / 1000);
                         if (curBandwidth > 1024)
                             curBandwidth = 1024;
                         else if (curBandwidth < 256)
@@ -1340,7 +1333,7 @@ namespace RalvoRio.Obsaza.Utility
 
                 if (request != null)
                 {
-                    response = (HttpWebResponse)request.GetResponse();
+                    response = request.GetResponse();
                     Int64 fileSize = response.ContentLength;
                     if (response != null)
                     {
