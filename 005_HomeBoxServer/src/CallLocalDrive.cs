@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using System.Threading;
 using System.IO;
-using SelriNex;
 using SelriNex.Utility;
 using SelriNex.Data;
 namespace HomeBox_Server

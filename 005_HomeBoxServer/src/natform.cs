@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Drawing;
 using System.Runtime.InteropServices;
-using System.Security;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using SelriNex;
 using SelriNex.Data;
 
 namespace HomeBox_Server
