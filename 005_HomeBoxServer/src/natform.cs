@@ -80,7 +80,7 @@ namespace HomeBox_Server
         {
             public int flag;
             public int user_port_count;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_USER_PORT_COUNT)]
             public user_ports[] usrport;
         };
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
@@ -258,15 +258,15 @@ namespace HomeBox_Server
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
             public String device_pwd;
             public Int32 sip_srv_cnt;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_SIP_SERVER_COUNT)]
             public CharString128[] sip_srv;
             public Int32 stun_srv_cnt;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_SIP_SERVER_COUNT)]
             public CharString128[] stun_srv;
             public Int32 force_to_use_ice;
             public Int32 use_turn;
             public Int32 turn_srv_cnt;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_SIP_SERVER_COUNT)]
             public CharString128[] turn_srv;
             public log_cfg lc;
             public upnp_cfg uc;
@@ -316,14 +316,14 @@ namespace HomeBox_Server
         public natform()
         {
             InitializeComponent();
-            CfgDataInit.SIP_SRV = new String[8];
+            CfgDataInit.SIP_SRV = new String[MAX_SIP_SERVER_COUNT];
             CfgDataInit.SIP_SRV[0] = "203.0.113.10:5061";
             CfgDataInit.SIP_SRV[1] = "203.0.113.11:5061";
             CfgDataInit.SIP_SRV[2] = "203.0.113.12:5061";
-            CfgDataInit.TURN_SRV = new String[8];
+            CfgDataInit.TURN_SRV = new String[MAX_SIP_SERVER_COUNT];
             CfgDataInit.TURN_SRV[0] = "203.0.113.20:80";
             CfgDataInit.TURN_SRV[1] = "203.0.113.20:80";
-            CfgDataInit.STUN_SRV = new String[8];
+            CfgDataInit.STUN_SRV = new String[MAX_SIP_SERVER_COUNT];
             CfgDataInit.STUN_SRV[0] = "nat-helper01.example";
             fp = new PCALLBACK(NatCB);
             natcb = new natnl_callback();
@@ -354,7 +354,7 @@ namespace HomeBox_Server
 
 
             CfgDataInit.LOG_FILE_PATH =System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\asushomecloud\\natnl\\natnlServer" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".log";
-            int i = 0;
+            int sipCnt = 0;
             int stunCnt = 0;
             int turnCnt = 0;
             
@@ -372,8 +372,8 @@ namespace HomeBox_Server
                 }
                 if (command == "--sip-srv")
                 {
-                    CfgDataInit.SIP_SRV[i] = value;
-                    i++;
+                    CfgDataInit.SIP_SRV[sipCnt] = value;
+                    sipCnt++;
                 }
                 if (command == "--stun-srv")
                 {
@@ -387,7 +387,7 @@ namespace HomeBox_Server
                 }
                 
             }
-            i = 0;
+            sipCnt = 0;
             stunCnt = 0;
             turnCnt = 0;
             return true;
@@ -467,8 +467,8 @@ namespace HomeBox_Server
             strMsg += "natcfg.bandwidth_KBs_limit 0" + System.Environment.NewLine;
             FileVersionInfo dllVersion = FileVersionInfo.GetVersionInfo(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\asusnatnln.dll");
             strMsg += "asusnatnln.dll version = " + dllVersion.FileVersion.ToString() + System.Environment.NewLine;
-            int i = doinit(natcfg);
-            strMsg += "natnl_lib_init " + (i == 0 ? "Success" : "Fail " + (natnl_status_code)i) + System.Environment.NewLine;
+            int rc = doinit(natcfg);
+            strMsg += "natnl_lib_init " + (rc == 0 ? "Success" : "Fail " + (natnl_status_code)rc) + System.Environment.NewLine;
             return strMsg;
         }
             public int doinit(natnl_config natcfg)
@@ -498,7 +498,7 @@ namespace HomeBox_Server
              string strMsg = "";
              try
              {
-                 if (natnl_hangup_call(callid) == (int)0)
+                 if (natnl_hangup_call(callid) == 0)
                  {
                      strMsg = "Success" + System.Environment.NewLine;
                  }
@@ -519,7 +519,7 @@ namespace HomeBox_Server
             string strMsg = "";
             try
             {
-                if (natnl_lib_deinit() == (int)0)
+                if (natnl_lib_deinit() == 0)
                 {
                     strMsg = "Success" + System.Environment.NewLine;
                 }
