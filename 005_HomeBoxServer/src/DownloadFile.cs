@@ -32,8 +32,8 @@ namespace HomeBox_Server
 
 
         public string surl = "";
-        public string sdf = "";
-        public bool iscanel = false;
+        public string sfile = "";
+        public bool iscancel = false;
 
         public DownloadFile()
         {
@@ -50,9 +50,9 @@ namespace HomeBox_Server
         private static int CompletedLength = 0;
         public void vDownloadFile(string strFileName, string strUrl)
         {
-            bool flag = false;
+            bool deleteFailed = false;
             long startPos = 0;
-            long fileLength = 0;
+            long downloadedLength = 0;
             int downByte = 0;
 
             try
@@ -64,20 +64,20 @@ namespace HomeBox_Server
             }
             catch
             {
-                if(!iscanel)
+                if(!iscancel)
                 {
                     MessageBox.Show(Strings.Strings.msg_download_fail);
                 }
 
 
-                flag = true;
+                deleteFailed = true;
             }
 
             FileStream fs = null;
             HttpWebResponse httpWebResponse = null;
 
             startPos = 0;
-            if (!flag)
+            if (!deleteFailed)
             {
                 try
                 {
@@ -88,18 +88,18 @@ namespace HomeBox_Server
                     FileLength = httpWebResponse.ContentLength;
                     progressBar1.Maximum = (int)Math.Min(Math.Max(FileLength, 0), int.MaxValue);
                     Stream httpFileStream = httpWebResponse.GetResponseStream();
-                    byte[] by = new byte[1024];
-                    if (fileLength <= 0) fileLength += startPos;
-                    String fsl = SelriNex.Utility.Drives.CountSize(FileLength);
+                    byte[] buffer = new byte[1024];
+                    if (downloadedLength <= 0) downloadedLength += startPos;
+                    String totalSize = SelriNex.Utility.Drives.CountSize(FileLength);
 
-                    while ((downByte = httpFileStream.Read(by, 0, 1024)) > 0 && !iscanel)
+                    while ((downByte = httpFileStream.Read(buffer, 0, 1024)) > 0 && !iscancel)
                     {
-                        fs.Write(by, 0, downByte);
-                        fileLength += downByte;
-                        progressBar1.Value = (int)Math.Min(fileLength, progressBar1.Maximum);
+                        fs.Write(buffer, 0, downByte);
+                        downloadedLength += downByte;
+                        progressBar1.Value = (int)Math.Min(downloadedLength, progressBar1.Maximum);
 
 
-                        label1.Text = SelriNex.Utility.Drives.CountSize(fileLength) + " / " + fsl;
+                        label1.Text = SelriNex.Utility.Drives.CountSize(downloadedLength) + " / " + totalSize;
 
 
 
@@ -108,7 +108,7 @@ namespace HomeBox_Server
                     fs.Close();
                     Thread.Sleep(500);
                     httpFileStream.Close();
-                    if (!iscanel)
+                    if (!iscancel)
                     {
                         MessageBox.Show(Strings.Strings.msg_download_success, Strings.Strings.msg_update, MessageBoxButtons.OK, MessageBoxIcon.Information);
                         Process.Start(strFileName);
@@ -116,7 +116,7 @@ namespace HomeBox_Server
                 }
                 catch
                 {
-                    if (!iscanel)
+                    if (!iscancel)
                     {
                         MessageBox.Show(Strings.Strings.msg_download_fail);
                     }
@@ -143,7 +143,7 @@ namespace HomeBox_Server
 
         private void button1_Click(object sender, EventArgs e)
         {
-            iscanel = true;
+            iscancel = true;
             Thread.Sleep(300);
             Program.IsDownloading = false;
             this.Close();
@@ -161,7 +161,7 @@ namespace HomeBox_Server
             System.Threading.ThreadPool.QueueUserWorkItem(delegate
             {
                 Thread.CurrentThread.IsBackground = true;
-                vDownloadFile(sdf, surl);
+                vDownloadFile(sfile, surl);
             });
         }
 

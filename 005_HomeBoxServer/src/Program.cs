@@ -130,7 +130,7 @@ namespace HomeBox_Server
             {
                 DownloadFile df = new DownloadFile();
                 df.surl = url;
-                df.sdf = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\asushomecloud\\tempfilepath.exe";
+                df.sfile = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\asushomecloud\\tempfilepath.exe";
                 df.Show();
             }
         }
