@@ -45,7 +45,7 @@ namespace HomeBox_Server
                             {
                                 while (isrun)
                                 {
-                                    Process Process1 = new Process();
+                                    Process process = new Process();
 
 
                                     System.Threading.Thread.Sleep(1000);
@@ -55,18 +55,18 @@ namespace HomeBox_Server
                                     {
                                         log.WriteLog("Can run localdrive 1");
 
-                                        Process1.StartInfo.UseShellExecute = true;
+                                        process.StartInfo.UseShellExecute = true;
 
-                                        Process1.StartInfo.FileName = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
-                                        Process1.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
-                                        Process1.StartInfo.CreateNoWindow = false;
-                                        Process1.StartInfo.WorkingDirectory = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\";
-                                        Process1.Start();
-                                        log.WriteLog("run localdrive 1 id = " + Process1.Id);
+                                        process.StartInfo.FileName = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
+                                        process.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
+                                        process.StartInfo.CreateNoWindow = false;
+                                        process.StartInfo.WorkingDirectory = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\";
+                                        process.Start();
+                                        log.WriteLog("run localdrive 1 id = " + process.Id);
                                         System.Threading.Thread.Sleep(7000);
                                         isrun = false;
                                     }
-                                    Process1.Dispose();
+                                    process.Dispose();
                                 }
                             }
                             catch (Exception ex)
@@ -87,7 +87,7 @@ namespace HomeBox_Server
                             {
                                 while (isrun)
                                 {
-                                    Process Process1 = new Process();
+                                    Process process = new Process();
 
                                     System.Threading.Thread.Sleep(1000);
 
@@ -96,18 +96,18 @@ namespace HomeBox_Server
                                     if (cp.CanRunLocalDrive == true)
                                     {
                                         log.WriteLog("Can run localdrive 1");
-                                        Process1.StartInfo.UseShellExecute = true;
-                                        Process1.StartInfo.FileName = "C:\\Program Files\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
-                                        Process1.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
-                                        Process1.StartInfo.CreateNoWindow = false;
-                                        Process1.StartInfo.WorkingDirectory = "C:\\Program Files\\BRIVERIA\\LocalDrive\\";
-                                        Process1.Start();
-                                        Process1.StartInfo.UserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
-                                        log.WriteLog("run localdrive 1 id = " + Process1.Id);
+                                        process.StartInfo.UseShellExecute = true;
+                                        process.StartInfo.FileName = "C:\\Program Files\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
+                                        process.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
+                                        process.StartInfo.CreateNoWindow = false;
+                                        process.StartInfo.WorkingDirectory = "C:\\Program Files\\BRIVERIA\\LocalDrive\\";
+                                        process.Start();
+                                        process.StartInfo.UserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
+                                        log.WriteLog("run localdrive 1 id = " + process.Id);
                                         System.Threading.Thread.Sleep(7000);
                                         isrun = false;
                                     }
-                                    Process1.Dispose();
+                                    process.Dispose();
                                 }
                             }
                             catch (Exception ex)
@@ -122,7 +122,7 @@ namespace HomeBox_Server
                     return false;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -146,7 +146,7 @@ namespace HomeBox_Server
                             {
                                 while (isrun)
                                 {
-                                    Process Process1 = new Process();
+                                    Process process = new Process();
 
 
                                     System.Threading.Thread.Sleep(1000);
@@ -156,18 +156,18 @@ namespace HomeBox_Server
                                     {
                                         log.WriteLog("Can run localdrive 1");
 
-                                        Process1.StartInfo.UseShellExecute = true;
+                                        process.StartInfo.UseShellExecute = true;
 
-                                        Process1.StartInfo.FileName = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
-                                        Process1.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
-                                        Process1.StartInfo.CreateNoWindow = false;
-                                        Process1.StartInfo.WorkingDirectory = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\";
-                                        Process1.Start();
-                                        log.WriteLog("run localdrive 1 id = " + Process1.Id);
+                                        process.StartInfo.FileName = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
+                                        process.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
+                                        process.StartInfo.CreateNoWindow = false;
+                                        process.StartInfo.WorkingDirectory = "C:\\Program Files (x86)\\BRIVERIA\\LocalDrive\\";
+                                        process.Start();
+                                        log.WriteLog("run localdrive 1 id = " + process.Id);
                                         System.Threading.Thread.Sleep(7000);
                                         isrun = false;
                                     }
-                                    Process1.Dispose();
+                                    process.Dispose();
                                 }
                             }
                             catch (Exception ex)
@@ -188,7 +188,7 @@ namespace HomeBox_Server
                             {
                                 while (isrun)
                                 {
-                                    Process Process1 = new Process();
+                                    Process process = new Process();
 
                                     System.Threading.Thread.Sleep(1000);
 
@@ -197,18 +197,18 @@ namespace HomeBox_Server
                                     if (cp.CanRunLocalDrive == true)
                                     {
                                         log.WriteLog("Can run localdrive 1");
-                                        Process1.StartInfo.UseShellExecute = true;
-                                        Process1.StartInfo.FileName = "C:\\Program Files\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
-                                        Process1.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
-                                        Process1.StartInfo.CreateNoWindow = false;
-                                        Process1.StartInfo.WorkingDirectory = "C:\\Program Files\\BRIVERIA\\LocalDrive\\";
-                                        Process1.Start();
-                                        Process1.StartInfo.UserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
-                                        log.WriteLog("run localdrive 1 id = " + Process1.Id);
+                                        process.StartInfo.UseShellExecute = true;
+                                        process.StartInfo.FileName = "C:\\Program Files\\BRIVERIA\\LocalDrive\\LocalDrive.exe";
+                                        process.StartInfo.Arguments = QuoteArgument(uid) + " " + QuoteArgument(upd) + " 1" + " " + "z" + " " + "BRIVERIAHomeCloud";
+                                        process.StartInfo.CreateNoWindow = false;
+                                        process.StartInfo.WorkingDirectory = "C:\\Program Files\\BRIVERIA\\LocalDrive\\";
+                                        process.Start();
+                                        process.StartInfo.UserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
+                                        log.WriteLog("run localdrive 1 id = " + process.Id);
                                         System.Threading.Thread.Sleep(7000);
                                         isrun = false;
                                     }
-                                    Process1.Dispose();
+                                    process.Dispose();
                                 }
                             }
                             catch (Exception ex)
@@ -223,7 +223,7 @@ namespace HomeBox_Server
                     return false;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -254,9 +254,9 @@ namespace HomeBox_Server
                 }
 
             }
-            catch (Exception localException1)
+            catch (Exception ex)
             {
-                log.WriteLog(localException1.ToString());
+                log.WriteLog(ex.ToString());
             }
         }
     }
