@@ -16,7 +16,7 @@ namespace HomeBox_Server
         public static void writeSocketConfig(string key, string value)
         {
             string path = Directory.GetCurrentDirectory();
-            string iniPath = path + "\\" + "IntelSocketConfig.ini";
+            string iniPath = path + "\\" + INI_NAME;
 
             WritePrivateProfileString(SECTION, key, value, iniPath);
         }
@@ -31,7 +31,7 @@ namespace HomeBox_Server
         public static void getSocketConfig(string key, out string value)
         {
             string path = Directory.GetCurrentDirectory();
-            string iniPath = path + "\\" + "IntelSocketConfig.ini";
+            string iniPath = path + "\\" + INI_NAME;
             StringBuilder temp = new StringBuilder(1024);
             GetPrivateProfileString(SECTION, key, "", temp, 1024, iniPath);
             value = temp.ToString();
