@@ -28,9 +28,9 @@ public class ApiProxy
             {
                 sgroup="1";
             }
-            var aqyr = new NewRegister(clientProfile.registUserID, clientProfile.registUserPW,
+            var newRegister = new NewRegister(clientProfile.registUserID, clientProfile.registUserPW,
                 clientProfile.registUserEmail, sgroup, clientProfile, "0");
-            var xml = postData(clientProfile.serviceportal+"/member/newregister/", aqyr.ToString(), clientProfile);
+            var xml = postData(clientProfile.serviceportal+"/member/newregister/", newRegister.ToString(), clientProfile);
             if (xml=="")
             {
                 logs+="responseXML is NULL ,  Fail"+Environment.NewLine;
@@ -76,25 +76,24 @@ public class ApiProxy
             var sgroup="0";
             if (clientProfile.registUserissEmail)
                 sgroup="1";
-            var aqyr = new NewRegister(clientProfile.registUserID, clientProfile.registUserPW,
+            var newRegister = new NewRegister(clientProfile.registUserID, clientProfile.registUserPW,
                 clientProfile.registUserEmail, sgroup, clientProfile, ignorehardwaredata);
-            var s = "";
             var aesCipher = new aes();
-            var array      = Encoding.UTF8.GetBytes("AES_KEY_16_BYTES");
+            var aesKey     = Encoding.UTF8.GetBytes("AES_KEY_16_BYTES");
             aes.nBlock nblock    = aes.nBlock.B128;
-            aes.nKey   key    = aes.nKey.K128;
-            var bytes      = Encoding.UTF8.GetBytes(aqyr.ToString());
-            var array2     = aesCipher.EncryptData(ref bytes, ref array, nblock, key);
-            s=Convert.ToBase64String(array2);
-            var xml = postData(clientProfile.serviceportalnotssl+"/member/newregister/", s, clientProfile);
+            aes.nKey   keySize = aes.nKey.K128;
+            var bytes      = Encoding.UTF8.GetBytes(newRegister.ToString());
+            var encrypted  = aesCipher.EncryptData(ref bytes, ref aesKey, nblock, keySize);
+            var body = Convert.ToBase64String(encrypted);
+            var xml = postData(clientProfile.serviceportalnotssl+"/member/newregister/", body, clientProfile);
             if (xml=="")
             {
                 logs+="responseXML is NULL ,  Fail"+Environment.NewLine;
                 return logs;
             }
-            var inArray  = Convert.FromBase64String(xml);
-            var from_Ex  = aesCipher.DecryptData(ref inArray, ref array, nblock, key);
-            xml=Encoding.UTF8.GetString(from_Ex);
+            var encryptedResponse = Convert.FromBase64String(xml);
+            var decrypted = aesCipher.DecryptData(ref encryptedResponse, ref aesKey, nblock, keySize);
+            xml=Encoding.UTF8.GetString(decrypted);
             xmlDocument.LoadXml(xml);
             if (xmlDocument!=null)
             {
@@ -128,20 +127,20 @@ public class ApiProxy
     public string keepalive(ClientProfile clientProfile)
     {
         string text      = "";
-        string text2     = "";
+        string response = "";
         try
         {
             var xmlDocument  = new XmlDocument();
             var keepAlive = new KeepAlive(clientProfile.cusid, clientProfile.deviceidMD5,
                 clientProfile.deviceticket);
             text+="[ KeepAlive ]"+Environment.NewLine;
-            text2=postData(clientProfile.aaespweb+"/aae/keepalive", keepAlive.ToString(), clientProfile);
-            if (text2=="")
+            response=postData(clientProfile.aaespweb+"/aae/keepalive", keepAlive.ToString(), clientProfile);
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -175,7 +174,7 @@ public class ApiProxy
     public string Updateiceinfo(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
@@ -183,14 +182,14 @@ public class ApiProxy
                 clientProfile.deviceticket, clientProfile.iceinfo);
             text+="[ Updateiceinfo ]"+Environment.NewLine;
             text = text+updateIceInfo+Environment.NewLine;
-            text2=postData(clientProfile.aaespweb+"/aae/updateiceinfo", updateIceInfo.ToString(), clientProfile);
-            if (text2=="")
+            response=postData(clientProfile.aaespweb+"/aae/updateiceinfo", updateIceInfo.ToString(), clientProfile);
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
-            text = text+text2+Environment.NewLine;
+            xmlDocument.LoadXml(response);
+            text = text+response+Environment.NewLine;
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -228,7 +227,7 @@ public class ApiProxy
     public string updateprofile(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
@@ -236,14 +235,14 @@ public class ApiProxy
                 clientProfile.deviceticket, clientProfile.devicename, clientProfile.devicedesc, clientProfile.devicenat);
             text+="[ UpdateProfile ]"+Environment.NewLine;
             text = text+updateProfile+Environment.NewLine;
-            text2=postData(clientProfile.aaespweb+"/aae/updateprofile", updateProfile.ToString(), clientProfile);
-            if (text2=="")
+            response=postData(clientProfile.aaespweb+"/aae/updateprofile", updateProfile.ToString(), clientProfile);
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
-            text = text+text2+Environment.NewLine;
+            xmlDocument.LoadXml(response);
+            text = text+response+Environment.NewLine;
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -281,7 +280,7 @@ public class ApiProxy
     public string updateprofileClient(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
@@ -290,14 +289,14 @@ public class ApiProxy
                 clientProfile.devicenat);
             text+="[ UpdateProfile ]"+Environment.NewLine;
             text = text+updateProfile+Environment.NewLine;
-            text2=postData(clientProfile.aaespweb+"/aae/updateprofile", updateProfile.ToString(), clientProfile);
-            if (text2=="")
+            response=postData(clientProfile.aaespweb+"/aae/updateprofile", updateProfile.ToString(), clientProfile);
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
-            text = text+text2+Environment.NewLine;
+            xmlDocument.LoadXml(response);
+            text = text+response+Environment.NewLine;
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -335,7 +334,7 @@ public class ApiProxy
     public string userbindtodevice_update(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
@@ -344,15 +343,15 @@ public class ApiProxy
                     clientProfile.deviceticket, clientProfile.nUser);
             text+="[ userbindtodevice_update ]"+Environment.NewLine;
             text = text+userbindtodevice_update+Environment.NewLine;
-            text2=postData(clientProfile.aaespweb+"/aae/userbindtodevice_update",
+            response=postData(clientProfile.aaespweb+"/aae/userbindtodevice_update",
                 userbindtodevice_update.ToString(), clientProfile);
-            if (text2=="")
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
-            text = text+text2+Environment.NewLine;
+            xmlDocument.LoadXml(response);
+            text = text+response+Environment.NewLine;
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -389,7 +388,7 @@ public class ApiProxy
     public string Serverlogin(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
@@ -420,15 +419,15 @@ public class ApiProxy
             text+="[ Login ]"+Environment.NewLine;
             var login = new Login(clientProfile.asusid.Trim(), clientProfile.password, clientProfile.NewSetdeviceid,
                 clientProfile.devicename);
-            text2=postData(clientProfile.aaespweb+"/aae/login", login.ToString(), clientProfile);
+            response=postData(clientProfile.aaespweb+"/aae/login", login.ToString(), clientProfile);
             text = text+login.ToString2()+Environment.NewLine;
-            text = text+text2+Environment.NewLine;
-            if (text2=="")
+            text = text+response+Environment.NewLine;
+            if (response=="")
             {
                 text+="responseXML is NULL, Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -492,7 +491,7 @@ public class ApiProxy
     public string login(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
@@ -525,13 +524,13 @@ public class ApiProxy
                 clientProfile.devicename);
             text = text+"MD5MAC : "+clientProfile.MD5MAC+Environment.NewLine;
             text = text+"MD5MAC2 : "+clientProfile.MD5MAC2+Environment.NewLine;
-            text2=postData(clientProfile.aaespweb+"/aae/login", login.ToString(), clientProfile);
-            if (text2=="")
+            response=postData(clientProfile.aaespweb+"/aae/login", login.ToString(), clientProfile);
+            if (response=="")
             {
                 text+="responseXML is NULL ,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -594,22 +593,22 @@ public class ApiProxy
     public string requestservicegateway(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
             var requestServiceGatewayRequest = new RequestServiceGatewayRequest(clientProfile.asusid,
                 clientProfile.MD5Pwd);
             text+="[ RequestServiceGatewayRequest ]"+Environment.NewLine;
-            text2=postData(clientProfile.serviceportal+"/member/requestservicegateway/",
+            response=postData(clientProfile.serviceportal+"/member/requestservicegateway/",
                 requestServiceGatewayRequest.ToString(), clientProfile);
-            text = text+text2.ToString()+Environment.NewLine;
-            if (string.IsNullOrEmpty(text2))
+            text = text+response+Environment.NewLine;
+            if (string.IsNullOrEmpty(response))
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -648,21 +647,21 @@ public class ApiProxy
     public string getservicearea(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
             var getServiceArea = new GetServiceArea(clientProfile.asusid.Trim(), clientProfile.password);
             text+="[ GetServiceArea ]"+Environment.NewLine;
-            text2=postData(clientProfile.aaespweb+"/aae/getservicearea", getServiceArea.ToString(), clientProfile);
+            response=postData(clientProfile.aaespweb+"/aae/getservicearea", getServiceArea.ToString(), clientProfile);
             text = text+getServiceArea.ToString2()+Environment.NewLine;
-            text = text+text2+Environment.NewLine;
-            if (text2=="")
+            text = text+response+Environment.NewLine;
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -698,23 +697,23 @@ public class ApiProxy
     public string attachableareaheartbeat(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
             var attachableAreaheartBeat = new AttachableAreaheartBeat(clientProfile.asusid.Trim(), 
                 clientProfile.MD5Pwd, clientProfile.deviceid);
             text+="[ AttachableAreaheartBeat ]"+Environment.NewLine;
-            text2=postData(clientProfile.serviceportal+"/member/attachableareaheartbeat/",
+            response=postData(clientProfile.serviceportal+"/member/attachableareaheartbeat/",
                 attachableAreaheartBeat.ToString(), clientProfile);
             text = text+attachableAreaheartBeat.ToString2()+Environment.NewLine;
-            text = text+text2+Environment.NewLine;
-            if (text2=="")
+            text = text+response+Environment.NewLine;
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -752,23 +751,23 @@ public class ApiProxy
     public string initattachablearea(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
             var initattAchableArea = new InitattAchableArea(clientProfile.asusid.Trim(), clientProfile.MD5Pwd,
                 clientProfile.devicemanagerhost, clientProfile.NewGetdeviceid, clientProfile.HomeServerName);
             text+="[ InitattAchableArea ]"+Environment.NewLine;
-            text2=postData(clientProfile.serviceportal+"/member/initattachablearea/", initattAchableArea.ToString(),
+            response=postData(clientProfile.serviceportal+"/member/initattachablearea/", initattAchableArea.ToString(),
                 clientProfile);
             text = text+initattAchableArea.ToString2()+Environment.NewLine;
-            text = text+text2+Environment.NewLine;
-            if (text2=="")
+            text = text+response+Environment.NewLine;
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -808,22 +807,22 @@ public class ApiProxy
     public string listattachablearea(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
             var listattAchableArea = new ListattAchableArea(clientProfile.asusid.Trim(), clientProfile.MD5Pwd);
             text+="[ ListattAchableArea ]"+Environment.NewLine;
-            text2=postData(clientProfile.serviceportal+"/member/listattachablearea/", listattAchableArea.ToString(),
+            response=postData(clientProfile.serviceportal+"/member/listattachablearea/", listattAchableArea.ToString(),
                 clientProfile);
             text = text+listattAchableArea.ToString2()+Environment.NewLine;
-            text = text+text2+Environment.NewLine;
-            if (text2=="")
+            text = text+response+Environment.NewLine;
+            if (response=="")
             {
                 text+="responseXML is NULL, Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -881,23 +880,23 @@ public class ApiProxy
     public string resetattachablearea(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
             var resetattAchableArea = new ResetattAchableArea(clientProfile.asusid.Trim(), clientProfile.MD5Pwd,
                 clientProfile.attachableareaid);
             text+="[ ResetattAchableArea ]"+Environment.NewLine;
-            text2=postData(clientProfile.serviceportal+"/member/resetattachablearea/", resetattAchableArea.ToString(),
+            response=postData(clientProfile.serviceportal+"/member/resetattachablearea/", resetattAchableArea.ToString(),
                 clientProfile);
             text = text+resetattAchableArea+Environment.NewLine;
-            text = text+text2+Environment.NewLine;
-            if (text2=="")
+            text = text+response+Environment.NewLine;
+            if (response=="")
             {
                 text+="responseXML is NULL, Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -932,7 +931,7 @@ public class ApiProxy
     public string autoUpdate(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
@@ -942,15 +941,15 @@ public class ApiProxy
             var url = "http://update.homecloud.example/gus/homecloudserver/server/?id=%"+clientProfile.asusid.Trim()+
                       "%&v=%"+FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion
                           .ToString()+"%";
-            text2=postData(url, autoUpdate.ToString(), clientProfile);
+            response=postData(url, autoUpdate.ToString(), clientProfile);
             text = text+autoUpdate+Environment.NewLine;
-            text = text+text2+Environment.NewLine;
-            if (text2=="")
+            text = text+response+Environment.NewLine;
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument==null)
             {
                 clientProfile.errStateCode="-1";
@@ -958,26 +957,26 @@ public class ApiProxy
                 text+=Environment.NewLine;
                 return text;
             }
-            string arg  = "";
-            string arg2 = "";
-            string arg3 = "";
-            var  text3 = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)+
+            string link        = "";
+            string version     = "";
+            string description = "";
+            var installerPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)+
                          "\\asushomecloud\\tempfilepath.exe";
             var xmlNodeList  = xmlDocument.SelectNodes("rss");
             var xmlNodeList2 = xmlNodeList.Item(0).SelectSingleNode("channel").SelectNodes("item");
             foreach (XmlNode xmlNode in xmlNodeList2)
             {
-                arg  = xmlNode.SelectSingleNode("link").InnerText.Trim();
-                arg2 = xmlNode.SelectSingleNode("guid").InnerText.Trim();
-                arg3 = xmlNode.SelectSingleNode("description").InnerText.Trim();
+                link        = xmlNode.SelectSingleNode("link").InnerText.Trim();
+                version     = xmlNode.SelectSingleNode("guid").InnerText.Trim();
+                description = xmlNode.SelectSingleNode("description").InnerText.Trim();
             }
-            if (arg != "" && arg2 != "")
+            if (link != "" && version != "")
             {
-                if (MessageBox.Show(arg3, "new version", MessageBoxButtons.YesNo) == DialogResult.Yes)
+                if (MessageBox.Show(description, "new version", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
                     var webClient = new WebClient();
-                    webClient.DownloadFile(arg, text3);
-                    Process.Start(text3);
+                    webClient.DownloadFile(link, installerPath);
+                    Process.Start(installerPath);
                 }
             }
             text+=Environment.NewLine;
@@ -995,7 +994,7 @@ public class ApiProxy
     public string autoUpdateURL(ClientProfile clientProfile, ref string downloadVersion)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
@@ -1009,32 +1008,32 @@ public class ApiProxy
             var url = "http://update.homecloud.example/gus/homecloudserver/server/?id=%"+clientProfile.asusid.Trim()+
                       "%&v=%"+FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion
                           .ToString()+"%";
-            text2=postData(url, autoUpdate.ToString(), clientProfile);
+            response=postData(url, autoUpdate.ToString(), clientProfile);
             text = text+autoUpdate+Environment.NewLine;
-            text = text+text2+Environment.NewLine;
-            if (text2=="")
+            text = text+response+Environment.NewLine;
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument == null) return "fail";
-            string arg  = "";
-            string arg2 = "";
-            string arg4 = "";
-            var  text3 = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)+
+            string link        = "";
+            string version     = "";
+            string description = "";
+            var installerPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)+
                          "\\asushomecloud\\tempfilepath.exe";
             var xmlNodeList  = xmlDocument.SelectNodes("rss");
             var xmlNodeList2 = xmlNodeList.Item(0).SelectSingleNode("channel").SelectNodes("item");
             foreach (XmlNode xmlNode in xmlNodeList2)
             {
-                arg  = xmlNode.SelectSingleNode("link").InnerText.Trim();
-                arg2 = xmlNode.SelectSingleNode("guid").InnerText.Trim();
-                downloadVersion = arg2;
-                arg4 = xmlNode.SelectSingleNode("description").InnerText.Trim();
+                link        = xmlNode.SelectSingleNode("link").InnerText.Trim();
+                version     = xmlNode.SelectSingleNode("guid").InnerText.Trim();
+                downloadVersion = version;
+                description = xmlNode.SelectSingleNode("description").InnerText.Trim();
             }
-            if (arg == "" || arg2 == "") return "";
-            return arg;
+            if (link == "" || version == "") return "";
+            return link;
         }
         catch (Exception)
         {
@@ -1046,21 +1045,21 @@ public class ApiProxy
     public string listmerchandise(ClientProfile clientProfile)
     {
         var a = "";
-        var s = "";
+        var response = "";
         try
         {
             var xmlDocument = new XmlDocument();
             var listMerchanDise = new ListMerchanDise(clientProfile.asusid.Trim(), clientProfile.token);
             a+="[ ListMerchanDise ]"+Environment.NewLine;
-            s=postData(clientProfile.servicegw+"/member/listmerchandise/", listMerchanDise.ToString(), clientProfile);
+            response=postData(clientProfile.servicegw+"/member/listmerchandise/", listMerchanDise.ToString(), clientProfile);
             a = a+listMerchanDise.ToString2()+Environment.NewLine;
-            a = a+s+Environment.NewLine;
-            if (s=="")
+            a = a+response+Environment.NewLine;
+            if (response=="")
             {
                 a+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return a;
             }
-            xmlDocument.LoadXml(s);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText == "0")
@@ -1102,7 +1101,7 @@ public class ApiProxy
     public string requestToken(ClientProfile clientProfile)
     {
         var a = "";
-        string s;
+        string response;
         try
         {
             var xmlDocument = new XmlDocument();
@@ -1111,16 +1110,16 @@ public class ApiProxy
             {
                 requestservicegateway(clientProfile);
             }
-            var text=new AcquireTokenRequest(clientProfile.asusid, clientProfile.MD5Pwd, clientProfile.progkey);
-            s=postData(clientProfile.servicegw+"/member/requesttoken/", text.ToString(), clientProfile);
-            a = a+text+Environment.NewLine;
-            a = a+s.ToString()+Environment.NewLine;
-            if (string.IsNullOrEmpty(s))
+            var acquireToken=new AcquireTokenRequest(clientProfile.asusid, clientProfile.MD5Pwd, clientProfile.progkey);
+            response=postData(clientProfile.servicegw+"/member/requesttoken/", acquireToken.ToString(), clientProfile);
+            a = a+acquireToken+Environment.NewLine;
+            a = a+response+Environment.NewLine;
+            if (string.IsNullOrEmpty(response))
             {
                 a+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return a;
             }
-            xmlDocument.LoadXml(s);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -1155,7 +1154,7 @@ public class ApiProxy
     public string obtaintoken(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument  = new XmlDocument();
@@ -1165,15 +1164,15 @@ public class ApiProxy
             {
                 requestservicegateway(clientProfile);
             }
-            text2=postData(clientProfile.servicegw+"/member/obtaintoken/", obtainToken.ToString(), clientProfile);
+            response=postData(clientProfile.servicegw+"/member/obtaintoken/", obtainToken.ToString(), clientProfile);
             text = text+obtainToken.ToString2()+Environment.NewLine;
-            text = text+text2.ToString()+Environment.NewLine;
-            if (string.IsNullOrEmpty(text2))
+            text = text+response+Environment.NewLine;
+            if (string.IsNullOrEmpty(response))
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -1208,20 +1207,20 @@ public class ApiProxy
     public string queryexistence(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument  = new XmlDocument();
             var queryExistEnce = new QueryExistEnce(clientProfile.inviteeuserid.Trim());
             text+="[ QueryExistEnce ]"+Environment.NewLine;
-            text2=postData(clientProfile.serviceportal+"/member/queryexistence/", queryExistEnce.ToString(),
+            response=postData(clientProfile.serviceportal+"/member/queryexistence/", queryExistEnce.ToString(),
                 clientProfile);
-            if (text2=="")
+            if (response=="")
             {
                 text+="responseXML is NULL ,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -1277,20 +1276,20 @@ public class ApiProxy
     public string wakeupdevice(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
             text+="[ WakeUpDevice ]"+Environment.NewLine;
             var wakeUpDevice = new WakeUpDevice(clientProfile.cusid, clientProfile.NewGetdeviceidClient,
                 clientProfile.deviceticket, clientProfile.NewGetdeviceidHost);
-            text2=postData(clientProfile.aaespweb+"/aae/wakeupdevice", wakeUpDevice.ToString(), clientProfile);
-            if (text2=="")
+            response=postData(clientProfile.aaespweb+"/aae/wakeupdevice", wakeUpDevice.ToString(), clientProfile);
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -1325,19 +1324,19 @@ public class ApiProxy
         string deviceidMD5)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
             text+="[ WakeUpDevice ]"+Environment.NewLine;
             var wakeUpDevice = new WakeUpDevice(cusid, MD5MAC2, deviceticket, deviceidMD5);
-            text2=postData(clientProfile.aaespweb+"/aae/wakeupdevice", wakeUpDevice.ToString(), clientProfile);
-            if (text2=="")
+            response=postData(clientProfile.aaespweb+"/aae/wakeupdevice", wakeUpDevice.ToString(), clientProfile);
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -1373,7 +1372,7 @@ public class ApiProxy
         clientProfile.isHostExist=false;
         string text     = "";
         string hostText = "";
-        string text2    = "";
+        string response = "";
         var clientCount = 0;
         try
         {
@@ -1381,15 +1380,15 @@ public class ApiProxy
             var listProfile = new ListProfile(clientProfile.cusid, clientProfile.userticket,
                 clientProfile.deviceticket);
             text+="[ ListProfile ]"+Environment.NewLine;
-            text2=postData(clientProfile.aaespweb+"/aae/listprofile", listProfile.ToString(), clientProfile);
+            response=postData(clientProfile.aaespweb+"/aae/listprofile", listProfile.ToString(), clientProfile);
             text = text+listProfile+Environment.NewLine;
-            text = text+text2+Environment.NewLine;
-            if (text2=="")
+            text = text+response+Environment.NewLine;
+            if (response=="")
             {
                 text+="responseXML is NULL, Fail,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             var isHost = false;
             if (xmlDocument!=null)
             {
@@ -1485,22 +1484,22 @@ public class ApiProxy
     public string listattachablemember(ClientProfile clientProfile)
     {
         var text = "";
-        string s;
+        string response;
         try
         {
             var xmlDocument  = new XmlDocument();
             var listattachableMember = new ListattachableMember(clientProfile.asusid.Trim(), clientProfile.accesscode);
             text+="[ ListattachableMember ]"+Environment.NewLine;
-            s=postData(clientProfile.localgetway+"/member/listattachablemember/", listattachableMember.ToString(),
+            response=postData(clientProfile.localgetway+"/member/listattachablemember/", listattachableMember.ToString(),
                 clientProfile);
             text = text+listattachableMember.ToString()+Environment.NewLine;
-            if (string.IsNullOrEmpty(s))
+            if (string.IsNullOrEmpty(response))
             {
                 text+="responseXML is NULL, Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(s);
-            text = text+s+Environment.NewLine;
+            xmlDocument.LoadXml(response);
+            text = text+response+Environment.NewLine;
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText == "0")
@@ -1510,12 +1509,12 @@ public class ApiProxy
                     var xmlNodeList = xmlDocument.SelectNodes("//member");
                     foreach (XmlNode xmlNode in xmlNodeList)
                     {
-                        var text2 = xmlNode.SelectSingleNode("userid").InnerText;
-                        clientProfile.Members.Add(text2);
-                        text = text+"member : "+text2+Environment.NewLine;
-                        var text3 = xmlNode.SelectSingleNode("usedspace").InnerText;
-                        clientProfile.usedspace.Add(text3);
-                        text = text+"usedspace : "+text3+Environment.NewLine;
+                        var member = xmlNode.SelectSingleNode("userid").InnerText;
+                        clientProfile.Members.Add(member);
+                        text = text+"member : "+member+Environment.NewLine;
+                        var usedSpace = xmlNode.SelectSingleNode("usedspace").InnerText;
+                        clientProfile.usedspace.Add(usedSpace);
+                        text = text+"usedspace : "+usedSpace+Environment.NewLine;
                     }
                     if (!string.IsNullOrEmpty(xmlDocument.DocumentElement.SelectSingleNode("isexpired").InnerText))
                     {
@@ -1554,23 +1553,23 @@ public class ApiProxy
     public string deleteattachableareamember(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument = new XmlDocument();
             var deleteattachableareaMembe = new DeleteattachableareaMembe(clientProfile.asusid.Trim(), clientProfile.MD5Pwd, 
                 clientProfile.attachableareaid, clientProfile.delmember);
             text+="[ DeleteattachableareaMembe ]"+Environment.NewLine;
-            text2=postData(clientProfile.serviceportal+"/member/deleteattachableareamember/",
+            response=postData(clientProfile.serviceportal+"/member/deleteattachableareamember/",
                 deleteattachableareaMembe.ToString(), clientProfile);
             text = text+deleteattachableareaMembe.ToString()+Environment.NewLine;
-            if (string.IsNullOrEmpty(text2))
+            if (string.IsNullOrEmpty(response))
             {
                 text+="responseXML is NULL, Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
-            text = text+text2+Environment.NewLine;
+            xmlDocument.LoadXml(response);
+            text = text+response+Environment.NewLine;
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -1608,22 +1607,22 @@ public class ApiProxy
     public string invitetoattachablearea(ClientProfile clientProfile)
     {
         string text  = "";
-        string text2 = "";
+        string response = "";
         try
         {
             var xmlDocument            = new XmlDocument();
             text                      +="[ InviteToAttachableArea ]"+Environment.NewLine;
             var inviteToAttachableArea = new InviteToAttachableArea(clientProfile.asusid.Trim(), 
                 clientProfile.MD5Pwd, clientProfile.attachableareaid, clientProfile.inviteeuserid);
-            text2=postData(clientProfile.serviceportal+"/member/invitetoattachablearea/",
+            response=postData(clientProfile.serviceportal+"/member/invitetoattachablearea/",
                 inviteToAttachableArea.ToString(), clientProfile);
             text = text+inviteToAttachableArea.ToString2()+Environment.NewLine;
-            if (text2=="")
+            if (response=="")
             {
                 text+="responseXML is NULL,  Fail"+Environment.NewLine;
                 return text;
             }
-            xmlDocument.LoadXml(text2);
+            xmlDocument.LoadXml(response);
             if (xmlDocument!=null)
             {
                 if (xmlDocument.DocumentElement.SelectSingleNode("status").InnerText=="0")
@@ -1666,16 +1665,16 @@ public class ApiProxy
     // postData
     private static string postData(string rUrl, string dataStr, ClientProfile clientProfile)
     {
-        var text        = "";
+        var response    = "";
         WebRequest webRequest;
         UTF8Encoding utf8Encoding;
         Stream      stream;
         byte[]      bytes;
         WebResponse webResponse = null;
         StreamReader sr;
-        char[] read;
-        int num;
-        string text3;
+        char[] buffer;
+        int count;
+        string result;
         try
         {
             webRequest = WebRequest.Create(rUrl);
@@ -1699,30 +1698,26 @@ public class ApiProxy
             }
             webResponse = webRequest.GetResponse();
             sr = new StreamReader(webResponse.GetResponseStream(), utf8Encoding);
-            read = new char[257];
-            num = sr.Read(read, 0, 256);
-            while (num > 0)
+            buffer = new char[257];
+            count = sr.Read(buffer, 0, 256);
+            while (count > 0)
             {
-                var @string = new string(read, 0, num);
-                text += @string;
-                num = sr.Read(read, 0, 256);
+                response += new string(buffer, 0, count);
+                count = sr.Read(buffer, 0, 256);
             }
             webResponse.Close();
-            utf8Encoding = null;
-            sr = null;
-            read = null;
-            text3 = text;
+            result = response;
         }
         catch (Exception)
         {
-            text3 = "";
+            result = "";
         }
         finally
         {
             // also when reading the answer throws
             if (webResponse != null) webResponse.Close();
         }
-        return text3;
+        return result;
     }
 }
 }
