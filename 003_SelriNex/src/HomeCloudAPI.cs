@@ -12,7 +12,7 @@ namespace SelriNex
 {
     public class HomeCloudAPI
     {
-        private bool iswowv = false;
+        private bool useWoW = false;
         public ClientProfile clientProfile = new ClientProfile();
         public string responseMessage = null;
         public ApiProxy apiproxy = new ApiProxy();
@@ -29,7 +29,7 @@ namespace SelriNex
         /// created in the same second share one file name.
         /// </summary>
         public Log log = new Log("client" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv");
-        natsdkclient nfc = new natsdkclient();
+        natsdkclient natClient = new natsdkclient();
         public int ConnectState = 0;
         public bool isreset = false;
         Boolean IsInit = false;
@@ -41,8 +41,8 @@ namespace SelriNex
             // the AppDomain, not just this class. Only a certificate with no policy errors is
             // accepted. Only this constructor installs it.
             ServicePointManager.ServerCertificateValidationCallback =
-    (RemoteCertificateValidationCallback)delegate (object param0, X509Certificate param1, System.Security.Cryptography.X509Certificates.X509Chain param2, SslPolicyErrors param3)
-    { return param3 == SslPolicyErrors.None; };
+    delegate (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+    { return sslPolicyErrors == SslPolicyErrors.None; };
 
             run(asusid, password, CreateNoWindow, false, sid, progkey);
         }
@@ -64,9 +64,7 @@ namespace SelriNex
         }
         public bool do_listattachablearea()
         {
-            String responseMessage = "";
-
-            responseMessage = apiproxy.listattachablearea(clientProfile);
+            String responseMessage = apiproxy.listattachablearea(clientProfile);
             WriteResponseMessage(responseMessage);
 
             if (responseMessage.Contains("Fail"))
@@ -90,9 +88,7 @@ namespace SelriNex
 
         public bool do_getservicearea()
         {
-            string responseMessage = "";
-
-            responseMessage = apiproxy.getservicearea(clientProfile);
+            string responseMessage = apiproxy.getservicearea(clientProfile);
             WriteResponseMessage(responseMessage);
 
             if (responseMessage.Contains("Fail"))
@@ -111,9 +107,7 @@ namespace SelriNex
         }
         public bool do_login()
         {
-            string responseMessage = "";
-
-            responseMessage = apiproxy.login(clientProfile);
+            string responseMessage = apiproxy.login(clientProfile);
             WriteResponseMessage(responseMessage);
 
             if (responseMessage.Contains("Fail"))
@@ -132,9 +126,7 @@ namespace SelriNex
         }
         public bool do_listprofile()
         {
-            string responseMessage = "";
-
-            responseMessage = apiproxy.listprofile(clientProfile);
+            string responseMessage = apiproxy.listprofile(clientProfile);
             WriteResponseMessage(responseMessage);
 
             if (responseMessage.Contains("Fail"))
@@ -154,16 +146,16 @@ namespace SelriNex
         {
             string responseMessage = "";
 
-            string iwd = "", oo = "";
+            string asleepStatus1 = "", asleepStatus2 = "";
             if(clientProfile.devicedesctype=="realtek")
             {
-                iwd = "4";
-                oo = "4";
+                asleepStatus1 = "4";
+                asleepStatus2 = "4";
             }
             else if(clientProfile.devicedesctype== "intel")
             {
-                iwd = "0";
-                oo = "4";
+                asleepStatus1 = "0";
+                asleepStatus2 = "4";
 
             }
             else
@@ -180,12 +172,11 @@ namespace SelriNex
 
             }
 
-            // For "realtek" both iwd and oo are "4", and for "intel" they are "0" and "4". When
+            // For "realtek" both asleep statuses are "4", and for "intel" they are "0" and "4". When
             // the host exists but the type is neither, both stay "", so a wake is sent only if
             // devicestatus is also "".
-            if (isWoW && (clientProfile.devicestatus == iwd || clientProfile.devicestatus == oo))
+            if (isWoW && (clientProfile.devicestatus == asleepStatus1 || clientProfile.devicestatus == asleepStatus2))
             {
-                responseMessage = "";
                 responseMessage = apiproxy.wakeupdevice(clientProfile);
                 WriteResponseMessage(responseMessage);
 
@@ -208,7 +199,7 @@ namespace SelriNex
 
             // A host still asleep is a wake failure only when a wake was asked for; without
             // isWoW it falls through to "offline".
-            if (isWoW && (clientProfile.devicestatus == iwd || clientProfile.devicestatus == oo))
+            if (isWoW && (clientProfile.devicestatus == asleepStatus1 || clientProfile.devicestatus == asleepStatus2))
             {
                 log.WriteLogCSV("wow", clientProfile.errStateCode);
                 log.WriteLogCSV("devicestatus", clientProfile.devicestatus);
@@ -242,8 +233,8 @@ namespace SelriNex
         {
             // Each call adds another handler to the state event, so calling run more than once on
             // one instance would deliver every tunnel event more than once.
-            nfc.natnalStateEvent += natnalclientStateChange;
-            nfc.cp = clientProfile;
+            natClient.natnalStateEvent += natnalclientStateChange;
+            natClient.cp = clientProfile;
 
 
 
@@ -254,7 +245,7 @@ namespace SelriNex
 
                 ConnectState = 0;
 
-                iswowv = isWoW;
+                useWoW = isWoW;
                 clientProfile.asusid = asusid;
                 clientProfile.password = password;
                 if (!String.IsNullOrEmpty(sid))
@@ -360,9 +351,9 @@ namespace SelriNex
                             callid = callid.Replace("call id : ", "");
 
                             int calli = Convert.ToInt32(callid.Trim());
-                            callid = nfc.Call_natnl_hangup_call(calli);
+                            string hangupResult = natClient.Call_natnl_hangup_call(calli);
 
-                            if (callid.Contains("Success"))
+                            if (hangupResult.Contains("Success"))
                             {
                                 log.WriteLogCSV("nat hangup", "0");
                             }
@@ -464,20 +455,20 @@ namespace SelriNex
                     // event that follows re-initialises the tunnel.
                     ThreadPool.QueueUserWorkItem(callback =>
                     {
-                        nfc.Call_natnl_lib_deinit();
+                        natClient.Call_natnl_lib_deinit();
                     });
                 }
                 if (natnalclientstateResume.Contains("NATNL_TNL_EVENT_DEINIT_FAIL"))
                 {
                     log.WriteLogCSV("nat DEINIT", "-1");
-                    nfc.Call_natnl_lib_deinit();
+                    natClient.Call_natnl_lib_deinit();
                 }
                 if (natnalclientstateResume.Contains("NATNL_TNL_EVENT_DEINIT_OK"))
                 {
                     log.WriteLogCSV("nat deinit", "0");
                     // This completes the deinit-then-init cycle started by an IP change or by a
                     // re-init in reConnect.
-                    nfc.natinit();
+                    natClient.natinit();
                 }
 
             }
@@ -590,7 +581,7 @@ namespace SelriNex
 
                     // Both outcomes return 0. On success, natState becomes "wow OK", and the next
                     // poll starts tunnel init.
-                    if (redowakeupdevice(iswowv, 1) != "OK")
+                    if (redowakeupdevice(useWoW, 1) != "OK")
                     {
                         return 0;
                     }
@@ -603,17 +594,14 @@ namespace SelriNex
                 {
 
 
-                    int i = 0;
                     // A successful make-call only moves natState to "makecall finish".
                     // ConnectState becomes 1 only when the callback reports
                     // NATNL_TNL_EVENT_MAKECALL_OK.
-                    String responseMessage = nfc.Call_natnl_make_call();
+                    String responseMessage = natClient.Call_natnl_make_call();
                     if (responseMessage.Contains("Success"))
                     {
                         natState = "makecall finish";
                         ConnectState = 0;
-
-                        i = 0;
 
                         log.WriteLogCSV("nat makecall", "0");
                     }
@@ -623,14 +611,13 @@ namespace SelriNex
                         ConnectState = 0;
 
 
-                        i = 0;
                         log.WriteLogCSV("nat makecall", "-1");
                     }
-                    return i;
+                    return 0;
                 }
                 else if ((natState == "wow OK" || natState == "init fail" || natState == "listprofile OK") && IsInit != true)
                 {
-                    nfc.setConfig(clientProfile.asusnatnlConfig);
+                    natClient.setConfig(clientProfile.asusnatnlConfig);
                     WriteResponseMessage("set nat config OK");
                     log.WriteLogCSV("nat config", "0");
                     asusnatPort = clientProfile.asusnatnlPorts;
@@ -649,13 +636,13 @@ namespace SelriNex
                         // deinit first.
                         if (clientProfile.issdkinit)
                         {
-                            log.WriteLogCSV("nat "+nfc.Call_natnl_lib_deinit(), "log");
+                            log.WriteLogCSV("nat "+natClient.Call_natnl_lib_deinit(), "log");
                             log.WriteLogCSV("nat deinit", "-2");
 
                         }
                         else
                         {
-                            log.WriteLogCSV(nfc.natinit(), "log");
+                            log.WriteLogCSV(natClient.natinit(), "log");
                             log.WriteLogCSV("nat init", "-2");
                             clientProfile.issdkinit = true;
                         }
@@ -684,7 +671,7 @@ namespace SelriNex
                         return 0;
                     }
 
-                    if (!do_wow(iswowv))
+                    if (!do_wow(useWoW))
                     {
                         return 0;
                     }
@@ -706,7 +693,7 @@ namespace SelriNex
                     {
                         return 0;
                     }
-                    if (!do_wow(iswowv))
+                    if (!do_wow(useWoW))
                     {
                         return 0;
                     }
@@ -725,7 +712,7 @@ namespace SelriNex
                     {
                         return 0;
                     }
-                    if (!do_wow(iswowv))
+                    if (!do_wow(useWoW))
                     {
                         return 0;
                     }
@@ -740,7 +727,7 @@ namespace SelriNex
                     {
                         return 0;
                     }
-                    if (!do_wow(iswowv))
+                    if (!do_wow(useWoW))
                     {
                         return 0;
                     }
@@ -766,7 +753,7 @@ namespace SelriNex
         }
         public String doDeinit()
         {
-            return nfc.Call_natnl_lib_deinit();
+            return natClient.Call_natnl_lib_deinit();
         }
         Boolean validate(String asusid, String password)
         {
