@@ -1,10 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Security.Principal;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Threading;
-using Microsoft.Win32;
 using System.IO;
 using System.Windows.Forms;
 using SelriNex.Data;
@@ -23,7 +20,7 @@ namespace SelriNex.Utility
 
         public struct CharString128
         {
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_STR_LEN)]
             public string Value;
 
             public static implicit operator string(CharString128 source)
@@ -33,9 +30,9 @@ namespace SelriNex.Utility
 
             public static implicit operator CharString128(string source)
             {
-                CharString128 mc_str = new CharString128();
-                mc_str.Value = source;
-                return mc_str;
+                CharString128 result = new CharString128();
+                result.Value = source;
+                return result;
             }
         } 
 
@@ -171,25 +168,25 @@ namespace SelriNex.Utility
             //! Call identification ( see also \ref CALL_ID_INVALID )
             public int call_id;	
 	        public natnl_event event_code;		    /**< Descriptive text about the event */
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_TEXT_LEN)]
 	        public string event_text;				/**< for call sefinition 表示natnl_event event_code */
 	        //natnl_status_code from sip if is sip_status_code
 	        public natnl_status_code status_code;	/**< status_code */
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_TEXT_LEN)]
 	        public string status_text;				/**< status text for call */
             public int ua_type;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_TEXT_LEN)]
             public string session_id;			/**<session_id   */
             public int nat_type;	//PJ_STUN_NAT_TYPE_ERR_UNKNOWN = 0,
             public int tnl_type;	/*< NATNL_CONNECT_TYPE_TCP=1,NATNL_CONNECT_TYPE_TURN=2,NATNL_CONNECT_TYPE_UDP=3,NATNL_CONNECT_TYPE_UNKNOWN=0*/
             public para para_info;	/*<para :contain remote info and mac_address,local_ip,local version*/
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_TEXT_LEN)]
             public string local_ip;				/**< local ip address of physical interface  */
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_TEXT_LEN)]
             public string public_ip;				/**<The connection NAT outside IP address*/
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_USER_PORT_COUNT,ArraySubType=UnmanagedType.I4)]
             public int[] upnp_port;   //	#define MAX_USER_PORT_COUNT 4;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_TEXT_LEN)]
             public string mac_address;			/**< mac address   */
             public int inst_id;					/**< inst_id   */
         }
@@ -214,9 +211,9 @@ namespace SelriNex.Utility
         {
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
             public string user_id;		/**< remote user id */
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_TEXT_LEN)]
             public string device_id;	/**< remote device id	*/
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_TEXT_LEN)]
             public string version;	/**< peer version*/
         }
         #endregion
@@ -224,7 +221,7 @@ namespace SelriNex.Utility
         #region Natapi.h中local_info
         public struct local_info
         {
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_TEXT_LEN)]
             public string version;	/**<  local version*/
         }
         #endregion
@@ -287,9 +284,9 @@ namespace SelriNex.Utility
         public struct natnl_config
         {
             
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_STR_LEN)]
             public string device_id;			/**< The identification of a server id or a client. id */
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_STR_LEN)]
             public string device_pwd;			/**< Put device_id's password here*/
             /* For SDP use */
             public int sip_srv_cnt;				/**<  */
@@ -407,7 +404,7 @@ namespace SelriNex.Utility
             CfgDataInit.USE_TLS = 0;		//TCP or TLS 0 :TCP,1:TLS
             CfgDataInit.VERIFY_SERVER = 0;//0
             CfgDataInit.FORCE_TO_USE_ICE = 1;//sip for ICE
-            CfgDataInit.MAX_CALLS = 4;//
+            CfgDataInit.MAX_CALLS = MAX_CALLS_COUNT;//
             if (RegistryKeys.GetRegistryKey("USE_STUN") == "false")
             {
                 CfgDataInit.USE_STUN = 0;		//whether using STUN service
@@ -441,12 +438,10 @@ namespace SelriNex.Utility
             int turnsrv_count = 0;
 
             string sysout = "";
-            string aLine;
-            string ss;
+            string option;
             foreach (String line in settings)
             {
-                ss = line;
-                sysout += ss + Environment.NewLine;
+                sysout += line + Environment.NewLine;
             }
             try
             {
@@ -454,41 +449,40 @@ namespace SelriNex.Utility
                 {
                     foreach (String line in settings)
                     {
-                        ss = line;
-                        if (ss.Contains(";") && !ss.EndsWith(";"))
+                        if (line.Contains(";") && !line.EndsWith(";"))
                         {
-                            aLine = ss.Split(';')[0];
-                            string value=ss.Split(';')[1];
+                            option = line.Split(';')[0];
+                            string value=line.Split(';')[1];
                                                         
                             
-                                    if (aLine == "--device-id")
+                                    if (option == "--device-id")
                                     {
                                         CfgDataInit.DEVICE_ID = value;
                                     }
-                                    if (aLine == "--callee-id")
+                                    if (option == "--callee-id")
                                     {
                                         CfgDataInit.call_id = value;
                                     }
-                                    if (aLine == "--device-pwd")
+                                    if (option == "--device-pwd")
                                     {
                                         CfgDataInit.DEVICE_PWD = value;
                                     }
-                                    if (aLine == "--sip-srv")
+                                    if (option == "--sip-srv")
                                     {
                                         CfgDataInit.SIP_SRV[sipsrv_count] = value;
                                         sipsrv_count = sipsrv_count + 1;
                                     }
-                                    if (aLine == "--stun-srv")
+                                    if (option == "--stun-srv")
                                     {
                                         CfgDataInit.STUN_SRV[stunsrv_count] = value;
                                         stunsrv_count = stunsrv_count + 1;
                                     }
-                                    if (aLine == "--turn-srv")
+                                    if (option == "--turn-srv")
                                     {
                                         CfgDataInit.TURN_SRV[turnsrv_count] = value;
                                         turnsrv_count = turnsrv_count + 1;
                                     }
-                                    if (aLine == "--tunnel-port")
+                                    if (option == "--tunnel-port")
                                     {
                                         CfgDataInit.LOCAL_PORT[0] = value.Split(',')[0];
                                     }
@@ -572,8 +566,8 @@ namespace SelriNex.Utility
             returnStr = returnStr + "natcfg.disable_sdp_compress 0" + Environment.NewLine;
             returnStr = returnStr + "natcfg.bandwidth_KBs_limit 0" + Environment.NewLine;
             returnStr = returnStr + "natcfg.lrcfg.lrport_cfg_count 1" + Environment.NewLine;
-            int a = Call_natnl_lib_init(ref natcfg, ref natcb);//init natnl的sdk內natnl的config設定
-            returnStr = returnStr + "natnl_lib_init " + (a == 0 ? "Success" : "Fail , status =" + a) + Environment.NewLine;
+            int status = Call_natnl_lib_init(ref natcfg, ref natcb);//init natnl的sdk內natnl的config設定
+            returnStr = returnStr + "natnl_lib_init " + (status == 0 ? "Success" : "Fail , status =" + status) + Environment.NewLine;
             return returnStr;
         }
         #endregion
@@ -623,9 +617,9 @@ namespace SelriNex.Utility
                     natnalStateEvent(returnstr);
                 }
             }
-            catch (Exception dd_e)
+            catch (Exception e)
             {
-                MessageBox.Show(dd_e.ToString());
+                MessageBox.Show(e.ToString());
             }
         }
         #endregion
@@ -637,8 +631,7 @@ namespace SelriNex.Utility
         //NATSDKAPI int STDCALL natnl_make_call(const char *device_id,int srv_port_count, lrport_cfg *lr_port, int *call_id, char *user_id,int timeout_sec);
         public static int  Call_natnl_make_call(string device_id, int srv_port_count, lrport_cfg[] lr_port, ref int call_id, string user_id, int timeout_sec)
         {
-            int a = natnl_make_call(device_id, srv_port_count, lr_port, ref call_id, user_id, timeout_sec);
-            return a; 
+            return natnl_make_call(device_id, srv_port_count, lr_port, ref call_id, user_id, timeout_sec);
         }
         public string Call_natnl_make_call()
         {
@@ -657,10 +650,10 @@ namespace SelriNex.Utility
                 lrport_cfg[i].Rport = CfgDataInit.REMOTE_PORT[i];
                 lrport_cfg[i].qos_priority = 0;  
             }
-            int tout = 30;
+            int timeoutSec = 30;
 
             //call sdk,natdk make call－做連線，帶上設定值
-            if (Call_natnl_make_call(device_id, 1, lrport_cfg, ref callid, user_id, tout) == 0)
+            if (Call_natnl_make_call(device_id, 1, lrport_cfg, ref callid, user_id, timeoutSec) == 0)
             { returnStr = "Success" + Environment.NewLine; }
             else
             { returnStr = "Fail" + Environment.NewLine; }
@@ -671,7 +664,7 @@ namespace SelriNex.Utility
         #endregion
         #region natnl.h中natnl_lib_init
         public static int Call_natnl_lib_init(ref natnl_config cfg, ref natnl_callback natnl_cb)
-        { int ret = natnl_lib_init(ref cfg, ref natnl_cb); return ret; }
+        { return natnl_lib_init(ref cfg, ref natnl_cb); }
         #endregion
         #region natnl.h中natnl_lib_deinit
         public string Call_natnl_lib_deinit()
