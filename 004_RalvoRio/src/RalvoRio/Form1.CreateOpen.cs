@@ -1,24 +1,14 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.Collections.Specialized;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Runtime;
-using System.Diagnostics;
-using System.Web;
-using System.Data;
 using System.Data.SqlClient;
 using System.Xml;
 using System.Security.Cryptography;
 using Microsoft.Win32.SafeHandles;
-using LocalDrive.Properties;
 
-using System.Net.Security;
-using System.Security.Cryptography.X509Certificates;
 
 using CallbackFS;
 using System.ComponentModel;

@@ -1,16 +1,12 @@
 using System;
 using System.IO;
-using System.Diagnostics;
 using System.Collections;
-using System.Windows.Forms;
 using System.Collections.Specialized;
 using System.Text;
 using System.Xml;
 using System.Security.Cryptography;
-using System.Security.Principal;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting;
 
 using System.Data;
 using System.Data.SqlClient;

@@ -1,12 +1,9 @@
 using System;
 using System.Collections;
-using System.Windows.Forms;
 using System.IO;
 using System.Net;
-using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Xml;
-using RalvoRio.Obsaza.Utility;
 using System.IO.Compression;
 
 using System.Net.Security;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using System.Text;
 using System.Net;
 using System.Xml;
 using System.ComponentModel;

@@ -1,12 +1,10 @@
 using System;
-using System.Data;
 using System.Drawing.Imaging;
 using System.IO;
 using RalvoRio.Obsaza.Utility;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
-using CallbackFS;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net;
@@ -16,7 +14,6 @@ using System.Collections.Specialized;
 using System.Reflection;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
-using System.Web;
 
 namespace RalvoRio
 {

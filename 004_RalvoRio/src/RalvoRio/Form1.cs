@@ -1,11 +1,9 @@
 using System;
 using System.Text;
 using System.Security.Cryptography;
-using System.ComponentModel;
 using System.Reflection;
 
 using System.Net;
-using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Threading;
 using System.Windows.Forms;
@@ -14,9 +12,7 @@ using CallbackFS;
 using System.Data.SqlClient;
 using Microsoft.Win32;
 using System.Web;
-using System.Drawing.Text;
 using System.IO;
-using System.Collections.Concurrent;
 using System.Security.Cryptography.X509Certificates;
 
 namespace RalvoRio
