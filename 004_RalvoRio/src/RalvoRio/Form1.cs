@@ -173,8 +173,6 @@ namespace RalvoRio
 
                 string timestamp = Convert.ToInt64(t.TotalSeconds).ToString();
 
-                string TimestampString = timestamp;
-
                 ASCIIEncoding encoding = new ASCIIEncoding();
                 string nonce = System.Convert.ToBase64String(encoding.GetBytes(DateTime.Now.Ticks.ToString()));
 
@@ -183,11 +181,11 @@ namespace RalvoRio
                 var signature = new HMACSHA1(System.Text.Encoding.ASCII.GetBytes("<hmac-signing-key>"));
                 signature.Initialize();
 
-                string stemp = UpperCaseUrlEncode(System.Convert.ToBase64String(signature.ComputeHash(System.Text.Encoding.UTF8.GetBytes(normalizedParameterString))));
+                string encodedSignature = UpperCaseUrlEncode(System.Convert.ToBase64String(signature.ComputeHash(System.Text.Encoding.UTF8.GetBytes(normalizedParameterString))));
                 signature = null;
 
                 wr.Headers.Add("Cookie", "OMNISTORE_VER=1_0;sid=" + sequenceID);
-                wr.Headers.Add("Authorization", "signature_method=\"" + "HMAC-SHA1" + "\",timestamp=\"" + timestamp + "\",nonce=\"" + nonce + "\",signature=\"" + stemp + "\"");
+                wr.Headers.Add("Authorization", "signature_method=\"" + "HMAC-SHA1" + "\",timestamp=\"" + timestamp + "\",nonce=\"" + nonce + "\",signature=\"" + encodedSignature + "\"");
 
                 var enc = new UTF8Encoding();
 
@@ -197,9 +195,9 @@ namespace RalvoRio
                 {
                     wr.ContentLength = byteData.Length;
 
-                    Stream postData = wr.GetRequestStream();
-                    postData.Write(byteData, 0, byteData.Length);
-                    postData.Close();
+                    Stream requestStream = wr.GetRequestStream();
+                    requestStream.Write(byteData, 0, byteData.Length);
+                    requestStream.Close();
                 }
 
                 DateTime before = DateTime.Now;
@@ -207,15 +205,15 @@ namespace RalvoRio
                 StreamReader sr = new StreamReader(response.GetResponseStream(), enc);
 
                     // Read all data from the resource
-                    char[] bytes = new char[257];
+                    char[] chars = new char[257];
                 try
                 {
-                    int count = sr.Read(bytes, 0, 256);
+                    int count = sr.Read(chars, 0, 256);
                     while (count > 0)
                     {
-                        String str = new String(bytes, 0, count);
+                        String str = new String(chars, 0, count);
                         strData += str;
-                        count = sr.Read(bytes, 0, 256);
+                        count = sr.Read(chars, 0, 256);
                     }
                 }
                 finally
@@ -233,7 +231,7 @@ namespace RalvoRio
                 }
                 enc = null;
                 sr = null;
-                bytes = null;
+                chars = null;
 
             }
             catch (System.Net.WebException eA)
@@ -307,7 +305,7 @@ namespace RalvoRio
 
                   // validate remote certificate
                   System.Net.ServicePointManager.ServerCertificateValidationCallback =
-                      delegate(Object param0, X509Certificate param1, X509Chain param2, System.Net.Security.SslPolicyErrors param3) { return param3 == System.Net.Security.SslPolicyErrors.None; };
+                      delegate(Object source, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None; };
 
                 servicePortalURL="https://sp.portal.example";
                  // create termporary file folder
@@ -631,7 +629,6 @@ namespace RalvoRio
 
                     try
                     {
-                        String exePath = Application.ExecutablePath;
                         RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\LocalDrive");
                             if (!commandMode) {                        
                             key.SetValue("Args", userID+"|"+Obsaza.Utility.SimpleEncrypt.StringEncrypt(userPassword, true)+"|"+commandInitFolderStr+"|"+drivePrefixString+"|\""+tbVolumnLable.Text+"\"");
@@ -694,7 +691,6 @@ namespace RalvoRio
                     // set Args in Registry, in order to make drive can be remove silently
                     try
                     {
-                        String exePath = Application.ExecutablePath;
                         RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\LocalDrive");
                         if (!commandMode) {
                             key.SetValue("Args", userID + "|" + Obsaza.Utility.SimpleEncrypt.StringEncrypt(userPassword, true) + "|" + commandInitFolderStr + "|" + drivePrefixString + "|\"" + tbVolumnLable.Text + "\"");
@@ -782,8 +778,8 @@ namespace RalvoRio
 
         private void menuItem4_Click_1(object sender, System.EventArgs e)
         {
-            int exitCodeA12C;
-            RalvoRio.WinApi.Shell.Exec("explorer.exe", "", drivePrefix.Text, out exitCodeA12C);
+            int exitCode;
+            RalvoRio.WinApi.Shell.Exec("explorer.exe", "", drivePrefix.Text, out exitCode);
         }
 
         private void contextMenu1_Popup(object sender, System.EventArgs e)
@@ -812,8 +808,8 @@ namespace RalvoRio
 
         private void menuItem3_Click_3(object sender, System.EventArgs e)
         {
-			int exitCodeA12C;
-            RalvoRio.WinApi.Shell.Exec(@"""c:\program files\internet explorer\iexplore.exe""", "", "http://service.webstorage.example", out exitCodeA12C);
+			int exitCode;
+            RalvoRio.WinApi.Shell.Exec(@"""c:\program files\internet explorer\iexplore.exe""", "", "http://service.webstorage.example", out exitCode);
         }
 
         private void userPasswordTextBox_Enter(object sender, EventArgs e)
