@@ -478,8 +478,7 @@ namespace RalvoRio
                             // If several rows match, the last one read wins.
                             while (queryResult.Read())
                             {
-                                string data = queryResult["Location1"].ToString();
-                                locationPath = data;
+                                locationPath = queryResult["Location1"].ToString();
                             }
                             locationPath = locationPath.Replace("\\\\127.0.0.1\\", "");
                             locationPath = locationPath.Replace("$\\", ":\\");
@@ -493,14 +492,14 @@ namespace RalvoRio
                             {
                                 log.writeLog("CbFsCreateFile file 8");
                             }
-                            SafeFileHandle shFileHande;
-                            shFileHande = null;
+                            SafeFileHandle shFileHandle;
+                            shFileHandle = null;
 
                             var fsc = new FileStreamContext();
                             if ((FILE_WRITE_EA & FileAttributes) != 0)
                             {
                                 System.IO.Directory.CreateDirectory(locationPath);
-                                shFileHande = CreateFile(locationPath, 
+                                shFileHandle = CreateFile(locationPath, 
                                     0x00120189,
                                     FileShare.Read | FileShare.Write | FileShare.Delete,
                                     IntPtr.Zero,
@@ -510,7 +509,7 @@ namespace RalvoRio
                             }
                             else
                             {
-                                shFileHande = CreateFile(locationPath,
+                                shFileHandle = CreateFile(locationPath,
                                     0x0012019F,
                                     FileShare.Read | FileShare.Write | FileShare.Delete,
                                     IntPtr.Zero,
@@ -519,9 +518,9 @@ namespace RalvoRio
                                     IntPtr.Zero);
                                 // If the open with the first access mask fails, it is retried once
                                 // with the second mask.
-                                if (shFileHande.IsInvalid)
+                                if (shFileHandle.IsInvalid)
                                 {
-                                    shFileHande = CreateFile(locationPath,
+                                    shFileHandle = CreateFile(locationPath,
                                     0x00120189,
                                     FileShare.Read | FileShare.Write | FileShare.Delete,
                                     IntPtr.Zero,
@@ -537,10 +536,10 @@ namespace RalvoRio
 
                             // The IOException carries the last Win32 error. The outer catch logs
                             // it and passes it on.
-                            if (shFileHande.IsInvalid)
+                            if (shFileHandle.IsInvalid)
                                 throw new IOException("Could not open file stream.", new Win32Exception());
 
-                            fsc.hStream = new FileStream(shFileHande, FileAccess.ReadWrite);
+                            fsc.hStream = new FileStream(shFileHandle, FileAccess.ReadWrite);
                             // A newly created context starts its counter here at one.
                             fsc.IncrementCounter();
                             // The GCHandle keeps fsc alive while only its IntPtr is held in
@@ -584,8 +583,8 @@ namespace RalvoRio
                 {
                     if (System.IO.Directory.Exists(randomWriteTempFolder))
                     {
-                        string[] fileFloders = System.IO.Directory.GetDirectories(randomWriteTempFolder);
-                        if (fileFloders.Length > 0)
+                        string[] fileFolders = System.IO.Directory.GetDirectories(randomWriteTempFolder);
+                        if (fileFolders.Length > 0)
                         {
                             Directory.Delete(randomWriteTempFolder, true);
                         }
@@ -818,8 +817,7 @@ namespace RalvoRio
 
                 while (queryResult.Read())
                 {
-                    string data = queryResult["Location1"].ToString();
-                    locationPath = data;
+                    locationPath = queryResult["Location1"].ToString();
                 }
                 locationPath = locationPath.Replace("\\\\127.0.0.1\\", "");
                 locationPath = locationPath.Replace("$\\", ":\\");
@@ -829,8 +827,8 @@ namespace RalvoRio
                 queryResult = null;
                 sqlquery = null;
 
-                SafeFileHandle shFileHande;
-                shFileHande = null;
+                SafeFileHandle shFileHandle;
+                shFileHandle = null;
 
                 FileStreamContext fsc = null;
 
@@ -856,17 +854,17 @@ namespace RalvoRio
                     else if (folderPath.Exists)
                     {
 
-                        shFileHande = CreateFile(locationPath,
+                        shFileHandle = CreateFile(locationPath,
                             0x00120189,
                             FileShare.Read | FileShare.Write | FileShare.Delete,
                             IntPtr.Zero,
                             FileMode.Open,
                             FILE_FLAG_BACKUP_SEMANTICS,
                             IntPtr.Zero);
-                        if (shFileHande.IsInvalid)
+                        if (shFileHandle.IsInvalid)
                             throw new IOException("Could not open file stream.", new Win32Exception());
 
-                        fsc.hStream = new FileStream(shFileHande, FileAccess.ReadWrite);
+                        fsc.hStream = new FileStream(shFileHandle, FileAccess.ReadWrite);
 
                         FileInfo.UserContext = GCHandle.ToIntPtr(GCHandle.Alloc(fsc));
                     }
@@ -874,16 +872,16 @@ namespace RalvoRio
                 else
                 {
                     // FileMode.Open never creates the backing file here.
-                    shFileHande = CreateFile(locationPath,
+                    shFileHandle = CreateFile(locationPath,
                             0x0012019F,
                             FileShare.ReadWrite,
                             IntPtr.Zero,
                             FileMode.Open,
                             0x00000080,
                             IntPtr.Zero);
-                    if (shFileHande.IsInvalid)
+                    if (shFileHandle.IsInvalid)
                     {
-                        shFileHande = CreateFile(locationPath,
+                        shFileHandle = CreateFile(locationPath,
                             0x00120189,
                             FileShare.Read | FileShare.Write | FileShare.Delete,
                             IntPtr.Zero,
@@ -894,7 +892,7 @@ namespace RalvoRio
                     // When both opens fail and the backing file does not exist, the call returns
                     // quietly with no context. If the file exists, an IOException carries the
                     // Win32 error.
-                    if (shFileHande.IsInvalid)
+                    if (shFileHandle.IsInvalid)
                     {
                         if (!System.IO.File.Exists(locationPath))
                         {
@@ -903,7 +901,7 @@ namespace RalvoRio
                         throw new IOException("Could not open file stream.", new Win32Exception());
                     }
 
-                    fsc.hStream = new FileStream(shFileHande, FileAccess.ReadWrite);
+                    fsc.hStream = new FileStream(shFileHandle, FileAccess.ReadWrite);
                     FileInfo.UserContext = GCHandle.ToIntPtr(GCHandle.Alloc(fsc));
                 }
 
