@@ -78,7 +78,7 @@ namespace RalvoRio
                         // digits with the dashes removed. CbFsWriteFile and CbFsReadFile build the
                         // same key in the same order, so all three find the same write-cache file.
                         // Changing the recipe in one place alone would orphan pending edits.
-                        string getHash = BitConverter.ToString(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Form1.userID + filename.ToLower()))).Replace("-", "");
+                        string randomWriteTempFile = BitConverter.ToString(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Form1.userID + filename.ToLower()))).Replace("-", "");
                         sha1 = null;
                         // temp folder
                         string uploadRemoteFilePath = "";
@@ -88,7 +88,7 @@ namespace RalvoRio
 
                             try
                             {
-                                if (File.Exists(randomWriteTempFolder + getHash))
+                                if (File.Exists(randomWriteTempFolder + randomWriteTempFile))
                                 {
 
                                     // Poll the write cache's last-write time one second apart
@@ -97,11 +97,11 @@ namespace RalvoRio
                                     // this loop going.
                                     do
                                     {
-                                        FileInfo fi = new FileInfo(randomWriteTempFolder + getHash);
+                                        FileInfo fi = new FileInfo(randomWriteTempFolder + randomWriteTempFile);
                                         DateTime currentTime = fi.LastWriteTime;
                                         firstTime = currentTime.Ticks;
                                         Thread.Sleep(1000);
-                                        fi = new FileInfo(randomWriteTempFolder + getHash);
+                                        fi = new FileInfo(randomWriteTempFolder + randomWriteTempFile);
                                         currentTime = fi.LastWriteTime;
                                         secondTime = currentTime.Ticks;
                                     }
@@ -115,17 +115,17 @@ namespace RalvoRio
                                     // Upload from a copy named with the current tick count, so the
                                     // copy does not change while it uploads. If the name is taken,
                                     // wait 50 ms and take a fresh tick count once.
-                                    uploadRemoteFilePath = randomWriteTempFolder + "temp_" + System.Convert.ToString(DateTime.Now.Ticks) + getHash;
+                                    uploadRemoteFilePath = randomWriteTempFolder + "temp_" + System.Convert.ToString(DateTime.Now.Ticks) + randomWriteTempFile;
                                     if (File.Exists(uploadRemoteFilePath))
                                     {
                                         Thread.Sleep(50);
-                                        uploadRemoteFilePath = randomWriteTempFolder + "temp_" + System.Convert.ToString(DateTime.Now.Ticks) + getHash;
+                                        uploadRemoteFilePath = randomWriteTempFolder + "temp_" + System.Convert.ToString(DateTime.Now.Ticks) + randomWriteTempFile;
                                     }
                                     try
                                     {
                                         // If the snapshot cannot be made, the upload is abandoned
                                         // and the write cache is kept.
-                                        File.Copy(randomWriteTempFolder + getHash, uploadRemoteFilePath);
+                                        File.Copy(randomWriteTempFolder + randomWriteTempFile, uploadRemoteFilePath);
                                     }
                                     catch
                                     {
@@ -133,7 +133,7 @@ namespace RalvoRio
                                         return;
                                     }
 
-                                    FileInfo fi2 = new FileInfo(randomWriteTempFolder + getHash);
+                                    FileInfo fi2 = new FileInfo(randomWriteTempFolder + randomWriteTempFile);
 
                                     string attributeString = "";
                                     try
@@ -263,7 +263,7 @@ namespace RalvoRio
                                         // item state is reset. The next write then sees no
                                         // transaction and rebuilds the cache from the server.
                                         File.Delete(uploadRemoteFilePath);
-                                        File.Delete(randomWriteTempFolder + getHash);
+                                        File.Delete(randomWriteTempFolder + randomWriteTempFile);
                                         item.isUploading = false;
 
                                         // Look up the parent folder. If the path ends in a
@@ -309,7 +309,7 @@ namespace RalvoRio
 
                                 try
                                 {
-                                    if (File.Exists(randomWriteTempFolder + getHash)) File.Delete(randomWriteTempFolder + getHash);
+                                    if (File.Exists(randomWriteTempFolder + randomWriteTempFile)) File.Delete(randomWriteTempFolder + randomWriteTempFile);
                                 }
                                 catch { }
 
@@ -450,22 +450,22 @@ namespace RalvoRio
 
                     log.writeLog("ReadFile : read write cache 1");
                     System.Security.Cryptography.SHA1 sha1 = new System.Security.Cryptography.SHA1CryptoServiceProvider();
-                    string getHash = BitConverter.ToString(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Form1.userID + filename.ToLower()))).Replace("-", "");
+                    string randomWriteTempFile = BitConverter.ToString(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Form1.userID + filename.ToLower()))).Replace("-", "");
                     sha1 = null;
 
                     // Pending writes live in the write cache. Reading it first means a reader sees
                     // unuploaded edits rather than the server copy.
-                    if (File.Exists(randomWriteTempFolder + getHash))
+                    if (File.Exists(randomWriteTempFolder + randomWriteTempFile))
                     {
                         log.writeLog("ReadFile : read write cache 2");
-                        FileStream fileSteam = new FileStream(randomWriteTempFolder + getHash, FileMode.Open, FileAccess.Read, FileShare.Read);
+                        FileStream fileStream = new FileStream(randomWriteTempFolder + randomWriteTempFile, FileMode.Open, FileAccess.Read, FileShare.Read);
 
-                        fileSteam.Position = offset;
+                        fileStream.Position = offset;
 
-                        readBytes = fileSteam.Read(buffer, 0, buffer.Length);
+                        readBytes = fileStream.Read(buffer, 0, buffer.Length);
 
-                        fileSteam.Close();
-                        fileSteam = null;
+                        fileStream.Close();
+                        fileStream = null;
 
                         log.writeLog("Read ok:2");
 
@@ -550,16 +550,16 @@ namespace RalvoRio
 
                             if (File.Exists(randomReadTempFolder + (item.hashedFileName)))
                             {
-                                FileStream fileSteam = new FileStream(randomReadTempFolder + (item.hashedFileName), FileMode.Open, FileAccess.ReadWrite, FileShare.Read);
+                                FileStream fileStream = new FileStream(randomReadTempFolder + (item.hashedFileName), FileMode.Open, FileAccess.ReadWrite, FileShare.Read);
                                 // A cached copy shorter than item.size is not read from.
-                                if (fileSteam.Length >= item.size)
+                                if (fileStream.Length >= item.size)
                                 {
-                                    fileSteam.Position = offset;
+                                    fileStream.Position = offset;
 
-                                    readBytes = fileSteam.Read(buffer, 0, buffer.Length);
+                                    readBytes = fileStream.Read(buffer, 0, buffer.Length);
                                 }
-                                fileSteam.Close();
-                                fileSteam = null;
+                                fileStream.Close();
+                                fileStream = null;
                                 return;
                             }
                         }
@@ -704,16 +704,15 @@ namespace RalvoRio
                 Form1.etagString = "system.new";
             }
 
-            long transferOffset2 = 0;
+            long transferOffset = 0;
 
-            String croppedResponseXML;
             XmlDocument xdoc = new XmlDocument();
             try
             {
                 bool success = false;
                 int retries = 0;
 
-                long length = transferOffset2;
+                long length = transferOffset;
 
                 while (!success)
                 {
@@ -743,7 +742,7 @@ namespace RalvoRio
                 }
                 retries = 0;
 
-                return croppedResponseXML = "";
+                return "";
 
             }
             catch (Exception)
@@ -780,7 +779,7 @@ namespace RalvoRio
                 req.Timeout = -1;
 
                 WebProxy proxy;
-                Microsoft.Win32.RegistryKey hklm;
+                Microsoft.Win32.RegistryKey settingsKey;
 
                 String useProxy = "";
                 String proxyUID = "";
@@ -792,15 +791,15 @@ namespace RalvoRio
 
                 // CreateSubKey opens the key, creating it if absent, so a missing key yields null
                 // values rather than an exception here.
-                hklm = Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\LorraVel");
+                settingsKey = Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\LorraVel");
                 try
                 {
-                    Convert.ToInt32((string)hklm.GetValue("UploadSpeedInKbps"));
-                    useProxy = (string)hklm.GetValue("UseProxy");
-                    proxyUID = (string)hklm.GetValue("ProxyUID");
-                    proxyPassword = (string)hklm.GetValue("ProxyPassword");
-                    proxyUrl = (string)hklm.GetValue("ProxyUrl");
-                    proxyPort = (string)hklm.GetValue("ProxyPort");
+                    Convert.ToInt32((string)settingsKey.GetValue("UploadSpeedInKbps"));
+                    useProxy = (string)settingsKey.GetValue("UseProxy");
+                    proxyUID = (string)settingsKey.GetValue("ProxyUID");
+                    proxyPassword = (string)settingsKey.GetValue("ProxyPassword");
+                    proxyUrl = (string)settingsKey.GetValue("ProxyUrl");
+                    proxyPort = (string)settingsKey.GetValue("ProxyPort");
                 }
                 catch (Exception)
                 {
@@ -810,8 +809,8 @@ namespace RalvoRio
                     proxyUrl = "";
                     proxyPort = "";
                 }
-                hklm.Close();
-                hklm = null;
+                settingsKey.Close();
+                settingsKey = null;
 
                 // "Y" uses the proxy stored for this program, and "A" follows the system proxy
                 // settings. Anything else connects directly.
@@ -837,16 +836,16 @@ namespace RalvoRio
                 }
                 else if (useProxy == "A")
                 {
-                    Microsoft.Win32.RegistryKey hklmProxy;
+                    Microsoft.Win32.RegistryKey internetSettingsKey;
                     Int32 enableProxy = 0;
                     String serverProxy = "";
-                    hklmProxy = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\");
+                    internetSettingsKey = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\");
                     try
                     {
                         // ProxyEnable is stored as a DWORD. If it is absent, the cast throws and
                         // the proxy is treated as disabled.
-                        enableProxy = (Int32)hklmProxy.GetValue("ProxyEnable");
-                        serverProxy = (string)hklmProxy.GetValue("ProxyServer");
+                        enableProxy = (Int32)internetSettingsKey.GetValue("ProxyEnable");
+                        serverProxy = (string)internetSettingsKey.GetValue("ProxyServer");
 
                         // ProxyServer may list per-scheme entries. The "http=" entry is used, so
                         // "http=px:8080;https=px:8443" gives "px:8080". With no such entry, the
@@ -865,7 +864,7 @@ namespace RalvoRio
                         enableProxy = 0;
                         serverProxy = "";
                     }
-                    hklmProxy.Close();
+                    internetSettingsKey.Close();
                     if (enableProxy == 1)
                     {
                         ServicePointManager.Expect100Continue = false;
@@ -912,14 +911,14 @@ namespace RalvoRio
                         // into the buffer, then writing the buffered contents into the
                         // local file stream.
 
-                        byte[] b = new byte[1024];
-                        int i;
+                        byte[] buffer = new byte[1024];
+                        int bytesRead;
                         do
                         {
-                            i = strmRemote.Read(b, 0, b.Length);
-                            strmLocal.Write(b, 0, i);
+                            bytesRead = strmRemote.Read(buffer, 0, buffer.Length);
+                            strmLocal.Write(buffer, 0, bytesRead);
                         }
-                        while (i > 0);
+                        while (bytesRead > 0);
                     }
                 }
 
@@ -987,7 +986,7 @@ namespace RalvoRio
                 }
 
                 System.Security.Cryptography.SHA1 sha1 = new System.Security.Cryptography.SHA1CryptoServiceProvider();
-                String getHash = BitConverter.ToString(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Form1.userID + path.ToLower()))).Replace("-", "");
+                String randomWriteTempFile = BitConverter.ToString(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Form1.userID + path.ToLower()))).Replace("-", "");
                 sha1 = null;
                 // The first write of a transaction loads the whole existing file into the write
                 // cache. Writes at any offset then land on the current content, and CloseFile
@@ -999,10 +998,10 @@ namespace RalvoRio
                     if (!item.isCreate && item.id != "system.new")
                     {
                         // we have to download the entire file
-                        File.Delete(randomWriteTempFolder + getHash);
-                        if (downloadFile(randomWriteTempFolder + getHash, item.id) == null)
+                        File.Delete(randomWriteTempFolder + randomWriteTempFile);
+                        if (downloadFile(randomWriteTempFolder + randomWriteTempFile, item.id) == null)
                         {
-                            File.Delete(randomWriteTempFolder + getHash);
+                            File.Delete(randomWriteTempFolder + randomWriteTempFile);
                             return;
                         }
                     }
@@ -1015,7 +1014,7 @@ namespace RalvoRio
 
                 // FileShare.ReadWrite lets CbFsReadFile and CloseFile's copy open the cache while
                 // writes continue.
-                FileStream fStream = new FileStream(randomWriteTempFolder + getHash, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);
+                FileStream fStream = new FileStream(randomWriteTempFolder + randomWriteTempFile, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);
                 // Grow the cache file when a write extends past its end. A gap between the old end
                 // and offset reads back as zeros.
                 if (offset + buffer.Length > fStream.Length)
