@@ -5,10 +5,8 @@ using System.Collections.Specialized;
 using System.Text;
 using System.Xml;
 using System.Security.Cryptography;
-using Microsoft.Win32;
 using System.Runtime.InteropServices;
 
-using System.Data;
 using System.Data.SqlClient;
 
 using RalvoRio.Obsaza.Utility;

@@ -4,10 +4,6 @@ using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Xml;
-using System.IO.Compression;
-
-using System.Net.Security;
-using System.Security.Cryptography.X509Certificates;
 
 namespace RalvoRio {
     public partial class Form1 : System.Windows.Forms.Form {

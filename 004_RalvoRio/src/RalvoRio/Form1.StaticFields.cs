@@ -1,5 +1,4 @@
 using System;
-using System.Drawing.Imaging;
 using System.IO;
 using RalvoRio.Obsaza.Utility;
 using System.Security.Cryptography;

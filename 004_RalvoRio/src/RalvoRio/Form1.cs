@@ -4,8 +4,6 @@ using System.Security.Cryptography;
 using System.Reflection;
 
 using System.Net;
-using System.Net.NetworkInformation;
-using System.Threading;
 using System.Windows.Forms;
 using System.Diagnostics;
 using CallbackFS;
