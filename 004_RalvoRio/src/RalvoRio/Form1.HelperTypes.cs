@@ -31,11 +31,11 @@ namespace RalvoRio {
 
 
 
-            private static uint IpInUint(string[] s)
+            private static uint IpInUint(string[] octets)
 
             {
 
-                return ((Convert.ToUInt32(s[0]) << 0x18) | (Convert.ToUInt32(s[1]) << 0x10)) | (Convert.ToUInt32(s[2]) << 8) | Convert.ToUInt32(s[3]);
+                return ((Convert.ToUInt32(octets[0]) << 0x18) | (Convert.ToUInt32(octets[1]) << 0x10)) | (Convert.ToUInt32(octets[2]) << 8) | Convert.ToUInt32(octets[3]);
 
             }
         }
@@ -207,7 +207,7 @@ namespace RalvoRio {
                 for (i = 0; i <= folderNodes.Count - 1; i++)
                 {
                     strid = folderNodes.Item(i).SelectNodes("id").Item(0).InnerText;
-                    var itemSize = new itemStorage();
+                    var newItem = new itemStorage();
 
                     try
                     {
@@ -221,28 +221,28 @@ namespace RalvoRio {
 
                         try
                         {
-                            itemSize.id = strid;
-                            itemSize.parentFolderid = folderBrowseID;
+                            newItem.id = strid;
+                            newItem.parentFolderid = folderBrowseID;
 
                             if (inTeamfolderID == strid)
                             {
-                                itemSize.isgroupaware = true;
+                                newItem.isgroupaware = true;
                             }
                             else
                             {
-                                itemSize.isgroupaware = isgroupaware;
+                                newItem.isgroupaware = isgroupaware;
                             }
 
-                            itemSize.type = "FOLDER";
-                            itemSize.lastFolderBrowseTime = 0L;
-                            itemSize.isEncrypted = folderNodes.Item(i).SelectNodes("isencrypted").Item(0).InnerText;
+                            newItem.type = "FOLDER";
+                            newItem.lastFolderBrowseTime = 0L;
+                            newItem.isEncrypted = folderNodes.Item(i).SelectNodes("isencrypted").Item(0).InnerText;
 
                             try{
-                                itemSize.isSharing = folderNodes.Item(i).SelectNodes("isharing").Item(0).InnerText;
+                                newItem.isSharing = folderNodes.Item(i).SelectNodes("isharing").Item(0).InnerText;
 
 
                             }catch(Exception se){
-                                itemSize.isSharing = "";
+                                newItem.isSharing = "";
                             }
 
                             try
@@ -250,18 +250,18 @@ namespace RalvoRio {
                                 if (folderNodes.Item(i).SelectNodes("attribute").Item(0).InnerText != "")
                                 {
                                     XmlNodeList attributeFolderNodes = folderNodes.Item(i).SelectNodes("attribute");
-                                    itemSize.lastAccessTime = Convert.ToUInt32(attributeFolderNodes.Item(0).SelectNodes("lastaccesstime").Item(0).InnerText);
+                                    newItem.lastAccessTime = Convert.ToUInt32(attributeFolderNodes.Item(0).SelectNodes("lastaccesstime").Item(0).InnerText);
                                 
                                 }
                                 else
                                 {
-                                    itemSize.lastAccessTime = Convert.ToUInt32((default_access_time - unix_start_time).TotalSeconds);
+                                    newItem.lastAccessTime = Convert.ToUInt32((default_access_time - unix_start_time).TotalSeconds);
                                 
                                 }
 
                             }catch(Exception ee){
 
-                                itemSize.lastAccessTime = Convert.ToUInt32((default_access_time - unix_start_time).TotalSeconds);
+                                newItem.lastAccessTime = Convert.ToUInt32((default_access_time - unix_start_time).TotalSeconds);
                             }
 
                     
@@ -278,15 +278,15 @@ namespace RalvoRio {
 
                             if (!itemList.Contains(key.ToLower()))
                             {
-                                itemList.Add(key.ToLower(), itemSize);
+                                itemList.Add(key.ToLower(), newItem);
 
                             }else
                             {
 
                                 var item = (itemStorage)itemList[key.ToLower()];
-                                item.lastAccessTime = itemSize.lastAccessTime;
-                                item.id = itemSize.id;
-                                item.size = itemSize.size;
+                                item.lastAccessTime = newItem.lastAccessTime;
+                                item.id = newItem.id;
+                                item.size = newItem.size;
                             }
                         }catch(Exception e)
                         {
@@ -306,16 +306,16 @@ namespace RalvoRio {
 
                         info.Attributes = FileAttributes.Directory;
 
-                        Int64 ltime = 0;
+                        Int64 ticks = 0;
                         TimeSpan offset = DateTime.Now - System.DateTime.UtcNow;
                         int offsetSeconds = (int)offset.TotalSeconds;
-                        ltime = (itemSize.lastAccessTime + offsetSeconds) * 10000000 + unix_start_time.Ticks;
-                        DateTime lltime = new DateTime(ltime);
-                        info.CreationTime = lltime;
+                        ticks = (newItem.lastAccessTime + offsetSeconds) * 10000000 + unix_start_time.Ticks;
+                        DateTime localTime = new DateTime(ticks);
+                        info.CreationTime = localTime;
 
-                        info.LastAccessTime = lltime;
+                        info.LastAccessTime = localTime;
 
-                        info.LastWriteTime = lltime;
+                        info.LastWriteTime = localTime;
 
                         info.Length = 0;
 
@@ -324,8 +324,8 @@ namespace RalvoRio {
                         bool isExist = false;
                         for (int j = 0; j < files.Count; j++)
                         {
-                            var div = (FileInformation)files[j];
-                            if (div.FileName == info.FileName)
+                            var listed = (FileInformation)files[j];
+                            if (listed.FileName == info.FileName)
                             {
                                 isExist = true;
                             }
@@ -341,8 +341,8 @@ namespace RalvoRio {
 
                 for (i = 0; i <= fileNodes.Count - 1; i++)
                 {
-                    var itemSize = new itemStorage();
-                    Int64 psize;
+                    var newItem = new itemStorage();
+                    Int64 fileSize;
                     strid = fileNodes.Item(i).SelectNodes("id").Item(0).InnerText;
                     strName = Obsaza.Utility.SimpleBase64.Decode(fileNodes.Item(i).SelectNodes("display").Item(0).InnerText);
 
@@ -352,22 +352,22 @@ namespace RalvoRio {
                     }
                     try
                     {
-                        psize = Convert.ToInt64(fileNodes.Item(i).SelectNodes("size").Item(0).InnerText);
+                        fileSize = Convert.ToInt64(fileNodes.Item(i).SelectNodes("size").Item(0).InnerText);
                     }
                     catch (Exception e)
                     {
-                        psize = 0;
+                        fileSize = 0;
                     }
-                    itemSize = new itemStorage();
-                    itemSize.parentFolderid = folderBrowseID;
-                    itemSize.id = strid;
+                    newItem = new itemStorage();
+                    newItem.parentFolderid = folderBrowseID;
+                    newItem.id = strid;
                     if (inTeamfolderID == strid)
                     {
-                        itemSize.isgroupaware = true;
+                        newItem.isgroupaware = true;
                     }
                     else
                     {
-                        itemSize.isgroupaware = isgroupaware;
+                        newItem.isgroupaware = isgroupaware;
                     }
 
                     try
@@ -375,34 +375,34 @@ namespace RalvoRio {
                         int.Parse(strid);
                     }catch(Exception pare)
                     {
-                        itemSize.isReadOnly = true;
+                        newItem.isReadOnly = true;
                     }
 
-                    itemSize.type = "FILE";
+                    newItem.type = "FILE";
 
-                    itemSize.size = psize;
-                    itemSize.isEncrypted = fileNodes.Item(i).SelectNodes("isencrypted").Item(0).InnerText;
+                    newItem.size = fileSize;
+                    newItem.isEncrypted = fileNodes.Item(i).SelectNodes("isencrypted").Item(0).InnerText;
                      
 
 
-                    itemSize.lastFileOpenTime = 0L;
+                    newItem.lastFileOpenTime = 0L;
                     try
                     {
                         if (fileNodes.Item(i).SelectNodes("attribute").Item(0).InnerText != "")
                         {
                             XmlNodeList attributeFolderNodes = fileNodes.Item(i).SelectNodes("attribute");
-                            itemSize.lastAccessTime = Convert.ToUInt32(attributeFolderNodes.Item(0).SelectNodes("lastaccesstime").Item(0).InnerText);
+                            newItem.lastAccessTime = Convert.ToUInt32(attributeFolderNodes.Item(0).SelectNodes("lastaccesstime").Item(0).InnerText);
                         
                         }
                         else
                         {
-                            itemSize.lastAccessTime = Convert.ToUInt32((default_access_time - unix_start_time).TotalSeconds);
+                            newItem.lastAccessTime = Convert.ToUInt32((default_access_time - unix_start_time).TotalSeconds);
 
                         }
                     }
                     catch (Exception ee)
                     {
-                        itemSize.lastAccessTime = Convert.ToUInt32((default_access_time - unix_start_time).TotalSeconds);
+                        newItem.lastAccessTime = Convert.ToUInt32((default_access_time - unix_start_time).TotalSeconds);
                     }
 
 
@@ -419,14 +419,14 @@ namespace RalvoRio {
                     {
                         if (!itemList.Contains(key.ToLower()))
                         {
-                            itemList.Add(key.ToLower(), itemSize);
+                            itemList.Add(key.ToLower(), newItem);
 
                         }else
                         {
                             var item = (itemStorage)itemList[key.ToLower()];
-                            item.lastAccessTime = itemSize.lastAccessTime;
-                            item.id = itemSize.id;
-                            item.size = itemSize.size;
+                            item.lastAccessTime = newItem.lastAccessTime;
+                            item.id = newItem.id;
+                            item.size = newItem.size;
                         }
                     }catch(Exception p)
                     {
@@ -443,21 +443,21 @@ namespace RalvoRio {
                         {
                             info.Attributes = FileAttributes.Hidden | FileAttributes.System | FileAttributes.Normal;
                         }
-                        Int64 ltime = 0;
+                        Int64 ticks = 0;
                         TimeSpan offset = DateTime.Now - System.DateTime.UtcNow;
                         int offsetSeconds = (int)offset.TotalSeconds;
 
-                        ltime = (itemSize.lastAccessTime + offsetSeconds)  * 10000000 + unix_start_time.Ticks;
-                        DateTime lltime = new DateTime(ltime);
+                        ticks = (newItem.lastAccessTime + offsetSeconds)  * 10000000 + unix_start_time.Ticks;
+                        DateTime localTime = new DateTime(ticks);
 
-                        info.CreationTime = lltime;
+                        info.CreationTime = localTime;
 
-                        info.LastAccessTime = lltime;
+                        info.LastAccessTime = localTime;
 
-                        info.LastWriteTime = lltime;
+                        info.LastWriteTime = localTime;
 
 
-                        info.Length = psize;
+                        info.Length = fileSize;
 
                         info.FileName = strName;
                         files.Add(info);
