@@ -28,11 +28,11 @@ namespace RalvoRio
 	        DirectoryEnumerationContext context = null;
             string jsonResponse = "";
             string mFolderId = "";
-            itemStorage tempStorage;
+            itemStorage folderItem;
 
-	        GCHandle handle2;
-            GCHandle gc1;
-	        GCHandle gc3;
+	        GCHandle contextHandle;
+            GCHandle previousHandle;
+	        GCHandle staleHandle;
 
 
 	        // On Restart the previous context's handle is freed and UserContext is cleared. The
@@ -40,11 +40,11 @@ namespace RalvoRio
 	        // old one.
 	        if (Restart && EnumerationInfo.UserContext != IntPtr.Zero)
 	        {
-	            gc1 = GCHandle.FromIntPtr(EnumerationInfo.UserContext);
-	            if (gc1.IsAllocated)
+	            previousHandle = GCHandle.FromIntPtr(EnumerationInfo.UserContext);
+	            if (previousHandle.IsAllocated)
 	            {
-	                gc3 = GCHandle.FromIntPtr(EnumerationInfo.UserContext);
-	                gc3.Free();
+	                staleHandle = GCHandle.FromIntPtr(EnumerationInfo.UserContext);
+	                staleHandle.Free();
 	            }
 	            EnumerationInfo.UserContext = System.IntPtr.Zero;
 	        }
@@ -64,11 +64,11 @@ namespace RalvoRio
                 XmlDocument tempDoc = new XmlDocument();
 	            // itemList keys are lowercased paths. The directory being listed must already have
 	            // an entry under its path.
-	            tempStorage = (itemStorage)itemList[directoryName.ToLower()];
+	            folderItem = (itemStorage)itemList[directoryName.ToLower()];
 
-	            lastFolderBrowseTime = tempStorage.lastFolderBrowseTime;
+	            lastFolderBrowseTime = folderItem.lastFolderBrowseTime;
 
-	            mFolderId = tempStorage.id;
+	            mFolderId = folderItem.id;
 
 	            // The "top" folder is always served from topXML and never requested.
 	            if (mFolderId == "top")
@@ -82,13 +82,13 @@ namespace RalvoRio
 	                // give 50 > 30, so the folder is fetched again. Other handlers set the stamp
 	                // to 0, which makes the age larger than any small expiry and forces a refetch.
 	                if ((System.Convert.ToUInt32((DateTime.Now - unix_start_time).TotalSeconds - lastFolderBrowseTime) >
-	                     this.folderBrowseCacheExpireSeconds) || tempStorage.folderBrowseCache == null ||
-	                    tempStorage.folderBrowseCache == "")
+	                     this.folderBrowseCacheExpireSeconds) || folderItem.folderBrowseCache == null ||
+	                    folderItem.folderBrowseCache == "")
 	                {
 	                    /* get file list */
                         log.writeLog(System.DateTime.Now + " folderBrowse start :" + directoryName);
                         string mXML;
-	                    if (tempStorage.isgroupaware)
+	                    if (folderItem.isgroupaware)
 	                    {
 	                        mXML = "<browse><token>" + tokenString + "</token><scrip>" + etagString +
 	                               "</scrip><userid>" + userID + "</userid><folderid>" +
@@ -109,7 +109,7 @@ namespace RalvoRio
 	                    {
 	                        this.requestToken();
 
-	                        if (tempStorage.isgroupaware)
+	                        if (folderItem.isgroupaware)
 	                        {
 	                            mXML = "<browse><token>" + tokenString + "</token><scrip>" + etagString +
 	                                   "</scrip><userid>" + userID + "</userid><folderid>" +
@@ -131,39 +131,39 @@ namespace RalvoRio
 	                    if (jsonResponse.IndexOf("<status>0</status>") == -1)
 	                    {
                             //error-ed
-	                        tempStorage.folderBrowseCache = "";
-                            tempStorage.lastFolderBrowseTime = System.Convert.ToUInt32((DateTime.Now - unix_start_time).TotalSeconds);
+	                        folderItem.folderBrowseCache = "";
+                            folderItem.lastFolderBrowseTime = System.Convert.ToUInt32((DateTime.Now - unix_start_time).TotalSeconds);
 	                        return;
 	                    }
 	                    else
 	                    {
 	                        if (jsonResponse == "")
 	                        {
-	                            jsonResponse = tempStorage.folderBrowseCache;
+	                            jsonResponse = folderItem.folderBrowseCache;
 	                        }
 	                        else
 	                        {
-	                            tempStorage.folderBrowseCache = jsonResponse;
+	                            folderItem.folderBrowseCache = jsonResponse;
 	                        }
 
-	                        tempStorage.lastFolderBrowseTime = System.Convert.ToUInt32((DateTime.Now - unix_start_time).TotalSeconds);
+	                        folderItem.lastFolderBrowseTime = System.Convert.ToUInt32((DateTime.Now - unix_start_time).TotalSeconds);
 	                    }
 	                }
 	                else
 	                {
 	                    log.writeLog(System.DateTime.Now + " folderBrowse start using cache:" + directoryName);
-	                    jsonResponse = tempStorage.folderBrowseCache;
+	                    jsonResponse = folderItem.folderBrowseCache;
 	                }
 	            }
 
                 context = new DirectoryEnumerationContext(jsonResponse, Mask, this.itemList,
-                    directoryName, mFolderId,this.getTeamFolderID(), tempStorage.isgroupaware);
+                    directoryName, mFolderId,this.getTeamFolderID(), folderItem.isgroupaware);
 
 	            // The GCHandle keeps the enumeration context alive between callbacks, because only
 	            // its IntPtr is kept in UserContext. Every Alloc here must be matched by a Free,
 	            // either on Restart or once the entries run out.
-	            handle2 = GCHandle.Alloc(context);
-	            EnumerationInfo.UserContext = GCHandle.ToIntPtr(handle2);
+	            contextHandle = GCHandle.Alloc(context);
+	            EnumerationInfo.UserContext = GCHandle.ToIntPtr(contextHandle);
 	        }
 	        else
 	        {
@@ -730,10 +730,10 @@ namespace RalvoRio
                         if ((System.IO.File.Exists(randomWriteTempFolder + mHashString) == true) && (tempItem.isLock == false))
                         {
                             tempItem.isUploading = true;
-                            string furthurParentDirectoryName = Path.GetDirectoryName(localFile).Replace('/', '\\');
+                            string parentDirectoryName = Path.GetDirectoryName(localFile).Replace('/', '\\');
                             // The parent folder's id comes from the local path, for example "\a"
                             // for "\a\b.txt". That folder must have an entry.
-                            itemStorage tempDirItem = (itemStorage) itemList[furthurParentDirectoryName.ToLower()];
+                            itemStorage tempDirItem = (itemStorage) itemList[parentDirectoryName.ToLower()];
                             string parentFolderID = tempDirItem.id;
                             string sendFilePath;
                             // The upload reads a separate copy, not the cache file itself. The
