@@ -282,7 +282,7 @@ namespace RalvoRio
                     byte[] ctext1 = nEnc.GetBytes(userPassword);
                     byte[] sendbytes1 = Form1.Des3.Des3EncodeECB(k1, dIV, ctext1);
                     byte[] recv1 = Form1.Des3.Des3DecodeECB(k1, dIV, sendbytes1);
-                    string ew = Convert.ToBase64String(sendbytes1);
+                    string encryptedPassword = Convert.ToBase64String(sendbytes1);
                     string uu = System.Text.Encoding.UTF8.GetString(recv1);
                     
                     log.writeLog("Request token isPrivate:"+isPrivate.ToString());
@@ -332,7 +332,7 @@ namespace RalvoRio
                             element1.AppendChild(id);
 
                             id = doc.CreateElement(string.Empty, "symmetrypwd", string.Empty);
-                            id.InnerText = ew;
+                            id.InnerText = encryptedPassword;
                             element1.AppendChild(id);
 
                             id = doc.CreateElement(string.Empty, "time", string.Empty);
@@ -855,8 +855,8 @@ namespace RalvoRio
                 }
                 
                 requestStream.Write(boundaryBytes, 0, boundaryBytes.Length);//add terminate string
-                WebResponse responset = webrequest.GetResponse();
-                Stream responseStream = responset.GetResponseStream();
+                WebResponse response = webrequest.GetResponse();
+                Stream responseStream = response.GetResponseStream();
                 StreamReader sr = new StreamReader(responseStream);
                 if (!zeroByte)
                 {
@@ -866,7 +866,7 @@ namespace RalvoRio
                 rk = null;
                 string result = sr.ReadToEnd();
                 sr.Close();
-                responset.Close();
+                response.Close();
                 return result;
             }
             catch (Exception err)
