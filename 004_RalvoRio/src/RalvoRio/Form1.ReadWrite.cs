@@ -506,12 +506,12 @@ namespace RalvoRio
                         return;
                     }
 
-                    System.Security.Cryptography.SHA1 sha1_lls = new System.Security.Cryptography.SHA1CryptoServiceProvider();
+                    System.Security.Cryptography.SHA1 cacheNameSha1 = new System.Security.Cryptography.SHA1CryptoServiceProvider();
                     // The read-cache name hashes in lastAccessTime, and CloseFile sets a new
                     // lastAccessTime after each upload, so a file changed by a write gets a new
                     // cache name and the older cached copy is not served again.
-                    item.hashedFileName = BitConverter.ToString(sha1_lls.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Form1.userID + filename.ToLower() + System.Convert.ToString(item.lastAccessTime)))).Replace("-", "");
-                    sha1_lls = null;
+                    item.hashedFileName = BitConverter.ToString(cacheNameSha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Form1.userID + filename.ToLower() + System.Convert.ToString(item.lastAccessTime)))).Replace("-", "");
+                    cacheNameSha1 = null;
                     try
                     {
                         // Only files under startCacheFileSize, and not being written, are read
@@ -591,9 +591,7 @@ namespace RalvoRio
                         request.Proxy = null;
                         request.UserAgent = "Mozilla 5.0";
 
-                        DateTime downloadStartTimeTick = DateTime.Now;
-
-                        long compositeSize = 0;
+                        long requestedLength = 0;
                         readBufferSize = buffer.Length;
 
                         // A read starting at or past the known size returns zero bytes, which
@@ -606,26 +604,26 @@ namespace RalvoRio
                         }
 
                         // Clamp the request to the end of the file. For example, with size 1,000,
-                        // offset 900 and a 4,096-byte buffer, compositeSize becomes 100, not
+                        // offset 900 and a 4,096-byte buffer, requestedLength becomes 100, not
                         // 4,096.
                         if (offset + readBufferSize >= item.size)
                         {
                             //just reach the end of file
-                            System.Reflection.MethodInfo method1 = typeof(WebHeaderCollection).GetMethod("AddWithoutValidate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                            System.Reflection.MethodInfo addWithoutValidate = typeof(WebHeaderCollection).GetMethod("AddWithoutValidate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                             // Range is a restricted header that WebHeaderCollection.Add rejects.
                             // The non-public AddWithoutValidate is reached by reflection to set it
                             // anyway.
-                            object[] paramArray1 = new object[] { "Range", string.Format("bytes={0}-{1}", offset, (item.size)) };
-                            method1.Invoke(request.Headers, paramArray1);
-                            compositeSize = (item.size) - (offset);
+                            object[] rangeHeaderArgs = new object[] { "Range", string.Format("bytes={0}-{1}", offset, (item.size)) };
+                            addWithoutValidate.Invoke(request.Headers, rangeHeaderArgs);
+                            requestedLength = (item.size) - (offset);
                         }
                         else
                         {
                             //not reaching the end of file
-                            System.Reflection.MethodInfo method1 = typeof(WebHeaderCollection).GetMethod("AddWithoutValidate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                            object[] paramArray1 = new object[] { "Range", string.Format("bytes={0}-{1}", offset, (offset + readBufferSize)) };
-                            method1.Invoke(request.Headers, paramArray1);
-                            compositeSize = readBufferSize;
+                            System.Reflection.MethodInfo addWithoutValidate = typeof(WebHeaderCollection).GetMethod("AddWithoutValidate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                            object[] rangeHeaderArgs = new object[] { "Range", string.Format("bytes={0}-{1}", offset, (offset + readBufferSize)) };
+                            addWithoutValidate.Invoke(request.Headers, rangeHeaderArgs);
+                            requestedLength = readBufferSize;
                         }
 
                         log.writeLog("ReadFile : range setting ok");
@@ -643,12 +641,12 @@ namespace RalvoRio
                                 item.readBuffer.Position = 0;
 
                                 int bytesSize;
-                                // Fill the caller's buffer until compositeSize bytes have arrived
-                                // or the stream ends. Once sum reaches compositeSize, the
+                                // Fill the caller's buffer until requestedLength bytes have arrived
+                                // or the stream ends. Once sum reaches requestedLength, the
                                 // requested count is 0, Read returns 0 and the loop stops.
                                 do
                                 {
-                                    bytesSize = stream.Read(buffer, (int)sum, (int)(compositeSize - sum));
+                                    bytesSize = stream.Read(buffer, (int)sum, (int)(requestedLength - sum));
 
                                     sum += bytesSize;
                                 } while (bytesSize > 0);
@@ -1079,13 +1077,13 @@ namespace RalvoRio
                 if (item != null)
                 {
                     FileExists = true;
-                    long ltime = 0;
+                    long ticks = 0;
                     // lastAccessTime is in UTC seconds, and a tick is 100 ns, so the seconds are
                     // scaled by 10,000,000. The machine's UTC offset gives local time, as in the
                     // directory listing. For example, lastAccessTime 100 at UTC+8 gives
                     // unix_start_time plus 28,900 seconds.
-                    ltime = ((long)item.lastAccessTime + (int)(DateTime.Now - DateTime.UtcNow).TotalSeconds) * 10000000 + unix_start_time.Ticks;
-                    DateTime clientAccessTime = new DateTime(ltime);
+                    ticks = (item.lastAccessTime + (int)(DateTime.Now - DateTime.UtcNow).TotalSeconds) * 10000000 + unix_start_time.Ticks;
+                    DateTime localTime = new DateTime(ticks);
                     if (item.type == "FILE")
                     {
                         Attributes = (uint)FileAttributes.Normal;
@@ -1096,9 +1094,9 @@ namespace RalvoRio
                     }
 
                     // One stored time serves as creation, access and write time.
-                    CreationTime = clientAccessTime;
-                    LastAccessTime = clientAccessTime;
-                    LastWriteTime = clientAccessTime;
+                    CreationTime = localTime;
+                    LastAccessTime = localTime;
+                    LastWriteTime = localTime;
                     EndOfFile = item.size;
                     // Allocation size is reported equal to the logical size.
                     AllocationSize = EndOfFile;
