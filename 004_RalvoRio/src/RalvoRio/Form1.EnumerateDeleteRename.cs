@@ -264,16 +264,16 @@ namespace RalvoRio
                 }
 
                
-                itemStorage temp;
-                temp = (itemStorage)itemList[mParentFolderPath.ToLower()];
+                itemStorage parentItem;
+                parentItem = (itemStorage)itemList[mParentFolderPath.ToLower()];
                 // Folder keys may be stored with or without a trailing backslash, so the lookup is
                 // retried without it.
-                if ((temp == null) && (mParentFolderPath.EndsWith("\\") == true))
+                if ((parentItem == null) && (mParentFolderPath.EndsWith("\\") == true))
                 {
-                    temp = (itemStorage)itemList[mParentFolderPath.ToLower().Substring(0,mParentFolderPath.Length-1)];
+                    parentItem = (itemStorage)itemList[mParentFolderPath.ToLower().Substring(0,mParentFolderPath.Length-1)];
                 }
 
-                if (temp == null)
+                if (parentItem == null)
                 {
                     log.writeLog(System.DateTime.Now +" DeleteDirectory not start tempItem null:" + fileName);
                     return;
@@ -281,7 +281,7 @@ namespace RalvoRio
 
                 // The parent's stamp is zeroed before the request, so the parent folder is fetched
                 // again on its next listing even if the delete fails.
-                temp.lastFolderBrowseTime = 0;
+                parentItem.lastFolderBrowseTime = 0;
 
                 RalvoRio.Obsaza.Utility.log.writeLog(System.DateTime.Now +" DeleteDirectory start :" + fileName);
 
@@ -534,21 +534,21 @@ namespace RalvoRio
                         {
                             RalvoRio.Obsaza.Utility.log.writeLog("DeleteFile 4");
                         }
-                        itemStorage temp;
+                        itemStorage parentItem;
                         // The parent is looked up first as "\docs\" and then as "\docs". If
                         // neither entry exists, no stamp is reset.
-                        temp = (itemStorage)itemList[mKey.ToLower()];
-                        if ((temp == null) && (mKey.EndsWith("\\") == true))
+                        parentItem = (itemStorage)itemList[mKey.ToLower()];
+                        if ((parentItem == null) && (mKey.EndsWith("\\") == true))
                         {
-                            temp = (itemStorage)itemList[mKey.ToLower().Substring(0, mKey.Length - 1)];
+                            parentItem = (itemStorage)itemList[mKey.ToLower().Substring(0, mKey.Length - 1)];
                         }
                         if (stringDebug > 3)
                         {
                             RalvoRio.Obsaza.Utility.log.writeLog("DeleteFile 5");
                         }
-                        if (temp != null)
+                        if (parentItem != null)
                         {
-                            temp.lastFolderBrowseTime = 0;
+                            parentItem.lastFolderBrowseTime = 0;
                         }
 
                         if (stringDebug > 3)
@@ -572,8 +572,8 @@ namespace RalvoRio
         {
            
             bool isFolder = false;
-            itemStorage fileInfo = (itemStorage)itemList[FileInfo.FileName.ToLower()];
-            if (fileInfo.type == "FOLDER")
+            itemStorage srcItem = (itemStorage)itemList[FileInfo.FileName.ToLower()];
+            if (srcItem.type == "FOLDER")
             {
                 isFolder = true;
             }
@@ -587,7 +587,7 @@ namespace RalvoRio
                 itemStorage tempItem;
                 itemStorage newItem;
                 itemStorage dstParentFolderItem;
-                itemStorage srcParentFolderItem;
+                itemStorage targetFolderItem;
 
                 string dstParentFolder;
                 string newFolderDisplay;
@@ -699,7 +699,7 @@ namespace RalvoRio
                     RalvoRio.Obsaza.Utility.log.writeLog("get old folder ID :" + tempItem.id);
                 }
                 string mXML;
-                XmlDocument docRequest;
+                XmlDocument responseDoc;
                 XmlNodeList list;
 
 
@@ -719,7 +719,7 @@ namespace RalvoRio
                         {
                             return;
                         }
-                        docRequest = new XmlDocument();
+                        responseDoc = new XmlDocument();
                     
                         mHashString = BitConverter.ToString(sha1Hasher.ComputeHash(Encoding.UTF8.GetBytes(userID + localFile.ToLower()))).Replace("-", "");
                         sha1Hasher = null;
@@ -748,12 +748,12 @@ namespace RalvoRio
                                 /* try to copy the file */
                                 File.Copy(randomWriteTempFolder + mHashString, sendFilePath);
 
-                                System.IO.FileInfo commonFileInfo = new System.IO.FileInfo(randomWriteTempFolder + mHashString);
+                                System.IO.FileInfo cacheFileInfo = new System.IO.FileInfo(randomWriteTempFolder + mHashString);
                                 // The cache file's UTC last write time, in seconds since
                                 // unix_start_time, is sent as the creation, access and write time
                                 // alike.
-                                string mAttributes = System.Convert.ToString(System.Convert.ToUInt64((commonFileInfo.LastWriteTimeUtc - Form1.unix_start_time).TotalSeconds));
-                                commonFileInfo = null;
+                                string mAttributes = System.Convert.ToString(System.Convert.ToUInt64((cacheFileInfo.LastWriteTimeUtc - Form1.unix_start_time).TotalSeconds));
+                                cacheFileInfo = null;
 
                                 uploader = new webUpload();
                                 uploader.attributeString = "<creationtime>" + mAttributes + "</creationtime><lastaccesstime>" + mAttributes + "</lastaccesstime><lastwritetime>" + mAttributes + "</lastwritetime><x-machinename>" + SimpleBase64.Encode(Environment.MachineName) + "</x-machinename>";
@@ -855,9 +855,9 @@ namespace RalvoRio
                             // new server file.
                             if (jsonResponse.IndexOf("<status>0</status>") != -1)
                             {
-                                docRequest = new XmlDocument();
-                                docRequest.LoadXml(jsonResponse);
-                                list = docRequest.SelectNodes("finishbinaryupload");
+                                responseDoc = new XmlDocument();
+                                responseDoc.LoadXml(jsonResponse);
+                                list = responseDoc.SelectNodes("finishbinaryupload");
                                 string newFileId = list.Item(0).SelectNodes("fileid").Item(0).InnerText;
 
                                 tempItem.id = newFileId;
@@ -884,7 +884,7 @@ namespace RalvoRio
                 {
                     Form1.etagString = "system.new";
                 }
-                docRequest = new XmlDocument();
+                responseDoc = new XmlDocument();
 
                 /* compare source and dest parentfolder */
                 if (newFolderDisplay == oldFolderDisplay)
@@ -892,15 +892,15 @@ namespace RalvoRio
                     // The same leaf name on both sides means a move. The item is re-parented under
                     // the destination folder. A different name takes the rename request further
                     // down, which carries no parent and is followed by a move into another folder.
-                    srcParentFolderItem = (itemStorage)itemList[dstParentFolder.ToLower()];
-                    if ((srcParentFolderItem == null) && (dstParentFolder.EndsWith("\\") == true))
+                    targetFolderItem = (itemStorage)itemList[dstParentFolder.ToLower()];
+                    if ((targetFolderItem == null) && (dstParentFolder.EndsWith("\\") == true))
                     {
-                        srcParentFolderItem = (itemStorage)itemList[dstParentFolder.ToLower().Substring(0, dstParentFolder.Length - 1)];
+                        targetFolderItem = (itemStorage)itemList[dstParentFolder.ToLower().Substring(0, dstParentFolder.Length - 1)];
                     }
 
                     // If the destination folder is read-only, the destination key is dropped and
                     // no move is sent.
-                    if (srcParentFolderItem.isReadOnly == true)
+                    if (targetFolderItem.isReadOnly == true)
                     {
                         /* error */
                         if (this.itemList.Contains(dstFileName.ToLower()) == true)
@@ -912,15 +912,15 @@ namespace RalvoRio
 
                     if (stringDebug > 0)
                     {
-                        RalvoRio.Obsaza.Utility.log.writeLog("folder ID" + srcParentFolderItem.id);
+                        RalvoRio.Obsaza.Utility.log.writeLog("folder ID" + targetFolderItem.id);
                     }
                     if (tempItem.isgroupaware)
                     {
-                        mXML = "<move><token>" + tokenString + "</token><scrip>" + Form1.etagString + "</scrip><userid>" + userID + "</userid><id>" + tempItem.id + "</id><parent>" + srcParentFolderItem.id + "</parent><isencrypted>" + tempItem.isEncrypted + "</isencrypted><issharing>" + tempItem.isSharing + "</issharing><isgroupaware>1</isgroupaware></move>";
+                        mXML = "<move><token>" + tokenString + "</token><scrip>" + Form1.etagString + "</scrip><userid>" + userID + "</userid><id>" + tempItem.id + "</id><parent>" + targetFolderItem.id + "</parent><isencrypted>" + tempItem.isEncrypted + "</isencrypted><issharing>" + tempItem.isSharing + "</issharing><isgroupaware>1</isgroupaware></move>";
                     }
                     else
                     {
-                        mXML = "<move><token>" + tokenString + "</token><scrip>" + Form1.etagString + "</scrip><userid>" + userID + "</userid><id>" + tempItem.id + "</id><parent>" + srcParentFolderItem.id + "</parent><isencrypted>" + tempItem.isEncrypted + "</isencrypted><issharing>" + tempItem.isSharing + "</issharing></move>";
+                        mXML = "<move><token>" + tokenString + "</token><scrip>" + Form1.etagString + "</scrip><userid>" + userID + "</userid><id>" + tempItem.id + "</id><parent>" + targetFolderItem.id + "</parent><isencrypted>" + tempItem.isEncrypted + "</isencrypted><issharing>" + tempItem.isSharing + "</issharing></move>";
                     }
                     string jsonResponse;
 
@@ -960,8 +960,7 @@ namespace RalvoRio
                         string mKey = (string)obj;
                         if (mKey == srcFileName.ToLower() || mKey.StartsWith(srcFileName.ToLower() + "\\"))
                         {
-                            string newKey = mKey;
-                            newKey = newKey.Replace(srcFileName.ToLower(), dstFileName.ToLower());
+                            string newKey = mKey.Replace(srcFileName.ToLower(), dstFileName.ToLower());
                             if (itemList.Contains(newKey.ToLower()) == true)
                             {
                                 itemList.Remove(newKey.ToLower());
@@ -973,7 +972,7 @@ namespace RalvoRio
                     }
 
                     tempItem = null;
-                    srcParentFolderItem = null;
+                    targetFolderItem = null;
 
                     return;
                 }
@@ -1026,8 +1025,8 @@ namespace RalvoRio
                 // The rename response is parsed before itemList is touched. If the response is not
                 // the expected XML, this throws to the outer catch, and a status other than 0
                 // returns; either way every entry stays under its old key.
-                docRequest.LoadXml(responseXML);
-                list = docRequest.SelectNodes("rename");
+                responseDoc.LoadXml(responseXML);
+                list = responseDoc.SelectNodes("rename");
                 etagString = list.Item(0).SelectNodes("scrip").Item(0).InnerText;
                 if (responseXML.IndexOf("<status>0</status>") == -1)
                 {
