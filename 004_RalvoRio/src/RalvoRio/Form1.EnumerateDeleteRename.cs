@@ -290,7 +290,7 @@ namespace RalvoRio
                     tempItem = (itemStorage)itemList[fileName.ToLower()];
                     /* delete folder */
                     string mXML;
-                    String jsonResponse;
+                    String responseXML;
                     if (Form1.etagString == "")
                     {
                         Form1.etagString = "system.new";
@@ -305,11 +305,11 @@ namespace RalvoRio
                     {
                         mXML = "<remove><token>" + tokenString + "</token><scrip>" + etagString + "</scrip><userid>" + userID + "</userid><id>" + tempItem.id + "</id></remove>";
                     }
-                    jsonResponse = postData(Form1.infoRelayURL + "/folder/remove/", mXML);
+                    responseXML = postData(Form1.infoRelayURL + "/folder/remove/", mXML);
 
                     // Status 2 only clears the token and scrip here; there is no retry. The status
                     // 0 check below then fails and nothing is removed locally.
-                    if (jsonResponse.IndexOf("<status>2</status>") != -1)
+                    if (responseXML.IndexOf("<status>2</status>") != -1)
                     {
                         //token Error
                         tokenString = "";
@@ -319,7 +319,7 @@ namespace RalvoRio
                   
                     try
                     {
-                        xmlDoc.LoadXml(jsonResponse);
+                        xmlDoc.LoadXml(responseXML);
                         XmlNodeList nodes = xmlDoc.SelectNodes("remove");
                         // Each response carries the next scrip, which later requests must send. If
                         // the response does not parse, etagString keeps its current value, which
@@ -331,7 +331,7 @@ namespace RalvoRio
                         log.writeLog("DeleteFile error re-xml errror");
                     }
 
-                    if (jsonResponse.IndexOf("<status>0</status>") >= 0)
+                    if (responseXML.IndexOf("<status>0</status>") >= 0)
                     {
                         //success
                         string mkey;
@@ -406,7 +406,7 @@ namespace RalvoRio
 
                     /* delete file */
                     string mXML;
-                    string jsonResponse;
+                    string responseXML;
                     if (Form1.etagString == "")
                     {
                         Form1.etagString = "system.new";
@@ -424,11 +424,11 @@ namespace RalvoRio
                     }
                     log.writeLog("DeleteFile 1:" + tempItem.id);
 
-                    jsonResponse = postData(Form1.infoRelayURL + "/file/remove/", mXML);
+                    responseXML = postData(Form1.infoRelayURL + "/file/remove/", mXML);
                     
-                    log.writeLog("DeleteFile 2:" + jsonResponse);
+                    log.writeLog("DeleteFile 2:" + responseXML);
 
-                    if (jsonResponse.IndexOf("<status>2</status>") != -1)
+                    if (responseXML.IndexOf("<status>2</status>") != -1)
                     {
                         //token Error
                         tokenString = "";
@@ -439,7 +439,7 @@ namespace RalvoRio
 
                     try
                     {
-                        xmlDoc.LoadXml(jsonResponse);
+                        xmlDoc.LoadXml(responseXML);
                         XmlNodeList nodes = xmlDoc.SelectNodes("remove");
                         etagString = nodes.Item(0).SelectNodes("scrip").Item(0).InnerText;
                     }
@@ -447,7 +447,7 @@ namespace RalvoRio
                     {
                         RalvoRio.Obsaza.Utility.log.writeLog("DeleteFile error re-xml errror");
                     }
-                    if (jsonResponse.IndexOf("<status>0</status>") >= 0)
+                    if (responseXML.IndexOf("<status>0</status>") >= 0)
                     {
                         //success
                         if (stringDebug > 3)
@@ -742,7 +742,7 @@ namespace RalvoRio
                             sendFilePath = randomWriteTempFolder + "temp_" + System.Convert.ToString(DateTime.Now.Ticks) + mHashString;
                             /* Copy the file */
 
-                            string jsonResponse = "";
+                            string uploadResponse = "";
                             try
                             {
                                 /* try to copy the file */
@@ -789,8 +789,8 @@ namespace RalvoRio
                                 while (uploadDone == false)
                                 {
                                     uploader.uploadAFile();
-                                    jsonResponse = uploader.returnResponseXML;
-                                    if (jsonResponse != "")
+                                    uploadResponse = uploader.returnResponseXML;
+                                    if (uploadResponse != "")
                                     {
                                         break;
                                     }
@@ -829,7 +829,7 @@ namespace RalvoRio
 
                             // A failed upload keeps the cached copy and its transaction, and the
                             // rename is not sent, so the next close still uploads the edits.
-                            if (jsonResponse.IndexOf("<status>0</status>") == -1)
+                            if (uploadResponse.IndexOf("<status>0</status>") == -1)
                             {
                                 tempItem.isUploading = false;
                                 return;
@@ -853,10 +853,10 @@ namespace RalvoRio
                             // A successful upload returns a new id in finishbinaryupload/fileid.
                             // The item takes that id, so the move or rename below addresses the
                             // new server file.
-                            if (jsonResponse.IndexOf("<status>0</status>") != -1)
+                            if (uploadResponse.IndexOf("<status>0</status>") != -1)
                             {
                                 responseDoc = new XmlDocument();
-                                responseDoc.LoadXml(jsonResponse);
+                                responseDoc.LoadXml(uploadResponse);
                                 list = responseDoc.SelectNodes("finishbinaryupload");
                                 string newFileId = list.Item(0).SelectNodes("fileid").Item(0).InnerText;
 
@@ -922,20 +922,20 @@ namespace RalvoRio
                     {
                         mXML = "<move><token>" + tokenString + "</token><scrip>" + Form1.etagString + "</scrip><userid>" + userID + "</userid><id>" + tempItem.id + "</id><parent>" + targetFolderItem.id + "</parent><isencrypted>" + tempItem.isEncrypted + "</isencrypted><issharing>" + tempItem.isSharing + "</issharing></move>";
                     }
-                    string jsonResponse;
+                    string moveResponse;
 
                     // Folders and files use separate move endpoints. The same rule holds for
                     // rename below.
                     if (tempItem.type == "FOLDER")
                     {
-                        jsonResponse = postData(Form1.infoRelayURL +"/folder/move/", mXML);
+                        moveResponse = postData(Form1.infoRelayURL +"/folder/move/", mXML);
                     }
                     else
                     {
-                        jsonResponse = postData(Form1.infoRelayURL +"/file/move/", mXML);
+                        moveResponse = postData(Form1.infoRelayURL +"/file/move/", mXML);
                     }
 
-                    if (jsonResponse.IndexOf("<status>2</status>") != -1)
+                    if (moveResponse.IndexOf("<status>2</status>") != -1)
                     {
                         //token Error
                         tokenString = "";
@@ -944,7 +944,7 @@ namespace RalvoRio
                     }
 
                     // A move the server did not take leaves every entry under its old key.
-                    if (jsonResponse.IndexOf("<status>0</status>") == -1)
+                    if (moveResponse.IndexOf("<status>0</status>") == -1)
                     {
                         return;
                     }
