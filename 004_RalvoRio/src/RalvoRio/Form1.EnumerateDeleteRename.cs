@@ -26,7 +26,7 @@ namespace RalvoRio
 	        log.writeLog("EnumerateDirectory: " + directoryName + " mask:" + Mask);
 
 	        DirectoryEnumerationContext context = null;
-            string jsonResponse = "";
+            string responseXML = "";
             string mFolderId = "";
             itemStorage folderItem;
 
@@ -73,7 +73,7 @@ namespace RalvoRio
 	            // The "top" folder is always served from topXML and never requested.
 	            if (mFolderId == "top")
 	            {
-	                jsonResponse = topXML;
+	                responseXML = topXML;
 	            }
 	            else
 	            {
@@ -101,11 +101,11 @@ namespace RalvoRio
 	                               "</scrip><userid>" + userID + "</userid><folderid>" +
 	                               mFolderId + "</folderid><language>" + userLanguage + "</language></browse>";
 	                    }
-	                    jsonResponse = postData(Form1.infoRelayURL + "/folder/browse/", mXML);
+	                    responseXML = postData(Form1.infoRelayURL + "/folder/browse/", mXML);
 
 	                    // Status 2 is answered with a new token. The request is rebuilt because
 	                    // mXML still holds the old tokenString, and it is retried only once.
-	                    if (jsonResponse.IndexOf("<status>2</status>") != -1)
+	                    if (responseXML.IndexOf("<status>2</status>") != -1)
 	                    {
 	                        this.requestToken();
 
@@ -122,13 +122,13 @@ namespace RalvoRio
 	                                   "</scrip><userid>" + userID + "</userid><folderid>" +
 	                                   mFolderId + "</folderid><language>" + userLanguage + "</language></browse>";
 	                        }
-	                        jsonResponse = postData(Form1.infoRelayURL + "/folder/browse/", mXML);
+	                        responseXML = postData(Form1.infoRelayURL + "/folder/browse/", mXML);
 	                    }
 
 	                    // Anything but status 0 ends the listing, including a second status 2. The
 	                    // cache is cleared, so the next call fetches again even though the stamp
 	                    // is fresh.
-	                    if (jsonResponse.IndexOf("<status>0</status>") == -1)
+	                    if (responseXML.IndexOf("<status>0</status>") == -1)
 	                    {
                             //error-ed
 	                        folderItem.folderBrowseCache = "";
@@ -137,13 +137,13 @@ namespace RalvoRio
 	                    }
 	                    else
 	                    {
-	                        if (jsonResponse == "")
+	                        if (responseXML == "")
 	                        {
-	                            jsonResponse = folderItem.folderBrowseCache;
+	                            responseXML = folderItem.folderBrowseCache;
 	                        }
 	                        else
 	                        {
-	                            folderItem.folderBrowseCache = jsonResponse;
+	                            folderItem.folderBrowseCache = responseXML;
 	                        }
 
 	                        folderItem.lastFolderBrowseTime = System.Convert.ToUInt32((DateTime.Now - unix_start_time).TotalSeconds);
@@ -152,11 +152,11 @@ namespace RalvoRio
 	                else
 	                {
 	                    log.writeLog(System.DateTime.Now + " folderBrowse start using cache:" + directoryName);
-	                    jsonResponse = folderItem.folderBrowseCache;
+	                    responseXML = folderItem.folderBrowseCache;
 	                }
 	            }
 
-                context = new DirectoryEnumerationContext(jsonResponse, Mask, this.itemList,
+                context = new DirectoryEnumerationContext(responseXML, Mask, this.itemList,
                     directoryName, mFolderId,this.getTeamFolderID(), folderItem.isgroupaware);
 
 	            // The GCHandle keeps the enumeration context alive between callbacks, because only
@@ -167,9 +167,8 @@ namespace RalvoRio
 	        }
 	        else
 	        {
-	            GCHandle handle1;
-	            handle1 = GCHandle.FromIntPtr(EnumerationInfo.UserContext);
-	            context = (DirectoryEnumerationContext) handle1.Target;
+	            contextHandle = GCHandle.FromIntPtr(EnumerationInfo.UserContext);
+	            context = (DirectoryEnumerationContext) contextHandle.Target;
 	        }
 
 	        FileInformation info;
@@ -206,11 +205,10 @@ namespace RalvoRio
 
 	        // No entry is left, so the handle is freed and UserContext is reset. A later call
 	        // without Restart then starts a new listing instead of reading a freed handle.
-	        GCHandle gc2 = GCHandle.FromIntPtr(EnumerationInfo.UserContext);
-	        if (gc2.IsAllocated)
+	        GCHandle finishedHandle = GCHandle.FromIntPtr(EnumerationInfo.UserContext);
+	        if (finishedHandle.IsAllocated)
 	        {
-	            GCHandle gc5 = GCHandle.FromIntPtr(EnumerationInfo.UserContext);
-	            gc5.Free();
+	            finishedHandle.Free();
 	        }
 	        EnumerationInfo.UserContext = System.IntPtr.Zero;
 
