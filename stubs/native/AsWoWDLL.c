@@ -1,5 +1,5 @@
 /* Stand-in for AsWoWDLL.dll, the Realtek wake-on-WAN driver library that LanvaBex calls
- * (002_LanvaBex/src/CRtkWoWFunc.cs); no Realtek adapter or driver is on this machine.
+ * (LanvaBex/src/CRtkWoWFunc.cs); no Realtek adapter or driver is on this machine.
  * Settings (environment, re-read on every Init / FindWoWAdapter / GetWoWNiCList / GetManufacturer):
  *   ASWOW_ADAPTERS  the Realtek adapters present, "name|hardware id|guid" entries separated by ';'
  *                   (unset or empty: no adapter)
